@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MenuLevelPrefab : MonoBehaviour {
+	void OnClick() {
+		gameObject.transform.parent.GetComponent<MenuLevel> ().OnClick ();
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MenuPowerupPrefab : MonoBehaviour {
+	void OnClick () {
+		gameObject.transform.parent.parent.GetComponent<MenuPowerup> ().OnClick ();
+	}
+}

@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using UnityEngine;
+using IP;
+
+public class BoolInputItem
+{
+
+    float startFixedTime;
+    float endFixedTime;
+
+    public BoolInputItem(float start, float end)
+    {
+
+        this.startFixedTime = start;
+        this.endFixedTime = end;
+    }
+
+    public float StartFixedTime { get { return startFixedTime; } }
+    public float EndFixedTime { get { return endFixedTime; } set { endFixedTime = value; } }
+
+    public bool IsInsideTime(float time)
+    {
+
+
+        return time >= startFixedTime && time <= endFixedTime;
+    }
+
+    public static BoolInputItem FromJson(string json)
+    {
+        Dictionary<string, object> dict = Json.Deserialize(json) as Dictionary<string, object>;
+
+        return FromDictionary(dict);
+    }
+
+    public static BoolInputItem FromDictionary(Dictionary<string, object> d)
+    {
+        BoolInputItem bo = new BoolInputItem(
+                Utils.GetFloat(d["s"]),
+                Utils.GetFloat(d["e"]));
+
+        return bo;
+    }
+
+    public string ToJson()
+    {
+        return "{\"s\":" + startFixedTime + ", " +
+            "\"e\":" + endFixedTime + "}";
+    }
+
+    public Dictionary<string, object> ToDictionary()
+    {
+        Dictionary<string, object> d = new Dictionary<string, object>();
+        d.Add("s", startFixedTime);
+        d.Add("e", endFixedTime);
+
+        return d;
+    }
+}

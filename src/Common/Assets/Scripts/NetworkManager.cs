@@ -1,0 +1,7 @@
+using UnityEngine;
+using P31;
+using P31RestKit;
+
+public class NetworkManager : SceneSingleton<NetworkManager> {
+
+}

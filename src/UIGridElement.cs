@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class UIGridElement : MonoBehaviour {
+	public float gridCenter = 0;	
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using DALVERO.Traffic;
+
+public class DifficultyIndicatorSplit : DifficultyIndicator
+{
+	public int joystick;
+
+	protected override void OnEnable()
+	{
+		if(joystick == 0)
+		{
+			currentCar = RaceManagerSplit.Instance.GetCurrentUserCar();
+		}
+		else
+		{
+			currentCar = RaceManagerSplit.Instance.GetOtherUserCar();
+		}
+
+		GetComponent<UIFollowTarget>().target = currentCar.transform;
+	}
+}
