@@ -215,7 +215,7 @@ public class User
 
     public static MUserAccount.AccountType GetLoginType()
     {
-        return (MUserAccount.AccountType) PPCache.GetInt(ppLoginType, (int) MUserAccount.AccountType.guest);
+        return (MUserAccount.AccountType) PPCache.GetInt(ppLoginType, (int) MUserAccount.AccountType.NONE);
     }
 	
 	public static void setLoginType(MUserAccount.AccountType type)

@@ -35,6 +35,7 @@ public static class ShopPurchase
 
 	public static void Init()
 	{
+		PurchaseEventListener.Init();
 		GoogleIAB.enableLogging(Client.debug);
 		GoogleIAB.setAutoVerifySignatures(true);
 		GoogleIAB.init(purchaseKey);

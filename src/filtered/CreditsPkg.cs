@@ -68,7 +68,7 @@ public class CreditsPkg
 		set { _isDeal = value; }
 	}
 
-	public void UpdateData (string desc, string formattedPrice, string imgUri)
+	public void UpdateData (string desc, string formattedPrice, string imgUri = null)
 	{
 		_pkgDesc = desc;
 		_formattedPrice = formattedPrice;

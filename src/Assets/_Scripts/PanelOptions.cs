@@ -409,7 +409,7 @@ public class PanelOptions : FinderBaseClass
                         ModalPanel.Instance.onClickOk += delegate {
 
                             // elimino utente attuale
-                            Server.CandidateDelete(altUser.UserID);
+                            Server.CandidateDelete(altUser.UserID, null);
 
                             // carico nuovo utente
                             User.importData(altUser.Data);

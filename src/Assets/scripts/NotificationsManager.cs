@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using IP;
-using Utility;
 
 public static class NotificationsManager
 {

@@ -85,4 +85,14 @@ public class ResponsePackage : Model<ResponsePackage>
 		
 		return this;
 	}
+
+	public override Dictionary<string, object> ToDictionary()
+	{
+		Dictionary<string, object> dict = new Dictionary<string, object>();
+		dict.Add("Error", Error);
+		dict.Add("Message", Message);
+		dict.Add("Content", Content);
+		dict.Add("ErrorType", (int)ErrorType);
+		return dict;
+	}
 }

@@ -143,7 +143,7 @@ public class BotManager : SceneSingleton<BotManager>
                 }
             }
 
-            if (curveAhead > (maxBlocks / 2))
+            if (curveAhead > (player.botDOV / 2))
             {
                 return ReturnLuckyNum(1, player.RuntimeBotLuck);
             }
@@ -179,12 +179,12 @@ public class BotManager : SceneSingleton<BotManager>
                 int fromIndexBlock = currFromBlock.IndexBlock;
                 int toIndexBlock = currToBlock.IndexBlock;
                 IRaceBlock block;
-                int missilesTrigger = toIndexBlock - fromIndexBlock;
+                int missilesTrigger = (toIndexBlock - fromIndexBlock + maxBlocks) % maxBlocks;
 
                 // BOT can lauch missile trigger on 4 blocks ahead
                 if (player.botDOV >= missilesTrigger && missilesTrigger > 3)
                 {
-                    for (int i = 1; i <= (toIndexBlock - fromIndexBlock); i++)
+                    for (int i = 1; i <= missilesTrigger; i++)
                     {
                         indexBlock = (fromIndexBlock + i) % maxBlocks;
                         block = TrackEditor.Instance.Track.RaceBlocks[indexBlock];

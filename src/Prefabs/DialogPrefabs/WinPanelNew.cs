@@ -71,7 +71,7 @@ public class WinPanelNew : FinderBaseClass
 
         PrizeLabel.transform.parent.gameObject.SetActive(false);
 
-        if (RaceModesManager.mode != RaceModesManager.Mode.Speed)
+        if (RaceModesManager.mode != RaceModesManager.RaceModes.SinglePlayer)
         {
             if (RaceManager.Instance.PlayerCanTakeMoneyFromRace())
             {

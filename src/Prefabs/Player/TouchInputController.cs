@@ -36,7 +36,7 @@ public class TouchInputController : SceneSingleton<TouchInputController>
 		switchOn          = false;
 		UserId            = RaceManager.Instance.UserId;
 
-		if (RaceModesManager.mode == RaceModesManager.Mode.Speed)
+		if (RaceModesManager.mode == RaceModesManager.RaceModes.SinglePlayer)
 		{
 		    for (int i = 1; i < 4; i++)
 		    {

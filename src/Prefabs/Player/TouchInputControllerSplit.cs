@@ -34,7 +34,7 @@ public class TouchInputControllerSplit : TouchInputController
 		switchOnOther     = false;
 		UserId            = RaceManagerSplit.Instance.UserId;
 
-		if (RaceModesManager.mode == RaceModesManager.Mode.Speed)
+		if (RaceModesManager.mode == RaceModesManager.RaceModes.SinglePlayer)
 		{
 		    for (int i = 1; i < 4; i++)
 		    {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
 
 public class MenuLevel : FinderBaseClass {
 	protected int world;
@@ -147,9 +146,9 @@ public class MenuLevel : FinderBaseClass {
 	}
 
 	protected void animateOn () {
-		Utils.Utils.CallDelayCoroutine (() => {
+		Utils.CallDelayCoroutine (() => {
 			effects.SetActive(true);
-			Utils.Utils.CallDelayCoroutine (() => {
+			Utils.CallDelayCoroutine (() => {
 				animationEnd();
 			}, 0.8f, this);
 		}, 0.25f, this);
@@ -165,14 +164,14 @@ public class MenuLevel : FinderBaseClass {
 
 	protected void enableLevel() {
 		loadStars();
-        image.color = Utils.Utils.brightenColor(Utils.Utils.fullColor, colorFactor);
+        image.color = Utils.brightenColor(Utils.fullColor, colorFactor);
 		container.GetComponent<UIButtonScale>().enabled = true;
 			padlock.SetActive(false);
 	}
 
 	protected void disableLevel() {
 		starsContainer.SetActive(false);
-		image.color = Utils.Utils.darkenColor(Utils.Utils.fullColor, colorFactor);
+		image.color = Utils.darkenColor(Utils.fullColor, colorFactor);
 		container.GetComponent<UIButtonScale>().enabled = false;
 		lockUp.GetComponent<UISprite>().alpha = 1;
 		lockLow.GetComponent<UISprite>().alpha = 1;

@@ -45,8 +45,8 @@ public class MenuPowerUpShop : FinderBaseClass {
 			animIconType = s.powType;
 			if (s.powType == IPowerUp.powerUpType.none) {
 				number.text = "--";
-				backgroundNumber.color = Utils.Utils.darkenColor (Palette.POWUP_BG_COUNTER, 2);
-				backgroundButton.color = Utils.Utils.darkenColor (Utils.Utils.fullColor, 2);
+				backgroundNumber.color = Utils.darkenColor (Palette.POWUP_BG_COUNTER, 2);
+				backgroundButton.color = Utils.darkenColor (Utils.fullColor, 2);
 				icon.gameObject.SetActive(false);
 			} else {
 				if (activeAnimation) {
@@ -66,22 +66,22 @@ public class MenuPowerUpShop : FinderBaseClass {
 		} else {
 			number.text = s.powCount.ToString () + "/" + SlotManager.getSlotLimit ().ToString ();
 		}
-		backgroundNumber.color = Utils.Utils.brightenColor (Palette.POWUP_BG_COUNTER, 2);
-		backgroundButton.color = Utils.Utils.brightenColor (Utils.Utils.fullColor, 2);
+		backgroundNumber.color = Utils.brightenColor (Palette.POWUP_BG_COUNTER, 2);
+		backgroundButton.color = Utils.brightenColor (Utils.fullColor, 2);
 		icon.spriteName = "powerup" + (int)s.powType;
 		icon.transform.localScale = Vector3.one;
 		icon.gameObject.SetActive(true);
 
-		if (ScenesManager.Instance.isRaceScene() && RaceModesManager.mode != RaceModes.TOURNAMENT)
+		if (ScenesManager.Instance.isRaceScene() && RaceModesManager.mode != RaceModesManager.RaceModes.SinglePlayer)
 		{
 			switch (s.powType)
 			{
                 default:
-                    icon.color = Utils.Utils.fullColor;
+                    icon.color = Utils.fullColor;
                     break;
                 case IPowerUp.powerUpType.rocket:
 				case IPowerUp.powerUpType.shield:
-					icon.color = Utils.Utils.darkenColor(Utils.Utils.fullColor, 4);
+					icon.color = Utils.darkenColor(Utils.fullColor, 4);
 					break;
 			}
 		}
@@ -154,16 +154,16 @@ public class MenuPowerUpShop : FinderBaseClass {
 			endPosition = parent + child;
 		}
 
-		if (ScenesManager.Instance.isRaceScene() && RaceModesManager.mode != RaceModes.TOURNAMENT)
+		if (ScenesManager.Instance.isRaceScene() && RaceModesManager.mode != RaceModesManager.RaceModes.SinglePlayer)
 		{
             switch (s.powType)
             {
                 default:
-                    animIcon.color = Utils.Utils.fullColor;
+                    animIcon.color = Utils.fullColor;
                     break;
                 case IPowerUp.powerUpType.rocket:
                 case IPowerUp.powerUpType.shield:
-                    animIcon.color = Utils.Utils.darkenColor(Utils.Utils.fullColor, 4);
+                    animIcon.color = Utils.darkenColor(Utils.fullColor, 4);
                     break;
             }
 		}

@@ -28,7 +28,7 @@ public class MenuPowerup : FinderBaseClass {
 	}
 
 	public void OnClick() {
-		if (RaceModesManager.mode != RaceModes.TOURNAMENT)
+		if (RaceModesManager.mode != RaceModesManager.RaceModes.SinglePlayer)
 		{
 			if (this.powerup == IPowerUp.powerUpType.rocket || this.powerup == IPowerUp.powerUpType.shield)
 			{
@@ -90,7 +90,7 @@ public class MenuPowerup : FinderBaseClass {
                 bgDescription.color = Palette.POWUP_BOOST;
                 break;
         }
-		if (RaceModesManager.mode != RaceModes.TOURNAMENT) 
+		if (RaceModesManager.mode != RaceModesManager.RaceModes.SinglePlayer) 
 		{
 			if (this.powerup == IPowerUp.powerUpType.rocket || this.powerup == IPowerUp.powerUpType.shield)
 			{

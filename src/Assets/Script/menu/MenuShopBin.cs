@@ -24,9 +24,9 @@ public class MenuShopBin : UIDragDropContainer {
 
 	private void refresh() {
 		if (sellAll) {
-			sprite.color = Utils.Utils.darkenColor(Utils.Utils.fullColor, 2);
+			sprite.color = Utils.darkenColor(Utils.fullColor, 2);
 		} else {
-			sprite.color = Utils.Utils.brightenColor(Utils.Utils.fullColor, 2);
+			sprite.color = Utils.brightenColor(Utils.fullColor, 2);
 		}
 	}
 }

@@ -39,7 +39,7 @@ public class MenuSlotsBox : FinderBaseClass {
 			} else {
 				slotTo.text = (SlotManager.getSlotLimit ()).ToString() + "/" + SlotManager.nextLevelLimit ();
 			}
-			price.text = Utils.Utils.formatCurrency (SlotManager.nextLevelCost());
+			price.text = Utils.formatCurrency (SlotManager.nextLevelCost());
 		}
         if (manager != null)
         {
@@ -55,10 +55,10 @@ public class MenuSlotsBox : FinderBaseClass {
 		tPos.animationCurve = TweenAnimations.pingpong;
 		tAlpha.animationCurve = TweenAnimations.pingpong;
 		animating = true;
-		Utils.Utils.CallDelayCoroutine(delegate() {
+		Utils.CallDelayCoroutine(delegate() {
 			animateLabels();
 		}, 0.25f);
-		Utils.Utils.CallDelayCoroutine(delegate() {
+		Utils.CallDelayCoroutine(delegate() {
 			animating = false;
 			refresh();
 		}, 0.5f);

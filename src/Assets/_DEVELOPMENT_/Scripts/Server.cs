@@ -10,7 +10,7 @@ public class Server {
 	static Server()
 	{
 		// Set the RESTful service url
-        serverUri = "https://api.game-backend.example/api/";
+        serverUri = Environment.GetEnvironmentVariable("GAME_SERVER") ?? "https://api.game-backend.example/api/";
 		_cancelRequest = new Dictionary<string, bool>();
 	}
 

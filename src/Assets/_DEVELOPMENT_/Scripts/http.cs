@@ -188,7 +188,7 @@ public class http : Singleton<http>
 		Singleton<http>.Instance.StartCoroutine (testConnection (callback));
 	}
 	private static IEnumerator testConnection(Action<bool> callback = null) {
-		WWW www = new WWW("https://api.game-backend.example/");
+		WWW www = new WWW(Server.serverUri);
 		
 		while (!www.isDone) {
 			yield return www;

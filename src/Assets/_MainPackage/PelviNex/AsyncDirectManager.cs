@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using P31RestKit;
 
 public class AsyncDirectMPRaceManager: AsyncMPRaceManager
 {
@@ -336,7 +335,7 @@ public class AsyncDirectMPRaceManager: AsyncMPRaceManager
 		if(Client.hasPro)
 		{
 			ScenesManager.Instance.PrepareLoadAsync(ScenesManager.Scene.menu, false, null);
-			TransitionMenu.setPanel(0);
+			TransitionMenu.setPanel(0, TransitionMenu.align.bottom);
 			StartCoroutine(delayActivatePreparedLevel(ScenesManager.Scene.menu));
 		}
 		else
@@ -365,7 +364,7 @@ public class AsyncDirectMPRaceManager: AsyncMPRaceManager
 		if(Client.hasPro)
 		{
 			ScenesManager.Instance.PrepareLoadAsync(ScenesManager.Scene.menu, false, null);
-			TransitionMenu.setPanel(2);
+			TransitionMenu.setPanel(2, TransitionMenu.align.bottom);
 			StartCoroutine(delayActivatePreparedLevel(ScenesManager.Scene.menu));
 		}
 		else

@@ -96,11 +96,11 @@ public class CarPositionPlayer : MonoBehaviour
             car.transform.position = nextPos;
 
             car.ChangeStatus((Car.status)currItem.Status);
-            if (currItem.Status == (int)Car.status.cruising)
+            if (currItem.Status == (int)Car.status.exited)
             {
                 car.transform.localRotation = currItem.Rotation;
             }
-            else if (currItem.Status == (int)Car.status.brake)
+            else if (currItem.Status == (int)Car.status.inGame)
             {
                 switch (currItem.PowerUp)
                 {

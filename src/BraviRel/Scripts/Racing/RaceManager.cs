@@ -119,7 +119,7 @@ public class RaceManager : SceneSingleton<RaceManager>
         var currentTrack = soundTrack.world_1;
         if (world == 2) currentTrack = soundTrack.world_2;
         else if (world == 3) currentTrack = soundTrack.world_3;
-        else currentTrack = soundTrack.world_4;
+        else if (world != 1) currentTrack = soundTrack.world_4;
 
         if (SoundManager.IsIntanced())
         {

@@ -14,7 +14,7 @@ public class OvervoltSkillsManager : FinderBaseClass
 	private GameObject buyObj;
 	private UISprite sklCont;
 	private GameObject iconBoltOver;
-	public OvervoltCar.SkillType type;
+	public CarShop.SkillType type;
 	private GameObject effect;
 
 	// ATTRIBUTES
@@ -142,13 +142,13 @@ public class OvervoltSkillsManager : FinderBaseClass
 		bool active = false;
 		switch( type )
 		{
-		case OvervoltCar.SkillType.ACCELERATION:
+		case CarShop.SkillType.ACCELERATION:
 			active = shop.Overvolt.overvoltAcc == 1;
 		break;
-		case OvervoltCar.SkillType.SPEED:
+		case CarShop.SkillType.SPEED:
 			active = shop.Overvolt.overvoltSpeed == 1;
 		break;
-		case OvervoltCar.SkillType.HOLDING:
+		case CarShop.SkillType.HOLDING:
 			active = shop.Overvolt.overvoltHold == 1;
 		break;
 		default :

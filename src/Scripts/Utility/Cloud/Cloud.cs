@@ -4,10 +4,7 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Collections.Generic;
 using IP;
-using BoomLagoon.Collections;
-using RestKit;
 using System.IO;
-using Ionic.Zip;
 
 public abstract class Cloud {
 	

@@ -155,6 +155,6 @@ public class TrackEditor : SceneSingleton<TrackEditor>
 		if (v > -0.001 && v < 0.001) {
 			return 0f;
 		}
-		return Utils.GetFloat (v.ToString ("n3"));
+		return Utils.GetFloat (v.ToString ("F3", System.Globalization.CultureInfo.InvariantCulture));
 	}
 }

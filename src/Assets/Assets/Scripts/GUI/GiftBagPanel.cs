@@ -331,7 +331,7 @@ public class GiftBagPanel : FinderBaseClass {
 		}
 		
 		if (ScenesManager.Instance.getCurrentScene() != ScenesManager.Scene.menu){
-			TransitionMenu.setPanel(3);
+			TransitionMenu.setPanel(3, TransitionMenu.align.bottom);
 			if (RaceManager.IsInstanced()){
 				Utils.CallDelayCoroutine(() => {
 					RaceManager.Instance.StartLoading();

@@ -383,7 +383,7 @@ public class Car : MonoBehaviour
         if (isGhost)
             return;
 
-        if(isFront && otherObj.layer == (int)SceneSingleton<RaceManager>.Instance.RaceCarLayer)
+        if(isFront && otherObj.layer == RaceManager.carExternalObjColliderLayer)
         {
             if(hasShield)
             {
@@ -427,7 +427,7 @@ public class Car : MonoBehaviour
 
             canMove = false;
         }else 
-            if(otherObj.layer == (int)SceneSingleton<RaceManager>.Instance.StarterBlockColliderLayer || otherObj.layer == (int)SceneSingleton<RaceManager>.Instance.ObjectsWithoutColliderCarLayer)
+            if(otherObj.layer == RaceManager.sceneExtColliderLayer || otherObj.layer == RaceManager.otherObjLayer)
             {
                 //qualunque auto esca se sta facendo un salto
                 if(isFlying)
@@ -439,7 +439,7 @@ public class Car : MonoBehaviour
             }else 
                 if(!isFront)
                 {
-                    if(otherObj.layer == (int)SceneSingleton<RaceManager>.Instance.RaceCarLayer && !hasShield)
+                    if(otherObj.layer == RaceManager.carExternalObjColliderLayer && !hasShield)
                     {
                         Car otherCar = otherObj.GetComponent<CarExternalObjectCollider>().car;
 
@@ -458,7 +458,7 @@ public class Car : MonoBehaviour
         if (isGhost)
             return;
 
-        if(isFront && otherObj.layer == (int)SceneSingleton<RaceManager>.Instance.RaceCarLayer)
+        if(isFront && otherObj.layer == RaceManager.carExternalObjColliderLayer)
         {
             if(hasShield)
             {
@@ -624,14 +624,14 @@ public class Car : MonoBehaviour
         if (Physics.Raycast(myTransform.position + carCenter, -Vector3.up, out rch, raycastVal, SceneSingleton<RaceManager>.Instance.RaceBlocksMask))
         {
             //fisicamente sono dentro un blocco
-            if (rch.transform.gameObject.layer == (int)SceneSingleton<RaceManager>.Instance.RaceBlocksLayer)
+            if (rch.transform.gameObject.layer == RaceManager.blocksObjLayer)
             {
                 checkBlock = rch.transform.GetComponent<IRaceBlock>();
-            }else if(rch.transform.gameObject.layer == (int)SceneSingleton<RaceManager>.Instance.RaceBlocksSliceCollLayer)
+            }else if(rch.transform.gameObject.layer == RaceManager.roadObjLayer)
             {
                 if (rch.transform.parent != null)
                     checkBlock = rch.transform.parent.gameObject.GetComponent<IRaceBlock>();
-            } else if (rch.transform.gameObject.layer == (int)SceneSingleton<RaceManager>.Instance.StarterBlockColliderLayer)
+            } else if (rch.transform.gameObject.layer == RaceManager.sceneExtColliderLayer)
             {
                 if(isFlying)
                     _currentBlock.OnExitBlock(this);
@@ -665,7 +665,7 @@ public class Car : MonoBehaviour
                     {
                         if (rb.GetBlockType() == IRaceBlock.blockType.curve || rb.GetBlockType() == IRaceBlock.blockType.rampdown)
                         {
-                            checkBlock = SceneSingleton<TrackEditor>.Instance.track.RaceBlocks[rb.IndexBlock + (currentBlock != null ? 1 : 2)];
+                            checkBlock = SceneSingleton<TrackEditor>.Instance.track.RaceBlocks[(rb.IndexBlock + (currentBlock != null ? 1 : 2)) % SceneSingleton<TrackEditor>.Instance.track.RaceBlocks.Count];
                         }
                     }
 
@@ -698,7 +698,7 @@ public class Car : MonoBehaviour
             {
                 if (rb.GetBlockType() == IRaceBlock.blockType.curve || rb.GetBlockType() == IRaceBlock.blockType.rampdown)
                 {
-                    checkBlock = SceneSingleton<TrackEditor>.Instance.track.RaceBlocks[rb.IndexBlock + (currentBlock != null ? 1 : 2)];
+                    checkBlock = SceneSingleton<TrackEditor>.Instance.track.RaceBlocks[(rb.IndexBlock + (currentBlock != null ? 1 : 2)) % SceneSingleton<TrackEditor>.Instance.track.RaceBlocks.Count];
                 }
             }
 
@@ -970,4 +970,6 @@ public class Car : MonoBehaviour
         inGame = 0,
         exited = 1
     }
+
+    public enum powerUp { none = 0, boost = 1 }
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class FollowMissile : Car {
     public Car currentCar;
-    public int carTargetId;
+    public int carTargetId = -1;
     private Transform target;
     public GameObject _trigger;
     public GameObject _collider;
@@ -40,6 +40,7 @@ public class FollowMissile : Car {
                 if ( (_myTransform.position - c.transform.position).sqrMagnitude  < 500 )
                 {
                     target = c.transform;
+                    carTargetId = c.playerId;
                     lineNumber = c.lineNumber;
                 }
             }

@@ -32,8 +32,8 @@ public class ShieldPowerUp : IPowerUp {
     }
 
     protected override void OnDeactivatePowerUp () {
+        currentCar.hasShield = false;
         if ( shield != null ) { 
-            currentCar.hasShield = false;
             GameObject.Destroy (shield);
         }
     }

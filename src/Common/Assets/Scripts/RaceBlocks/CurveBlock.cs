@@ -15,8 +15,8 @@ public class CurveBlock : IRaceBlock {
         center = transform.rotation * center;
 
         tangent = (dx ? 1 : -1) * tangent;
-        lineStart[0] = transform.position + center + this.radius[0] * transform.right;
-        lineStart[1] = transform.position + center + this.radius[1] * transform.right;
+        lineStart[0] = transform.position + center - (dx ? 1 : -1) * GetRealRadius (0) * transform.right;
+        lineStart[1] = transform.position + center - (dx ? 1 : -1) * GetRealRadius (1) * transform.right;
     }
 
     public override Vector3 GetDirection (Car car) {

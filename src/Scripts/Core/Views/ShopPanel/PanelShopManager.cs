@@ -303,7 +303,7 @@ public class PanelShopManager : FinderBaseClass
 				{
 					if (ShopManager.Instance.IsCurrentCarLocked() == false)
 					{
-						if (ShopManager.Instance.GetCurrentCarBuyType() == CarShop.BUYTYPE.COINS)
+						if (ShopManager.Instance.GetCurrentCarBuyType() == CarShop.CarBuyType.MONEY)
 						{
 							getSprite("ButtonsOps/BuyButton/Icon").spriteName = string.Empty;
 						}
@@ -748,7 +748,7 @@ public class PanelShopManager : FinderBaseClass
 		Application.OpenURL(url);
 	}
 
-	public void OnBuyOvervolt(OvervoltCar.SkillType type, System.Action<bool> cb = null)
+	public void OnBuyOvervolt(CarShop.SkillType type, System.Action<bool> cb = null)
 	{
 		CarShop car = ShopManager.Instance.GetCurrentCar();
 

@@ -334,7 +334,7 @@ public class AchievementManager
 					PlayGamesPlatform.Instance.ReportProgress (ach.Key, 100.0f, null);
 				}
 				
-				if (SocialManager.Instance.getAccountType () == MUserAccount.AccountType.FACEBOOK) {
+				if (SocialManager.getAccountType () == MUserAccount.AccountType.FACEBOOK) {
 					
 					var fb = (FB)SocialManager.Instance;
 					

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using P31.RestKit.APS.Payload;
 using UnityEngine;
 
 [RequireComponent(typeof (UIPanel))]

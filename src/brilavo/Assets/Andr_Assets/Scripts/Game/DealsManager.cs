@@ -1,5 +1,4 @@
 using System;
-using P31.RestKit.APS.Payload;
 using UnityEngine;
 
 public class Deal

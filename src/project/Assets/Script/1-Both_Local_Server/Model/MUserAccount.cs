@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using OrbCreationExtensions;
 
 /// <summary>
 /// <para>Example JSON(Unity Dictionary)</para>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using OrbCreationExtensions;
 
 /// <summary>
 /// <para>Example JSON(Unity Dictionary)</para>

@@ -56,7 +56,7 @@ public class RaceInputManager : SceneSingleton<RaceInputManager>
 
     void GetBasicActionsForPlayerCar(RacePlayer player)
     {
-        if ((player.currentRaceCar.currentStatus != Car.carStatus.runningAutopilot) || !RaceManager.Instance.IsRaceRunning())
+        if ((player.currentRaceCar.currentStatus != Car.status.inGame) || !RaceManager.Instance.IsRaceRunning())
         {
             return;
         }
@@ -108,7 +108,7 @@ public class RaceInputManager : SceneSingleton<RaceInputManager>
     {
         if (lastTimeBotUpdate == 0 || lastTimeBotUpdate > botUpdateRatio)
         {
-            lastTimeBotUpdate = 0;
+            lastTimeBotUpdate = Time.deltaTime;
 
             RaceManager.Instance.SetActionForCar(player.currentRaceCar.playerId, Car.actions.acc, BotManager.Instance.GetAccForRacePlayer(player), 1);
             RaceManager.Instance.SetActionForCar(player.currentRaceCar.playerId, Car.actions.switchLine, BotManager.Instance.GetSwitchForRacePlayer(player), 1);

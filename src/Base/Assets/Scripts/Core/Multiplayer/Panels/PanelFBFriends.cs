@@ -32,7 +32,7 @@ public class PanelFBFriends : FinderBaseClass {
 							friends = users;
 							friendsInvite = frs;
 							RefreshFriendList();
-							if(SocialManager.getAccountType() == IP.MUserAccount.AccountType.WEIBO)
+							if(SocialManager.getAccountType() == MUserAccount.AccountType.WEIBO)
 							{
 								RefreshInviteFriends();
 							}
@@ -66,7 +66,7 @@ public class PanelFBFriends : FinderBaseClass {
 			else
 			{
 				RefreshFriendList();
-				if(SocialManager.getAccountType() == IP.MUserAccount.AccountType.WEIBO)
+				if(SocialManager.getAccountType() == MUserAccount.AccountType.WEIBO)
 				{
 					RefreshInviteFriends();
 				}
@@ -79,7 +79,7 @@ public class PanelFBFriends : FinderBaseClass {
 
 	void RefreshInviteFriends()
 	{
-		if(SocialManager.getAccountType() == IP.MUserAccount.AccountType.WEIBO)
+		if(SocialManager.getAccountType() == MUserAccount.AccountType.WEIBO)
 		{
 			foreach (var f in friendsInvite) 
 			{
@@ -155,7 +155,7 @@ public class PanelFBFriends : FinderBaseClass {
 	}
 	public void InviteFriends()
 	{
-		if(SocialManager.Instance.getAccountType()==MUserAccount.AccountType.FACEBOOK)
+		if(SocialManager.getAccountType()==MUserAccount.AccountType.FACEBOOK)
 		{
 			WaitPanel.Instance.ShowModal("label.loading",false);
 			FB.Instance.ShowAppRequestsDialog( Translate.l("facebook.invitefriends"),delegate(Dictionary<string, string> resp) 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DALVERO.Traffic;
 
 /// <summary>
 /// Clase que muestra un indicador que aumenta su valor dependiendo del tiempo que el coche del usuario lleva descontrolado

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DALVERO.Traffic;
 
 /// <summary>
 /// Clase que visualiza la velocidad actual del coche del usuario con respecto de su velocidad maxima

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DALVERO.Traffic;
 
 /// <summary>
 /// Clase que maneja el comportamiento del boton de switch de la interfaz de la carrera
@@ -46,7 +45,7 @@ public class SwitchButton : MonoBehaviour
 
         foreach (IRaceBlock rb in TrackEditor.Instance.Track.RaceBlocks)
         {
-            if (rb.GetBlockType() == IRaceBlock.BlockType.Base_BlockType)
+            if (rb.GetBlockType() == IRaceBlock.blockType.group)
             {
                 if (((BlockGroup)rb).groupType == BlockGroup.GroupType.cross)
                 {

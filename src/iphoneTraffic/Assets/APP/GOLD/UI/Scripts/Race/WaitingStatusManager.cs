@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using DALVERO.Traffic;
 
 /// <summary>
 /// Interfaz del manager de las camaras dependiendo del estado de la carrera
@@ -34,7 +33,7 @@ public class WaitingStatusManager : IStatusManager
     /// <param name="s">nuevo estado al que nos dirigimos</param>
     protected override void _OnStatusChange(RaceManager.gameStatus s, RaceManager.gameStatus lastStatus)
     {
-        if ( s == RaceManager.gameStatus.waiting || s == RaceManager.gameStatus.loading || s == RaceManager.gameStatus.prewaiting || (lastStatus == RaceManager.gameStatus.waiting && s == RaceManager.gameStatus.powerup) || (lastStatus == RaceManager.gameStatus.waiting && s == RaceManager.gameStatus.paused) || (lastStatus == RaceManager.gameStatus.powerup && s == RaceManager.gameStatus.paused) || (lastStatus == RaceManager.gameStatus.paused && s == RaceManager.gameStatus.powerup) ||(lastStatus == RaceManager.gameStatus.ended && s == RaceManager.gameStatus.powerup)
+        if ( s == RaceManager.gameStatus.waiting || s == RaceManager.gameStatus.loading || (lastStatus == RaceManager.gameStatus.waiting && s == RaceManager.gameStatus.powerup) || (lastStatus == RaceManager.gameStatus.waiting && s == RaceManager.gameStatus.paused) || (lastStatus == RaceManager.gameStatus.powerup && s == RaceManager.gameStatus.paused) || (lastStatus == RaceManager.gameStatus.paused && s == RaceManager.gameStatus.powerup) ||(lastStatus == RaceManager.gameStatus.ended && s == RaceManager.gameStatus.powerup)
           )
         {
             //Le decimos al singleton que somos el manager actual

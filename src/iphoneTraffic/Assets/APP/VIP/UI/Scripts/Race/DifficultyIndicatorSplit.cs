@@ -1,5 +1,4 @@
 using UnityEngine;
-using DALVERO.Traffic;
 
 public class DifficultyIndicatorSplit : DifficultyIndicator
 {

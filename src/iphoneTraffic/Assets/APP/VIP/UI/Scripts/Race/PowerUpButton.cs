@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using DALVERO.Traffic;
 
 /// <summary>
 /// Clase para gestionar los botones de los powerups
@@ -34,7 +33,7 @@ public class PowerUpButton : FinderBaseClass
         {
             gameObject.SetActive(false);
         }
-        else if((currentSlot.num == 0 || (!IPowerUp.MPPowerUps.Contains(currentSlot.powerup.Type) && RaceModesManager.mode != RaceModeData.RaceMode.CampaignSingleRace)) //If slot has the powerup but quantity is 0 or user don't enabled to use it
+        else if((currentSlot.num == 0 || (!IPowerUp.MPPowerUps.Contains(currentSlot.powerup.Type) && RaceModesManager.mode != RaceModesManager.RaceModes.SinglePlayer)) //If slot has the powerup but quantity is 0 or user don't enabled to use it
                 )
         {
             counter.text = "+";

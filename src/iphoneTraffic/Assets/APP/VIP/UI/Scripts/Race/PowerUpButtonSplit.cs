@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using DALVERO.Traffic;
 
 /// <summary>
 /// Clase para gestionar los botones de los powerups

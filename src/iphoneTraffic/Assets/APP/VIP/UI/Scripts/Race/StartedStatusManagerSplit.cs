@@ -1,5 +1,4 @@
 using UnityEngine;
-using DALVERO.Traffic;
 
 /// <summary>
 /// Interfaz del manager de las camaras dependiendo del estado de la carrera

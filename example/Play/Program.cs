@@ -1,0 +1,70 @@
+// The host's part (what Unity's player does): opens a scene layout, runs the player loop,
+// turns typed lines into input and prints what the screen shows. No game logic lives here.
+using System;
+using System.Globalization;
+using UnityEngine;
+
+static class Program
+{
+	static void Main(string[] args)
+	{
+		PlayerLoop.Reset();
+		Load(args.Length > 0 ? args[0] : "splash");
+		string line;
+		while((line = Console.ReadLine()) != null)
+		{
+			string[] words = line.Trim().Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+			if(words.Length == 0 || words[0].StartsWith("#"))
+				continue;
+			string arg = words.Length > 1 ? words[1].Trim() : string.Empty;
+			switch(words[0])
+			{
+				case "frames": PlayerLoop.Frames(int.Parse(arg)); break;
+				case "wait": PlayerLoop.Seconds(float.Parse(arg, CultureInfo.InvariantCulture)); break;
+				case "load": Load(arg); break;
+				case "key":
+					Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+					PlayerLoop.Frames(2);
+					break;
+				case "click":
+					GameObject target = GameObject.Find(arg);
+					if(target == null) { Console.WriteLine("no object " + arg); break; }
+					UICamera.Click(target);
+					PlayerLoop.Frame();
+					break;
+				case "type":
+					string[] pathText = arg.Split(new char[] { ' ' }, 2);
+					GameObject field = GameObject.Find(pathText[0]);
+					UIInput input = field != null ? field.GetComponent<UIInput>() : null;
+					if(input == null) { Console.WriteLine("no input " + pathText[0]); break; }
+					input.value = pathText.Length > 1 ? pathText[1] : string.Empty;
+					EventDelegate.Execute(input.onSubmit);
+					PlayerLoop.Frame();
+					break;
+				case "show": Show(); break;
+				case "quit": return;
+				default: Console.WriteLine("commands: frames N, wait SECONDS, click PATH, key NAME, type PATH TEXT, show, load SCENE, quit"); break;
+			}
+		}
+	}
+
+	static void Load(string scene)
+	{
+		Application.LoadLevel(scene);
+		PlayerLoop.Frame();
+	}
+
+	static void Show()
+	{
+		Console.WriteLine("scene " + Application.loadedLevelName);
+		foreach(UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
+			Console.WriteLine("label " + PathOf(label.transform) + ": " + label.text);
+		foreach(UISprite sprite in UnityEngine.Object.FindObjectsOfType(typeof(UISprite)))
+			Console.WriteLine("sprite " + PathOf(sprite.transform) + ": " + sprite.spriteName);
+	}
+
+	static string PathOf(Transform t)
+	{
+		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+	}
+}

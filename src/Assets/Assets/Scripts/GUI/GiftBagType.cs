@@ -1,0 +1,6 @@
+public enum GiftBagType
+{
+	Powerup,
+	Car,
+	Credits
+}

@@ -1,0 +1,10 @@
+// Stand-in for RenderQueueModifier (community NGUI script): draws a renderer in front of or behind a widget; here it only holds its settings.
+using UnityEngine;
+
+public class RenderQueueModifier : MonoBehaviour
+{
+	public enum RenderType { FRONT, BACK }
+
+	public UIWidget m_target;
+	public RenderType m_type = RenderType.FRONT;
+}

@@ -1,0 +1,105 @@
+// Stand-in for NGUI's UIGrid, UIScrollView, UIDragDropItem and UIDragDropContainer (NGUI UI toolkit): grid placement of children; scrolling and dragging hold no motion here.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIGrid : UIWidgetContainer
+{
+	public delegate void OnReposition();
+
+	public enum Arrangement { Horizontal, Vertical }
+
+	public Arrangement arrangement = Arrangement.Horizontal;
+	public int maxPerLine;
+	public float cellWidth = 200f;
+	public float cellHeight = 200f;
+	public bool hideInactive = true;
+	public OnReposition onReposition;
+
+	// repositions on the next Update
+	public bool repositionNow {
+		set {
+			if (value)
+				enabled = true;
+		}
+	}
+
+	// the children, inactive ones left out when hideInactive, ordered by name
+	public List<Transform> GetChildList()
+	{
+		List<Transform> list = new List<Transform>();
+		for (int i = 0; i < transform.childCount; ++i) {
+			Transform t = transform.GetChild(i);
+			if (!hideInactive || NGUITools.GetActive(t.gameObject))
+				list.Add(t);
+		}
+		List<Transform> sorted = new List<Transform>();
+		foreach (Transform t in list) {
+			int at = sorted.Count;
+			while (at > 0 && string.CompareOrdinal(sorted[at - 1].name, t.name) > 0)
+				at--;
+			sorted.Insert(at, t);
+		}
+		return sorted;
+	}
+
+	void Start()
+	{
+		Reposition();
+		enabled = false;
+	}
+
+	void Update()
+	{
+		Reposition();
+		enabled = false;
+	}
+
+	// one cell per child along the arrangement, a new line after maxPerLine
+	public void Reposition()
+	{
+		int x = 0;
+		int y = 0;
+		foreach (Transform t in GetChildList()) {
+			float z = t.localPosition.z;
+			t.localPosition = arrangement == Arrangement.Horizontal ? new Vector3(cellWidth * x, -cellHeight * y, z) : new Vector3(cellWidth * y, -cellHeight * x, z);
+			if (++x >= maxPerLine && maxPerLine > 0) {
+				x = 0;
+				++y;
+			}
+		}
+		if (onReposition != null)
+			onReposition();
+	}
+}
+
+public class UIScrollView : MonoBehaviour
+{
+	public delegate void OnDragNotification();
+
+	public OnDragNotification onStoppedMoving;
+
+	// the bounds of the widgets inside, relative to the view
+	public Bounds bounds {
+		get { return NGUIMath.CalculateRelativeWidgetBounds(transform); }
+	}
+
+	// nothing scrolls here: the content stays where it is
+	public void ResetPosition()
+	{
+	}
+}
+
+public class UIDragDropItem : MonoBehaviour
+{
+	// the item was dropped on surface (null: on nothing); NGUI hands it on to the container under it
+	protected virtual void OnDragDropRelease(GameObject surface)
+	{
+		UIDragDropContainer container = surface != null ? NGUITools.FindInParents<UIDragDropContainer>(surface) : null;
+		if (container != null)
+			transform.parent = container.transform;
+	}
+}
+
+public class UIDragDropContainer : MonoBehaviour
+{
+}

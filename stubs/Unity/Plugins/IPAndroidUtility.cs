@@ -1,0 +1,16 @@
+// Stand-in for IPAndroidUtility (the IP library's Android bridge): the intent URI the game was opened with comes from GAME_INTENT_URI.
+using System;
+
+public static class IPAndroidUtility
+{
+	public static event Action<Uri> onGetUriIntentEvent;
+	// raised by the device when the application is paused or resumed; nothing pauses here
+	public static event Action<bool> onApplicationPauseEvent;
+
+	public static void getUriIntent()
+	{
+		string uri = Environment.GetEnvironmentVariable("GAME_INTENT_URI");
+		if (onGetUriIntentEvent != null)
+			onGetUriIntentEvent(string.IsNullOrEmpty(uri) ? null : new Uri(uri));
+	}
+}
