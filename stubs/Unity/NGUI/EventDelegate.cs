@@ -1,8 +1,10 @@
 // Stand-in for NGUI's EventDelegate (NGUI UI toolkit): a callback, or a method of a MonoBehaviour by name, run by NGUI's event lists.
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
+[Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();
@@ -11,6 +13,10 @@ public class EventDelegate
 	Callback mCallback;
 	MonoBehaviour mTarget;
 	string mMethodName;
+
+	public EventDelegate()
+	{
+	}
 
 	public EventDelegate(Callback call)
 	{
@@ -35,7 +41,7 @@ public class EventDelegate
 		}
 		if (mTarget == null || string.IsNullOrEmpty(mMethodName))
 			return false;
-		MethodInfo m = mTarget.GetType().GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null);
+		MethodInfo m = mTarget.GetType().GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
 		if (m == null)
 			return false;
 		m.Invoke(mTarget, null);

@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using GameServerStub;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Base of the tests: one stand-in game server for the run (GAME_SERVER points the game at it),
+// and for each test its own GAME_DATA folder, a reset player loop and no saved data.
+public abstract class GameTest
+{
+	protected static readonly GameServer server = new GameServer();
+	protected static readonly string serverUri;
+
+	static GameTest()
+	{
+		serverUri = "http://127.0.0.1:" + server.Start(0) + "/api/";
+		Environment.SetEnvironmentVariable("GAME_SERVER", serverUri);
+		Environment.SetEnvironmentVariable("GAME_INTENT_URI", null);
+		NewData();
+		// User's static constructor runs its first-run registration once per process: let it pass here.
+		User.getUserId();
+	}
+
+	protected GameTest()
+	{
+		Environment.SetEnvironmentVariable("GAME_INTENT_URI", null);
+		NewData();
+		PlayerLoop.Reset();
+		PPCache.DeleteAll();
+	}
+
+	static void NewData()
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
+	}
+
+	protected static void RunUntil(Func<bool> done)
+	{
+		Assert.True(PlayerLoop.Until(done, 15f), "timed out");
+	}
+}
