@@ -24,13 +24,6 @@ public class UIInput : UIWidgetContainer
 			EventDelegate.Execute(onChange);
 		}
 	}
-
-	// host-facing as the Return key: runs onSubmit
-	public void Submit()
-	{
-		if (NGUITools.GetActive(gameObject))
-			EventDelegate.Execute(onSubmit);
-	}
 }
 
 public class UIToggle : UIWidgetContainer

@@ -167,9 +167,10 @@ public class WaitPanel : FinderBaseClass {
 	}
 	
 	private void ClickCancelDO() {
+		Action cancel = onClickCancel;
 		CloseModal();
-		if (onClickCancel != null) {
-			onClickCancel();
+		if (cancel != null) {
+			cancel();
 		}
 		onClickCancel = null;
 	}
