@@ -1,7 +1,6 @@
-// Stand-in for NGUI's EventDelegate (NGUI UI toolkit): a callback, or a method of a MonoBehaviour by name, run by NGUI's event lists.
+// Stand-in for NGUI's EventDelegate (NGUI UI toolkit): a callback run by NGUI's event lists.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 [Serializable]
@@ -11,8 +10,6 @@ public class EventDelegate
 
 	public bool oneShot;
 	Callback mCallback;
-	MonoBehaviour mTarget;
-	string mMethodName;
 
 	public EventDelegate()
 	{
@@ -21,12 +18,6 @@ public class EventDelegate
 	public EventDelegate(Callback call)
 	{
 		mCallback = call;
-	}
-
-	public EventDelegate(MonoBehaviour target, string methodName)
-	{
-		mTarget = target;
-		mMethodName = methodName;
 	}
 
 	// a callback on a destroyed behaviour is skipped, as in NGUI
@@ -39,20 +30,14 @@ public class EventDelegate
 			mCallback();
 			return true;
 		}
-		if (mTarget == null || string.IsNullOrEmpty(mMethodName))
-			return false;
-		MethodInfo m = mTarget.GetType().GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-		if (m == null)
-			return false;
-		m.Invoke(mTarget, null);
-		return true;
+		return false;
 	}
 
 	bool Same(EventDelegate other)
 	{
 		if (mCallback != null)
 			return mCallback.Equals(other.mCallback);
-		return other.mCallback == null && mTarget == other.mTarget && mMethodName == other.mMethodName;
+		return other.mCallback == null;
 	}
 
 	// runs every delegate of the list; the one-shot ones are removed once run

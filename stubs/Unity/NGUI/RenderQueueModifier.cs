@@ -3,8 +3,5 @@ using UnityEngine;
 
 public class RenderQueueModifier : MonoBehaviour
 {
-	public enum RenderType { FRONT, BACK }
-
 	public UIWidget m_target;
-	public RenderType m_type = RenderType.FRONT;
 }

@@ -1,21 +1,10 @@
-// Stand-in for NGUI's UIButton, UIButtonScale and UIEventTrigger (NGUI UI toolkit): click receivers that run their EventDelegate lists.
+// Stand-in for NGUI's UIButton, UIButtonScale and UIEventTrigger (NGUI UI toolkit): UIEventTrigger runs its EventDelegate list on a click.
 using System.Collections.Generic;
 using UnityEngine;
 
+// a button of the layouts; a click reaches the object's own OnClick receivers
 public class UIButton : UIWidgetContainer
 {
-	public List<EventDelegate> onClick = new List<EventDelegate>();
-
-	public bool isEnabled {
-		get { return enabled; }
-		set { enabled = value; }
-	}
-
-	void OnClick()
-	{
-		if (isEnabled)
-			EventDelegate.Execute(onClick);
-	}
 }
 
 // scales its target on hover and press: nothing to show here

@@ -20,11 +20,6 @@ public abstract class UITweener : MonoBehaviour
 		get { return (duration > 0f ? 1f / duration : 1000f) * (mReverse ? -1f : 1f); }
 	}
 
-	public float tweenFactor {
-		get { return mFactor; }
-		set { mFactor = Mathf.Clamp01(value); }
-	}
-
 	void Update()
 	{
 		if (!mStarted) {
@@ -90,6 +85,15 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	protected abstract void OnUpdate(float factor, bool isFinished);
+
+	// a tween of no duration takes its end value at once
+	protected void EndIfInstant()
+	{
+		if (duration <= 0f) {
+			Sample(1f, true);
+			enabled = false;
+		}
+	}
 
 	// adds the tween to the object or reuses it, and starts it from the beginning
 	public static T Begin<T>(GameObject go, float duration) where T : UITweener

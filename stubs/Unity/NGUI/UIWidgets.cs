@@ -53,7 +53,7 @@ public class UIWidget : UIRect
 
 public class UIBasicSprite : UIWidget
 {
-	public enum Flip { Nothing, Horizontally, Vertically, Both }
+	public enum Flip { Nothing }
 
 	public Flip flip = Flip.Nothing;
 	float mFillAmount = 1f;
@@ -76,7 +76,7 @@ public class UITexture : UIBasicSprite
 
 public class UILabel : UIWidget
 {
-	public enum Effect { None, Shadow, Outline, Outline8 }
+	public enum Effect { None }
 
 	public string text = "";
 	public int fontSize = 16;

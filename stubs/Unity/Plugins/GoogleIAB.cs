@@ -6,7 +6,6 @@ using UnityEngine;
 public class GoogleSkuInfo
 {
 	public string productId { get; set; }
-	public string title { get; set; }
 	public string description { get; set; }
 	public string price { get; set; }
 }
@@ -95,7 +94,7 @@ public static class GoogleIAB
 		List<GooglePurchase> purchases = new List<GooglePurchase>();
 		foreach (string sku in skus)
 		{
-			infos.Add(new GoogleSkuInfo { productId = sku, title = sku, description = sku, price = "€0.99" });
+			infos.Add(new GoogleSkuInfo { productId = sku, description = sku, price = "€0.99" });
 			GooglePurchase p = owned.Find(o => o.productId == sku);
 			if (p != null)
 				purchases.Add(p);

@@ -1,25 +1,11 @@
-// Stand-in for IP.IPAndroidGCM (the IP library's Android push and local notification plug-in): the push token comes from GAME_GCM_TOKEN, the notification that opened the game from GAME_GCM_INTENT; scheduled notifications are kept and logged.
+// Stand-in for IP.IPAndroidGCM (the IP library's Android push and local notification plug-in): the push token comes from GAME_GCM_TOKEN, the notification that opened the game from GAME_GCM_INTENT; scheduled notifications are logged.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace IP
 {
 	public static class IPAndroidGCM
 	{
-		public class Notification
-		{
-			public int id;
-			public DateTime time;
-			public string message;
-			public string title;
-			public string ticker;
-			public string sound;
-			public string extra;
-		}
-
-		public static List<Notification> scheduledNotifications = new List<Notification>();
-
 		static string registrationId;
 
 		public static event Action<string> onRegistrationSuccessEvent;
@@ -73,14 +59,11 @@ namespace IP
 
 		public static void scheduleNotification(int id, DateTime time, string message, string title, string ticker, string sound, string extra)
 		{
-			scheduledNotifications.RemoveAll(n => n.id == id);
-			scheduledNotifications.Add(new Notification { id = id, time = time, message = message, title = title, ticker = ticker, sound = sound, extra = extra });
 			Debug.Log("Scheduled notification " + id + " at " + time.ToString("yyyy-MM-dd HH:mm:ss") + ": " + title + " - " + message);
 		}
 
 		public static void clearScheduledNotification()
 		{
-			scheduledNotifications.Clear();
 		}
 	}
 }

@@ -8,10 +8,7 @@ namespace UnityEngine
 {
 	public enum SystemLanguage
 	{
-		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-		Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean,
-		Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
-		Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, Unknown
+		Chinese, English, French, German, Italian, Portuguese, Russian, Spanish, Vietnamese, Unknown
 	}
 
 	public static class Application
@@ -40,10 +37,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static bool isPlaying {
-			get { return true; }
-		}
-
 		public static SystemLanguage systemLanguage {
 			get {
 				CultureInfo c = CultureInfo.CurrentUICulture;
@@ -68,18 +61,9 @@ namespace UnityEngine
 			get { return levelName; }
 		}
 
-		public static bool isLoadingLevel {
-			get { return loads.Count > 0; }
-		}
-
 		public static void LoadLevel(string name)
 		{
 			Queue(name, false, null);
-		}
-
-		public static void LoadLevelAdditive(string name)
-		{
-			Queue(name, true, null);
 		}
 
 		public static AsyncOperation LoadLevelAsync(string levelName)

@@ -24,11 +24,6 @@ namespace UnityEngine
 			set { gameObjectValue.name = value; }
 		}
 
-		public string tag {
-			get { return gameObjectValue.tag; }
-			set { gameObjectValue.tag = value; }
-		}
-
 		// called whenever activation may have changed; behaviours override it
 		internal virtual void Sync()
 		{
@@ -36,25 +31,13 @@ namespace UnityEngine
 
 		public Component GetComponent(Type type) { return gameObjectValue.GetComponent(type); }
 		public T GetComponent<T>() { return gameObjectValue.GetComponent<T>(); }
-		public Component GetComponent(string type) { return gameObjectValue.GetComponent(type); }
-		public Component GetComponentInChildren(Type type) { return gameObjectValue.GetComponentInChildren(type); }
 		public T GetComponentInChildren<T>() { return gameObjectValue.GetComponentInChildren<T>(); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return gameObjectValue.GetComponentsInChildren(type, includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObjectValue.GetComponentsInChildren<T>(includeInactive); }
 
-		public void SendMessage(string methodName) { gameObjectValue.SendMessage(methodName); }
 		public void SendMessage(string methodName, SendMessageOptions options) { gameObjectValue.SendMessage(methodName, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObjectValue.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName) { gameObjectValue.BroadcastMessage(methodName); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { gameObjectValue.BroadcastMessage(methodName, options); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObjectValue.BroadcastMessage(methodName, parameter, options); }
 
 		public Renderer renderer { get { return gameObjectValue.renderer; } }
-		public ParticleSystem particleSystem { get { return gameObjectValue.particleSystem; } }
 		public Rigidbody rigidbody { get { return gameObjectValue.rigidbody; } }
-		public Collider collider { get { return gameObjectValue.collider; } }
-		public Camera camera { get { return gameObjectValue.camera; } }
-		public AudioSource audio { get { return gameObjectValue.audio; } }
 	}
 
 	public class Behaviour : Component
@@ -170,7 +153,7 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			return StartRoutine(routine, null);
+			return StartRoutine(routine);
 		}
 
 		public Coroutine StartCoroutine(string methodName)
@@ -193,16 +176,16 @@ namespace UnityEngine
 				PlayerLoop.LogException(e.InnerException);
 				return null;
 			}
-			return StartRoutine(routine, methodName);
+			return StartRoutine(routine);
 		}
 
-		Coroutine StartRoutine(IEnumerator routine, string methodName)
+		Coroutine StartRoutine(IEnumerator routine)
 		{
 			if (!gameObjectValue.activeInHierarchy || destroyed) {
 				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;
 			}
-			Coroutine c = new Coroutine(this, routine, methodName);
+			Coroutine c = new Coroutine(this, routine);
 			routines.Add(c);
 			PlayerLoop.coroutines.Add(c);
 			c.Step();
@@ -220,13 +203,6 @@ namespace UnityEngine
 		{
 			if (routine != null && routine.owner == this)
 				routine.Stop();
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			foreach (Coroutine c in routines.ToArray())
-				if (c.methodName == methodName)
-					c.Stop();
 		}
 
 		public void StopAllCoroutines()

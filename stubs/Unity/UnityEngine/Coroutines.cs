@@ -54,7 +54,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator root;
-		internal string methodName;
 		internal bool done;
 		internal object waitFor;
 		internal int yieldFrame;
@@ -62,11 +61,10 @@ namespace UnityEngine
 		Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		List<Coroutine> waiters = new List<Coroutine>();
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			this.owner = owner;
 			this.root = routine;
-			this.methodName = methodName;
 			stack.Push(routine);
 		}
 
@@ -102,7 +100,7 @@ namespace UnityEngine
 				if (child != null && child.done)
 					continue;
 				waitFor = y;
-				yieldFrame = Time.frameCount;
+				yieldFrame = Time.frame;
 				if (y is WaitForSeconds)
 					resumeAt = Time.timeValue + ((WaitForSeconds)y).seconds;
 				if (child != null)
@@ -114,7 +112,7 @@ namespace UnityEngine
 		// ready to go on in the coroutine phase of the frame
 		internal bool Ready()
 		{
-			if (done || Time.frameCount <= yieldFrame)
+			if (done || Time.frame <= yieldFrame)
 				return false;
 			object w = waitFor;
 			if (w is WaitForEndOfFrame || w is WaitForFixedUpdate || w is Coroutine)

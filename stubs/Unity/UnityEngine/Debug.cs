@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Debug and LogType (Unity engine): log lines go to standard output; drawing helpers do nothing.
+// Stand-in for UnityEngine.Debug and LogType (Unity engine): log lines go to standard output; DrawLine does nothing.
 using System;
 
 namespace UnityEngine
@@ -8,18 +8,11 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Write("", message); }
-		public static void Log(object message, Object context) { Write("", message); }
 		public static void LogWarning(object message) { Write("Warning: ", message); }
-		public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
 		public static void LogError(object message) { Write("Error: ", message); }
-		public static void LogError(object message, Object context) { Write("Error: ", message); }
 		public static void LogException(Exception exception) { Write("Error: ", exception); }
-		public static void LogException(Exception exception, Object context) { Write("Error: ", exception); }
 
-		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
 
 		static void Write(string prefix, object message)
 		{

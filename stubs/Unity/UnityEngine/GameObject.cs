@@ -47,12 +47,6 @@ namespace UnityEngine
 			}
 		}
 
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type t in components)
-				AddComponent(t);
-		}
-
 		public Transform transform {
 			get { return transformValue; }
 		}
@@ -182,14 +176,6 @@ namespace UnityEngine
 			return (T)(object)GetComponent(typeof(T));
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in components)
-				if (!c.destroyed && c.GetType().Name == type)
-					return c;
-			return null;
-		}
-
 		public Component GetComponentInChildren(Type type)
 		{
 			Component[] found = GetComponentsInChildren(type, false);
@@ -234,11 +220,6 @@ namespace UnityEngine
 			return result;
 		}
 
-		public void SendMessage(string methodName)
-		{
-			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
 		public void SendMessage(string methodName, SendMessageOptions options)
 		{
 			SendMessage(methodName, null, options);
@@ -248,30 +229,6 @@ namespace UnityEngine
 		{
 			if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName)
-		{
-			BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void BroadcastMessage(string methodName, SendMessageOptions options)
-		{
-			BroadcastMessage(methodName, null, options);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			if (!Broadcast(methodName, parameter) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-
-		bool Broadcast(string methodName, object parameter)
-		{
-			bool handled = Deliver(methodName, parameter);
-			foreach (Transform child in transformValue.children.ToArray())
-				handled |= child.gameObject.Broadcast(methodName, parameter);
-			return handled;
 		}
 
 		// calls the named method (any access, inherited too) on every script of this object, as Unity messages do
@@ -336,18 +293,6 @@ namespace UnityEngine
 
 		public Rigidbody rigidbody {
 			get { return GetComponent<Rigidbody>(); }
-		}
-
-		public Collider collider {
-			get { return GetComponent<Collider>(); }
-		}
-
-		public Camera camera {
-			get { return GetComponent<Camera>(); }
-		}
-
-		public AudioSource audio {
-			get { return GetComponent<AudioSource>(); }
 		}
 	}
 }

@@ -16,8 +16,6 @@ namespace UnityEngine
 			{ "Default", 0 }, { "TransparentFX", 1 }, { "Ignore Raycast", 2 }, { "Water", 4 }, { "UI", 5 },
 			{ "2DLayer", 8 }, { "2DLayer3DObjects", 9 }, { "2DLayerParticle", 10 }, { "CarParent", 11 } };
 
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
 		public static int NameToLayer(string layerName)
 		{
 			int layer;
@@ -25,24 +23,19 @@ namespace UnityEngine
 		}
 
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
 	}
 
 	public struct RaycastHit
 	{
-		public Vector3 point;
-		public Vector3 normal;
 		public float distance;
 		public Collider collider;
 
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
 	}
 
 	public struct ContactPoint
 	{
 		public Vector3 point;
-		public Vector3 normal;
 	}
 
 	// What one side of a collision learns about the other
@@ -52,8 +45,6 @@ namespace UnityEngine
 		public ContactPoint[] contacts;
 
 		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return collider.transform; } }
-		public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
 	}
 
 	public class Collider : Component
@@ -112,7 +103,6 @@ namespace UnityEngine
 			Vector3 o = transform.InverseTransformPoint(origin);
 			Vector3 d = transform.InverseTransformPoint(origin + direction) - o;
 			float near = float.NegativeInfinity, far = float.PositiveInfinity;
-			int axis = 0;
 			for (int i = 0; i < 3; i++)
 			{
 				float min = center[i] - Mathf.Abs(size[i]) * 0.5f, max = center[i] + Mathf.Abs(size[i]) * 0.5f;
@@ -129,19 +119,11 @@ namespace UnityEngine
 					t1 = t2;
 					t2 = s;
 				}
-				if (t1 > near)
-				{
-					near = t1;
-					axis = i;
-				}
+				near = Mathf.Max(near, t1);
 				far = Mathf.Min(far, t2);
 			}
 			if (near < 0f || near > far || near > maxDistance)
 				return false;
-			Vector3 n = Vector3.zero;
-			n[axis] = d[axis] > 0f ? -1f : 1f;
-			hit.point = origin + direction * near;
-			hit.normal = (transform.rotation * n).normalized;
 			hit.distance = near;
 			hit.collider = this;
 			return true;
@@ -222,12 +204,6 @@ namespace UnityEngine
 		// Pairs of colliders touching at the last step, and whether the touch is a trigger one
 		static Dictionary<(Collider, Collider), bool> touching = new Dictionary<(Collider, Collider), bool>();
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit hit;
-			return Raycast(origin, direction, out hit, maxDistance, layerMask);
-		}
-
 		// Nearest hit among the enabled colliders of active objects whose layer is in the mask
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
@@ -301,17 +277,14 @@ namespace UnityEngine
 			}
 		}
 
-		// The collision as self sees it: the contact in the middle of the overlap, the normal pushing self out of other
+		// The collision as self sees it: the contact in the middle of the overlap
 		static Collision Touch(Collider self, Collider other)
 		{
 			Bounds s = self.bounds, o = other.bounds;
 			Vector3 min = Vector3.Max(s.min, o.min), max = Vector3.Min(s.max, o.max);
-			Vector3 depth = max - min, normal = Vector3.zero;
-			int axis = depth.x <= depth.y && depth.x <= depth.z ? 0 : depth.y <= depth.z ? 1 : 2;
-			normal[axis] = s.center[axis] >= o.center[axis] ? 1f : -1f;
 			Collision c = new Collision();
 			c.collider = other;
-			c.contacts = new ContactPoint[] { new ContactPoint { point = (min + max) * 0.5f, normal = normal } };
+			c.contacts = new ContactPoint[] { new ContactPoint { point = (min + max) * 0.5f } };
 			return c;
 		}
 

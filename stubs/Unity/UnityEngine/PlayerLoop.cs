@@ -45,15 +45,9 @@ namespace UnityEngine
 		// frames until that much game time has passed, each paced to real time (so that web requests can complete)
 		public static void Seconds(float s)
 		{
-			if (Time.timeScale > 0f) {
-				double end = Time.timeValue + s;
-				while (Time.timeValue < end - 0.00001)
-					PacedFrame();
-			} else {
-				double end = Time.unscaledTimeValue + s;
-				while (Time.unscaledTimeValue < end - 0.00001)
-					PacedFrame();
-			}
+			double end = Time.timeValue + s;
+			while (Time.timeValue < end - 0.00001)
+				PacedFrame();
 		}
 
 		// frames (paced to real time) until done answers true or realSeconds have passed; answers done()
@@ -86,9 +80,7 @@ namespace UnityEngine
 		{
 			float dt = FrameStep();
 			Time.frame++;
-			Time.unscaledDeltaValue = dt;
-			Time.deltaValue = dt * Time.timeScale;
-			Time.unscaledTimeValue += dt;
+			Time.deltaValue = dt;
 			Time.timeValue += Time.deltaValue;
 			Input.BeginFrame();
 

@@ -62,8 +62,6 @@ namespace UnityEngine
 			return Data.ints.ContainsKey(key) || store.floats.ContainsKey(key) || store.strings.ContainsKey(key);
 		}
 
-		public static void DeleteKey(string key) { Remove(key); Save(); }
-
 		public static void DeleteAll() { store = new Store(); Save(); }
 
 		public static void Save()

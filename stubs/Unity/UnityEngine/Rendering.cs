@@ -1,9 +1,7 @@
 // Stand-in for UnityEngine renderers, cameras, audio and particles (Unity engine): plain holders of their state; nothing is drawn or heard.
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
-	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
+	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1 }
 
 	public class Renderer : Component
 	{
@@ -55,102 +53,30 @@ namespace UnityEngine
 			}
 			set { m_Mesh = value; }
 		}
-
-		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
 	}
 
-	// Looks along its transform's forward axis; projections use plain perspective or orthographic maths
+	// Holds the settings the game gives a camera; nothing is drawn
 	public class Camera : Behaviour
 	{
 		public RenderTexture targetTexture;
 		public int cullingMask = -1;
 		public float depth;
 		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
 		public float fieldOfView = 60f;
-		public bool orthographic;
-		public float orthographicSize = 5f;
-		bool hasPixelRect;
-		Rect m_PixelRect;
-
-		// The first enabled camera tagged MainCamera, else the first enabled one
-		public static Camera main
-		{
-			get
-			{
-				Camera first = null;
-				foreach (Camera c in Object.FindObjectsOfType(typeof(Camera)))
-				{
-					if (!c.enabled || !c.gameObject.activeInHierarchy)
-						continue;
-					if (c.gameObject.tag == "MainCamera")
-						return c;
-					if (first == null)
-						first = c;
-				}
-				return first;
-			}
-		}
-
-		public Rect pixelRect
-		{
-			get
-			{
-				if (hasPixelRect)
-					return m_PixelRect;
-				return targetTexture != null ? new Rect(0f, 0f, targetTexture.width, targetTexture.height) : new Rect(0f, 0f, Screen.width, Screen.height);
-			}
-			set { m_PixelRect = value; hasPixelRect = true; }
-		}
-
-		public float aspect { get { Rect r = pixelRect; return r.height > 0f ? r.width / r.height : 1f; } }
-
-		public void Render() { }
-
-		// Half height of the view at distance z
-		float HalfHeight(float z) { return orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * z; }
-
-		public Vector3 WorldToViewportPoint(Vector3 position)
-		{
-			Vector3 l = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-			float hh = HalfHeight(l.z), hw = hh * aspect;
-			return new Vector3(0.5f + 0.5f * l.x / hw, 0.5f + 0.5f * l.y / hh, l.z);
-		}
-
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			float hh = HalfHeight(position.z), hw = hh * aspect;
-			Vector3 l = new Vector3((position.x - 0.5f) * 2f * hw, (position.y - 0.5f) * 2f * hh, position.z);
-			return transform.position + transform.rotation * l;
-		}
-
-		public Vector3 WorldToScreenPoint(Vector3 position)
-		{
-			Vector3 v = WorldToViewportPoint(position);
-			Rect r = pixelRect;
-			return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z);
-		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			Rect r = pixelRect;
-			return ViewportToWorldPoint(new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z));
-		}
+		public Rect pixelRect;
 	}
 
 	public class AudioClip : Object
 	{
-		public float length { get; internal set; }
 	}
 
-	// isPlaying is true from Play until Stop or Pause
+	// isPlaying is true from Play until Stop
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
 		public float minDistance = 1f;
 		public float maxDistance = 500f;
 		public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
@@ -159,7 +85,6 @@ namespace UnityEngine
 
 		public void Play() { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
-		public void Pause() { isPlaying = false; }
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 	}
 
@@ -168,16 +93,6 @@ namespace UnityEngine
 		public float startDelay;
 		public float duration = 5f;
 
-		public bool isPlaying { get; private set; }
-
-		public void Play(bool withChildren = true) { foreach (ParticleSystem p in Family(withChildren)) p.isPlaying = true; }
-		public void Stop(bool withChildren = true) { foreach (ParticleSystem p in Family(withChildren)) p.isPlaying = false; }
-		public void Pause(bool withChildren = true) { foreach (ParticleSystem p in Family(withChildren)) p.isPlaying = false; }
 		public void Clear(bool withChildren = true) { }
-
-		IEnumerable<ParticleSystem> Family(bool withChildren)
-		{
-			return withChildren ? GetComponentsInChildren<ParticleSystem>() : new ParticleSystem[] { this };
-		}
 	}
 }

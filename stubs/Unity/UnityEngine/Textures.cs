@@ -5,10 +5,10 @@ using BigGustave;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7 }
-	public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
-	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+	public enum TextureFormat { RGB24 = 3, ARGB32 = 5, RGB565 = 7 }
+	public enum RenderTextureFormat { ARGB32 = 0 }
+	public enum RenderTextureReadWrite { sRGB = 2 }
+	public enum ThreadPriority { Low = 0, Normal = 2 }
 
 	public class Texture : Object
 	{
@@ -64,21 +64,7 @@ namespace UnityEngine
 				pixels[Index(x, y)] = Stored(color);
 		}
 
-		public Color[] GetPixels()
-		{
-			Color[] result = new Color[pixels.Length];
-			for (int i = 0; i < pixels.Length; i++)
-				result[i] = pixels[i];
-			return result;
-		}
-
 		public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
-
-		public void SetPixels(Color[] colors)
-		{
-			for (int i = 0; i < pixels.Length && i < colors.Length; i++)
-				pixels[i] = Stored(colors[i]);
-		}
 
 		public void SetPixels32(Color32[] colors)
 		{
@@ -140,29 +126,18 @@ namespace UnityEngine
 	{
 		public static RenderTexture active;
 
-		public int depth;
-		public RenderTextureFormat format;
-
 		public RenderTexture() { }
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth, format, RenderTextureReadWrite.Default) { }
 
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
 		{
 			m_Width = width;
 			m_Height = height;
-			this.depth = depth;
-			this.format = format;
 		}
-
-		public bool Create() { return true; }
-		public void Release() { }
 	}
 
 	// A camera device that shows nothing: a blank frame of the requested size
 	public class WebCamTexture : Texture
 	{
-		public bool isPlaying { get; private set; }
 		public int videoRotationAngle { get { return 0; } }
 
 		public WebCamTexture() : this(640, 480) { }
@@ -173,9 +148,9 @@ namespace UnityEngine
 			m_Height = requestedHeight;
 		}
 
-		public void Play() { isPlaying = true; }
-		public void Pause() { isPlaying = false; }
-		public void Stop() { isPlaying = false; }
+		public void Play() { }
+		public void Pause() { }
+		public void Stop() { }
 
 		public Color32[] GetPixels32(Color32[] colors = null)
 		{
@@ -205,20 +180,15 @@ namespace UnityEngine
 	{
 		public Shader shader;
 		Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-		Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
-		Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
 		Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
 		public Material() { }
-		public Material(Shader shader) { this.shader = shader; }
 
 		public Material(Material source)
 		{
 			name = source.name;
 			shader = source.shader;
 			textures = new Dictionary<string, Texture>(source.textures);
-			scales = new Dictionary<string, Vector2>(source.scales);
-			offsets = new Dictionary<string, Vector2>(source.offsets);
 			colors = new Dictionary<string, Color>(source.colors);
 		}
 
@@ -241,33 +211,21 @@ namespace UnityEngine
 			return textures.TryGetValue(propertyName, out t) ? t : null;
 		}
 
-		public void SetTextureScale(string propertyName, Vector2 scale) { scales[propertyName] = scale; }
-		public void SetTextureOffset(string propertyName, Vector2 offset) { offsets[propertyName] = offset; }
+		// nothing is drawn, so tiling is not kept
+		public void SetTextureScale(string propertyName, Vector2 scale) { }
+		public void SetTextureOffset(string propertyName, Vector2 offset) { }
 	}
 
 	public class Mesh : Object
 	{
 		Vector3[] m_Vertices = new Vector3[0];
 
-		public Bounds bounds;
-
 		public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = (Vector3[])value.Clone(); } }
 		public int vertexCount { get { return m_Vertices.Length; } }
 
-		public void RecalculateBounds()
-		{
-			if (m_Vertices.Length == 0)
-			{
-				bounds = new Bounds();
-				return;
-			}
-			Bounds b = new Bounds(m_Vertices[0], Vector3.zero);
-			foreach (Vector3 v in m_Vertices)
-				b.Encapsulate(v);
-			bounds = b;
-		}
+		// Nothing reads the bounds here, and no triangles are kept for normals
+		public void RecalculateBounds() { }
 
-		// No triangles are kept, so there are no normals to work out
 		public void RecalculateNormals() { }
 	}
 }

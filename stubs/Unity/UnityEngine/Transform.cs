@@ -72,11 +72,6 @@ namespace UnityEngine
 			set { SetParent(value, true); }
 		}
 
-		public void SetParent(Transform parent)
-		{
-			SetParent(parent, true);
-		}
-
 		public void SetParent(Transform parent, bool worldPositionStays)
 		{
 			for (Transform t = parent; (object)t != null; t = t.parentValue)
@@ -166,19 +161,9 @@ namespace UnityEngine
 			return rotation * direction;
 		}
 
-		public void Translate(Vector3 translation)
-		{
-			Translate(translation, Space.Self);
-		}
-
 		public void Translate(Vector3 translation, Space relativeTo)
 		{
 			position = position + (relativeTo == Space.Self ? TransformDirection(translation) : translation);
-		}
-
-		public void Translate(float x, float y, float z, Space relativeTo = Space.Self)
-		{
-			Translate(new Vector3(x, y, z), relativeTo);
 		}
 
 		public void Rotate(Vector3 eulerAngles)
@@ -193,11 +178,6 @@ namespace UnityEngine
 				localRotationValue = localRotationValue * q;
 			else
 				rotation = q * rotation;
-		}
-
-		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
-		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
 		}
 
 		public void Rotate(Vector3 axis, float angle)

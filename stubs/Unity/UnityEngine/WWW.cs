@@ -20,7 +20,6 @@ namespace UnityEngine
 
 		public WWW(string url) : this(url, (byte[])null, null) { }
 		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
 
 		public WWW(string url, byte[] postData, Hashtable headers)
 		{
@@ -92,18 +91,8 @@ namespace UnityEngine
 
 	public class WWWForm
 	{
-		readonly StringBuilder fields = new StringBuilder();
-
-		public void AddField(string fieldName, string value)
-		{
-			if (fields.Length > 0)
-				fields.Append('&');
-			fields.Append(Uri.EscapeDataString(fieldName)).Append('=').Append(Uri.EscapeDataString(value ?? ""));
-		}
-
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-
-		public byte[] data { get { return Encoding.UTF8.GetBytes(fields.ToString()); } }
+		// the game adds no field to a form
+		public byte[] data { get { return new byte[0]; } }
 
 		public Hashtable headers
 		{

@@ -42,11 +42,6 @@ public class MenuButtons : SceneSingleton<MenuButtons>
 		show(Menu.PanelSplash);
 	}
 
-	public void moveToWorld()
-	{
-		moveForward(Menu.PanelWorld);
-	}
-
 	public void moveToLevelSelectionWithWorld(int world)
 	{
 		TransitionMenu.CurrentWorld = world;
@@ -64,34 +59,9 @@ public class MenuButtons : SceneSingleton<MenuButtons>
 			moveForward(Menu.PanelShop);
 	}
 
-	public void moveToOptions()
-	{
-		moveForward(Menu.PanelOptions);
-	}
-
-	public void moveToCredits()
-	{
-		moveForward(Menu.PanelCredits);
-	}
-
-	public void moveToCustomization()
-	{
-		moveForward(Menu.PanelCustomization);
-	}
-
-	public void moveToMPMain()
-	{
-		moveForward(Menu.PanelMPMain);
-	}
-
 	public void moveToMPStats()
 	{
 		moveForward(Menu.PanelMPStats);
-	}
-
-	public void moveToMPRanking()
-	{
-		moveForward(Menu.PanelMPRanking);
 	}
 
 	public void moveToFBFriends()

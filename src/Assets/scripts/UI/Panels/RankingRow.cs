@@ -1,5 +1,3 @@
-using UnityEngine;
-
 // A row of the multiplayer ranking: position, name, photo and score of a ranked user, or a gap ("...") for null.
 public class RankingRow : FinderBaseClass
 {

@@ -20,7 +20,6 @@ public class MDirectGame : Model<MDirectGame>
     public enum STATUS
     {
         ABORTED = -1,
-        NEW = 0,
         MID = 1,
         COMPLETED = 2
     }
@@ -87,23 +86,11 @@ public class MDirectGame : Model<MDirectGame>
         game.World = World;
         game.Friends = Friends;
         game.Points = Points;
-        game.Winner = WithoutAccounts(Winner);
+        game.Winner = MUser.WithoutAccounts(Winner);
         game.Races = new List<MDirectRace>();
         foreach(MDirectRace race in Races)
-            game.Races.Add(new MDirectRace(WithoutAccounts(race.User), race.Status, race.CarLevel, race.Data));
+            game.Races.Add(new MDirectRace(MUser.WithoutAccounts(race.User), race.Status, race.CarLevel, race.Data));
         return game;
-    }
-
-    static MUser WithoutAccounts(MUser user)
-    {
-        if(user == null)
-            return null;
-
-        MUser copy = new MUser();
-        copy.ID = user.ID;
-        copy.username = user.username;
-        copy.Accounts = null;
-        return copy;
     }
 
     public override MDirectGame RetrieveFromDictionay(Dictionary<string, object> dict, AzureWebApiJsonRefMapper refm = null)

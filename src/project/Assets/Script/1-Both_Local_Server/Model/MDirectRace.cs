@@ -21,8 +21,6 @@ public class MDirectRace : Model<MDirectRace>
 
     public enum STATUS
     {
-        ABORTED = -1,
-        NEW = 0,
         COMPLETED = 1
     }
 

@@ -40,22 +40,10 @@ public class MGame : Model<MGame>
         game.ID = ID;
         game.Status = Status;
         game.TrackId = TrackId;
-        game.NextTurn = WithoutAccounts(NextTurn);
-        game.Winner = WithoutAccounts(Winner);
+        game.NextTurn = MUser.WithoutAccounts(NextTurn);
+        game.Winner = MUser.WithoutAccounts(Winner);
         game.Races = Races;
         return game;
-    }
-
-    static MUser WithoutAccounts(MUser user)
-    {
-        if(user == null)
-            return null;
-
-        MUser copy = new MUser();
-        copy.ID = user.ID;
-        copy.username = user.username;
-        copy.Accounts = null;
-        return copy;
     }
 
     public override MGame RetrieveFromDictionay(Dictionary<string, object> dict, AzureWebApiJsonRefMapper refm = null)

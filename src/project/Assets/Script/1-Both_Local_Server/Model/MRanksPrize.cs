@@ -10,7 +10,6 @@ public enum RanksPrize
 
 public enum PrizeType
 {
-    CREDITS = 0,
     POWERUPS = 1
 }
 

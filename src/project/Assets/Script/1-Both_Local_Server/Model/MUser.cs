@@ -52,6 +52,19 @@ public class MUser : Model<MUser>
             delegate(WWW www, ResponsePackage p) { callback(null); });
     }
 
+    //A copy of the user with ID and name only, to be sent without its accounts
+    public static MUser WithoutAccounts(MUser user)
+    {
+        if(user == null)
+            return null;
+
+        MUser copy = new MUser();
+        copy.ID = user.ID;
+        copy.username = user.username;
+        copy.Accounts = null;
+        return copy;
+    }
+
     public override MUser RetrieveFromDictionay(Dictionary<string, object> dict, AzureWebApiJsonRefMapper refm = null)
     {
         if(dict.ContainsKey("$ref"))
