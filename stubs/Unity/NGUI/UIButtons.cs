@@ -1,11 +1,6 @@
-// Stand-in for NGUI's UIButton, UIButtonScale and UIEventTrigger (NGUI UI toolkit): UIEventTrigger runs its EventDelegate list on a click.
+// Stand-in for NGUI's UIButtonScale and UIEventTrigger (NGUI UI toolkit): UIEventTrigger runs its EventDelegate list on a click.
 using System.Collections.Generic;
 using UnityEngine;
-
-// a button of the layouts; a click reaches the object's own OnClick receivers
-public class UIButton : UIWidgetContainer
-{
-}
 
 // scales its target on hover and press: nothing to show here
 public class UIButtonScale : MonoBehaviour
