@@ -35,10 +35,22 @@ static class Program
 				case "type":
 					string[] pathText = arg.Split(new char[] { ' ' }, 2);
 					GameObject field = GameObject.Find(pathText[0]);
+					string text = pathText.Length > 1 ? pathText[1] : string.Empty;
 					UIInput input = field != null ? field.GetComponent<UIInput>() : null;
-					if(input == null) { Console.WriteLine("no input " + pathText[0]); break; }
-					input.value = pathText.Length > 1 ? pathText[1] : string.Empty;
-					EventDelegate.Execute(input.onSubmit);
+					UISlider slider = field != null ? field.GetComponent<UISlider>() : null;
+					if(input != null)
+					{
+						input.value = text;
+						EventDelegate.Execute(input.onSubmit);
+					}
+					else if(slider != null)
+					{
+						// a slider dragged to that value
+						slider.value = float.Parse(text, CultureInfo.InvariantCulture);
+						if(slider.onDragFinished != null)
+							slider.onDragFinished();
+					}
+					else { Console.WriteLine("no input " + pathText[0]); break; }
 					PlayerLoop.Frame();
 					break;
 				case "show": Show(); break;
@@ -57,10 +69,13 @@ static class Program
 	static void Show()
 	{
 		Console.WriteLine("scene " + Application.loadedLevelName);
+		// what is not faded out or empty
 		foreach(UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
-			Console.WriteLine("label " + PathOf(label.transform) + ": " + label.text);
+			if(label.isVisible && !string.IsNullOrEmpty(label.text))
+				Console.WriteLine("label " + PathOf(label.transform) + ": " + label.text);
 		foreach(UISprite sprite in UnityEngine.Object.FindObjectsOfType(typeof(UISprite)))
-			Console.WriteLine("sprite " + PathOf(sprite.transform) + ": " + sprite.spriteName);
+			if(sprite.isVisible)
+				Console.WriteLine("sprite " + PathOf(sprite.transform) + ": " + sprite.spriteName);
 	}
 
 	static string PathOf(Transform t)

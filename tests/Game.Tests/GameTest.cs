@@ -29,6 +29,11 @@ public abstract class GameTest
 		NewData();
 		PlayerLoop.Reset();
 		PPCache.DeleteAll();
+		// the back key's stack is static, as in the game
+		Utils.RemoveAllNativeBackButtonOp();
+		Utils.DiscardNativeBackButton();
+		// the menu asks the first run's push question once per process: not in the tests
+		Client.firstRun = false;
 	}
 
 	static void NewData()

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's EventDelegate (NGUI UI toolkit): a callback run by NGUI's event lists.
+// Stand-in for NGUI's EventDelegate (NGUI UI toolkit): a callback run by NGUI's event lists, set in code or in the inspector (a target and a method name).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,9 +10,18 @@ public class EventDelegate
 
 	public bool oneShot;
 	Callback mCallback;
+	MonoBehaviour mTarget;
+	string mMethodName;
 
 	public EventDelegate()
 	{
+	}
+
+	// as the inspector wires it: the named method of the target's object
+	public EventDelegate(MonoBehaviour target, string methodName)
+	{
+		mTarget = target;
+		mMethodName = methodName;
 	}
 
 	public EventDelegate(Callback call)
@@ -28,6 +37,10 @@ public class EventDelegate
 			if ((object)mb != null && mb == null)
 				return false;
 			mCallback();
+			return true;
+		}
+		if (mTarget != null) {
+			mTarget.SendMessage(mMethodName, SendMessageOptions.RequireReceiver);
 			return true;
 		}
 		return false;

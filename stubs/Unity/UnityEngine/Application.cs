@@ -50,6 +50,16 @@ namespace UnityEngine
 		public static void OpenURL(string url)
 		{
 			Debug.Log("Application.OpenURL: " + url);
+			// the browser takes the screen, then the player comes back to the game
+			Pause(true);
+			Pause(false);
+		}
+
+		static void Pause(bool paused)
+		{
+			foreach (GameObject go in GameObject.all.ToArray())
+				if (!go.destroyed)
+					go.Deliver("OnApplicationPause", paused);
 		}
 
 		public static void Quit()

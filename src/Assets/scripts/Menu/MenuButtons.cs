@@ -42,6 +42,36 @@ public class MenuButtons : SceneSingleton<MenuButtons>
 		show(Menu.PanelSplash);
 	}
 
+	public void moveToWorldSelection()
+	{
+		moveForward(Menu.PanelWorld);
+	}
+
+	public void moveToCredits()
+	{
+		moveForward(Menu.PanelCredits);
+	}
+
+	public void moveToCustomization()
+	{
+		moveForward(Menu.PanelCustomization);
+	}
+
+	public void moveToOptions()
+	{
+		moveForward(Menu.PanelOptions);
+	}
+
+	public void moveToMPMain()
+	{
+		moveForward(Menu.PanelMPMain);
+	}
+
+	public void moveToMPRanking()
+	{
+		moveForward(Menu.PanelMPRanking);
+	}
+
 	public void moveToLevelSelectionWithWorld(int world)
 	{
 		TransitionMenu.CurrentWorld = world;

@@ -141,14 +141,13 @@ public class TransitionMenu : SceneSingleton<TransitionMenu>
         futureScene = order;
         futureAlignment = alignment;
         fromOtherScene = true;
+        nextFromFuture = true;
         if (SceneSingleton<TransitionMenu>.IsInstanced())
         {
             TransitionMenu instance = SceneSingleton<TransitionMenu>.Instance;
             instance.StartCoroutine(instance.refresh(true));
             return;
         }
-
-        nextFromFuture = true;
     }
 
     public static bool isNextFromFuture()
@@ -216,6 +215,7 @@ public class TransitionMenu : SceneSingleton<TransitionMenu>
             Utils.AddNativeBackButtonOp(SceneSingleton<MenuButtons>.Instance.Exit, false);
         }
         TransitionMenu.fromOtherScene = false;
+        TransitionMenu.nextFromFuture = false;
     }
 
     private void Update()
