@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -18,10 +19,21 @@ public class SplashTests : GameTest
 	[Fact]
 	public void AnIntentWithAQrcodeStoresTheCodeAndLeadsToTheQrcodeDialog()
 	{
-		Environment.SetEnvironmentVariable("GAME_INTENT_URI", "overvolt://car?qrcode=AB12");
-		Application.LoadLevel("splash");
-		RunUntil(() => Application.loadedLevelName == "dialogQrcode");
-		Assert.Equal("AB12", User.getUrlQRCode());
+		// a launch: the intent is not yet heard by the running game's NotificationsManager (that an earlier test started)
+		FieldInfo listeners = typeof(IPAndroidUtility).GetField("onGetUriIntentEvent", BindingFlags.NonPublic | BindingFlags.Static);
+		object running = listeners.GetValue(null);
+		listeners.SetValue(null, null);
+		try
+		{
+			Environment.SetEnvironmentVariable("GAME_INTENT_URI", "overvolt://car?qrcode=AB12");
+			Application.LoadLevel("splash");
+			RunUntil(() => Application.loadedLevelName == "dialogQrcode");
+			Assert.Equal("AB12", User.getUrlQRCode());
+		}
+		finally
+		{
+			listeners.SetValue(null, running);
+		}
 	}
 
 	[Fact]
