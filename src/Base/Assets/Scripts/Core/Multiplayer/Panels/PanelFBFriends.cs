@@ -16,6 +16,8 @@ public class PanelFBFriends : FinderBaseClass {
 	{
 		if(IP.SocialManager.isLogged())
 		{
+			// the social account goes to the server, whose user/friends finds this player for the friends
+			Server.AddSocialAccount(null);
 			D.L(User.getFBInvitesJson());
 			refreshFbInvites();
 			if (friends == null)
