@@ -178,6 +178,7 @@ public class MultiplayerTests : GameTest, IDisposable
 		bool done = false;
 		Server.UpdateGame(game, delegate(object r, string j, ResponsePackage p) { done = true; });
 		RunUntil(() => done);
+		PanelMPTournament.fromRace = true;
 	}
 
 	// the player's race of AsyncDirectMPRaceManager.CurrentGame as OnRecordingReady sends it, with PlayerWon's points
@@ -267,18 +268,14 @@ public class MultiplayerTests : GameTest, IDisposable
 		// the loser starts the next game
 		Assert.True(GameObject.Find("Menu/MPStats/Tournament/MainCont/GameRow2").activeSelf);
 		Assert.True(GameObject.Find("Menu/MPStats/Tournament/BottomCont").activeSelf);
+		// the next game abandoned: the tournament is left, the other one wins it; the played game replays
+		Click("Menu/MPStats/Tournament/BottomCont/AbortButton");
+		Click("Camera/ModalPanel(Clone)/Modal/OkButton");
+		Assert.Equal(Translate.l("label.tournament.status.leaved"), Label("Menu/MPStats/Tournament/MainCont/InfoStatus/Label"));
 		Race(game1 + "/BtnReplay");
 		Assert.Equal(2, AsyncMPRaceManager.CurrentGame.Status);
 		foreach (MRace race in AsyncMPRaceManager.CurrentGame.Races)
 			Assert.Equal(Recording, race.Data);
-
-		// the next game abandoned: the tournament is left, the other one wins it
-		TransitionMenu.setPanel(0, TransitionMenu.align.bottom);
-		Open("menu");
-		Settle();
-		Click("Menu/MPStats/Tournament/BottomCont/AbortButton");
-		Click("Camera/ModalPanel(Clone)/Modal/OkButton");
-		Assert.Equal(Translate.l("label.tournament.status.leaved"), Label("Menu/MPStats/Tournament/MainCont/InfoStatus/Label"));
 		Be(bob);
 		OpenMultiplayer();
 		Assert.Equal("WIN", Label(row + "/GeneralIcon/Label"));

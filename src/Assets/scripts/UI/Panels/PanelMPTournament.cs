@@ -308,7 +308,7 @@ public class PanelMPTournament : FinderBaseClass
 				lastWinLose = _winLoseAnimation[_winLoseAnimation.Count - 2];
 				hasWinLose = true;
 			}
-			_winLoseAnimation = null;
+			_winLoseAnimation.Clear();
 
 			for(int i=0; i < _okWaitAnimation.Count; i++)
 			{
