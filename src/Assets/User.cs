@@ -987,7 +987,7 @@ public class User
 		setUserId(Convert.ToInt32(d[ppUserId]));
 		setUserHash(d[ppUserHash].ToString());
 		setLoginId(d[ppLoginId].ToString());
-		setEmail(d[ppUserEmail].ToString());
+		setEmail(Convert.ToString(d[ppUserEmail]));
 		setUserMoney(Convert.ToInt32(Utils.hexDecrypt(Convert.ToString(d[ppUserMoney]), moneySeed)));
 		setUserName(Convert.ToString(d[ppUserName]));
 		SetUserVersion(Convert.ToInt32(d[ppUserVersion]));

@@ -148,6 +148,8 @@ namespace GameServerStub
 
 			if (route == "user/new")
 				return NewUser(me, dict);
+			if (route == "prize/add")
+				return AddPrize(Int(query["uid"]), dict);
 			if (route == "shorturl/getbyhash")
 				return shortUrls.ContainsKey(arg ?? "") ? Ok(shortUrls[arg]) : Error(GENERIC_ERROR, "Unknown short url");
 			if (me == null)
@@ -461,6 +463,17 @@ namespace GameServerStub
 		#endregion
 
 		#region Prizes and ranks
+		// The back office's gift to a user (not a call of the game): POST prize/add/?uid=N with the prize's Data, e.g. {"credits":300}
+		Dictionary<string, object> AddPrize(int uid, Dictionary<string, object> data)
+		{
+			Player user;
+			if (!players.TryGetValue(uid, out user) || data == null)
+				return Error(GENERIC_ERROR, "Unknown user");
+			Prize prize = new Prize { ID = ++lastId, User = user, Data = data };
+			prizes.Add(prize);
+			return Ok(PrizeView(prize, false));
+		}
+
 		// The caller's prizes among the ids are given: removed, and answered with Assigned set
 		Dictionary<string, object> ConsumePrizes(Player me, List<object> ids)
 		{

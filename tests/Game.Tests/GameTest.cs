@@ -45,4 +45,25 @@ public abstract class GameTest
 	{
 		Assert.True(PlayerLoop.Until(done, 15f), "timed out");
 	}
+
+	// a scene opened as the host opens it, a click as the host gives it, an active label's text (null when not shown)
+	protected static void Open(string scene)
+	{
+		Application.LoadLevel(scene);
+		PlayerLoop.Frames(60);
+	}
+
+	protected static void Click(string path)
+	{
+		GameObject target = GameObject.Find(path);
+		Assert.True(target != null, "no " + path);
+		UICamera.Click(target);
+		PlayerLoop.Frames(60);
+	}
+
+	protected static string Label(string path)
+	{
+		GameObject go = GameObject.Find(path);
+		return go != null ? go.GetComponent<UILabel>().text : null;
+	}
 }

@@ -7,29 +7,10 @@ using Xunit;
 // the website code and the logo; and the comics scene.
 public class MenuTests : GameTest
 {
-	static void Open(string scene)
-	{
-		Application.LoadLevel(scene);
-		PlayerLoop.Frames(60);
-	}
-
-	static void Click(string path)
-	{
-		GameObject target = GameObject.Find(path);
-		Assert.True(target != null, "no " + path);
-		UICamera.Click(target);
-		PlayerLoop.Frames(60);
-	}
-
 	static void Escape()
 	{
 		Input.Press(KeyCode.Escape);
 		PlayerLoop.Frames(60);
-	}
-
-	static string Label(string path)
-	{
-		return GameObject.Find(path).GetComponent<UILabel>().text;
 	}
 
 	static TransitionMenuPanel Current

@@ -74,6 +74,7 @@ public class AchievementItem : FinderBaseClass {
             else
             {
                 title.text = Translate.l(a.Title);
+                rewardCont.SetActive(true);
                 points.text = a.Points + " " + Translate.l("label.pt");
                 description.text = Translate.l(a.Description);
                 image.mainTexture = Resources.Load<Texture2D>("Textures/Achievements/" + a.Image);

@@ -76,7 +76,7 @@ public class NotificationPanel : FinderBaseClass
 
 		public virtual NotificationType GetTypeNot()
 		{
-			if (isToast()) return NotificationType.Toast;
+			if (isToast() || Achievement == null) return NotificationType.Toast;
 			else if (achForShop) return NotificationType.AchievementForShop;
 			else return NotificationType.Achievement;
 		}
