@@ -39,18 +39,26 @@ public class AccountTests : GameTest
 		finally
 		{
 			Environment.SetEnvironmentVariable("GAME_GPG_ID", null);
+			Environment.SetEnvironmentVariable("GAME_FB_ID", null);
 			PlayGamesPlatform.Instance.SignOut();
+			if (IP.SocialManager.isLogged())
+				IP.SocialManager.logout();
 		}
 	}
 
 	[Fact]
-	public void SigningInLinksTheAccountPaysTheBonusOnceAndSigningOutChangesTheLabel()
+	public void SigningInOnGoogleAndFacebookPaysTheBonusOnceAndSigningOutChangesTheLabel()
 	{
+		Environment.SetEnvironmentVariable("GAME_FB_ID", "fb-" + Guid.NewGuid());
 		SignedInAs("gpg-" + Guid.NewGuid(), () => {
 			Open("menu");
 			Click("Menu/Splash/OptionsButton");
 			Assert.Equal("Log in", Label(LiveButton + "/Label"));
+			Click("Menu/Options/Wrapper/2_FBConnectButton");
+			RunUntil(() => Label("Menu/Options/Wrapper/2_FBConnectButton/Label") == "Log out");
 			PressLive("Log out");
+			// signed in on both: the achievement
+			Assert.True(AchievementManager.isAchievementUnlocked("login"));
 			Assert.True(User.IsLogged());
 			Assert.NotEqual(-1, User.getUserId());
 			Assert.Equal(1750, User.getUserMoney());
@@ -170,6 +178,8 @@ public class AccountTests : GameTest
 		Assert.Equal("Unlocked", Label("Camera/AchievementPanel(Clone)/Container/LeftContent/Tag/Label"));
 		Assert.Equal("Other", Label("Camera/AchievementPanel(Clone)/Container/RightContent/TitleWrapper/Label"));
 		Assert.Equal("Honk!", Label("Camera/AchievementPanel(Clone)/Container/RightContent/Nexts/ScrollView/Grid/AchievementRow(Clone)/Title"));
+		Click("Camera/AchievementPanel(Clone)/Container/RightArrow");
+		Assert.Equal("Missiles", Label("Camera/AchievementPanel(Clone)/Container/RightContent/TitleWrapper/Label"));
 		Click("Camera/AchievementPanel(Clone)/Container/OkButton");
 		Assert.Null(GameObject.Find("Camera/AchievementPanel(Clone)"));
 
