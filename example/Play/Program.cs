@@ -53,9 +53,21 @@ static class Program
 					else { Console.WriteLine("no input " + pathText[0]); break; }
 					PlayerLoop.Frame();
 					break;
+				case "drag":
+					// across the screen by DX pixels, or onto another object (drag and drop)
+					string[] pathTo = arg.Split(new char[] { ' ' }, 2);
+					GameObject dragged = GameObject.Find(pathTo[0]);
+					string to = pathTo.Length > 1 ? pathTo[1].Trim() : string.Empty;
+					float dx;
+					GameObject onto = float.TryParse(to, NumberStyles.Float, CultureInfo.InvariantCulture, out dx) ? null : GameObject.Find(to);
+					if(dragged == null) { Console.WriteLine("no object " + pathTo[0]); break; }
+					if(onto == null && dx == 0f) { Console.WriteLine("no object " + to); break; }
+					UICamera.Drag(dragged, dx, onto);
+					PlayerLoop.Frame();
+					break;
 				case "show": Show(); break;
 				case "quit": return;
-				default: Console.WriteLine("commands: frames N, wait SECONDS, click PATH, key NAME, type PATH TEXT, show, load SCENE, quit"); break;
+				default: Console.WriteLine("commands: frames N, wait SECONDS, click PATH, key NAME, type PATH TEXT, drag PATH DX|ONTO, show, load SCENE, quit"); break;
 			}
 		}
 	}

@@ -1107,10 +1107,10 @@ public class User
 		}
 		
 		if (PUs.Count > 0 && PUs.Count == GetUserSlotAvailable()) {
-			int rndPU = UnityEngine.Random.Range(0, PUs.Count-1);
+			int rndPU = UnityEngine.Random.Range(0, PUs.Count);
 			return PUs[rndPU];
 		} else {
-			int rndnew = UnityEngine.Random.Range(0, 3);
+			int rndnew = UnityEngine.Random.Range(0, 4);
 			return (IPowerUp.powerUpType) rndnew;
 		}
 	}

@@ -10,9 +10,16 @@ public class UIButtonScale : MonoBehaviour
 public class UIEventTrigger : MonoBehaviour
 {
 	public List<EventDelegate> onClick = new List<EventDelegate>();
+	public List<EventDelegate> onPress = new List<EventDelegate>();
+	public List<EventDelegate> onRelease = new List<EventDelegate>();
 
 	void OnClick()
 	{
 		EventDelegate.Execute(onClick);
+	}
+
+	void OnPress(bool pressed)
+	{
+		EventDelegate.Execute(pressed ? onPress : onRelease);
 	}
 }

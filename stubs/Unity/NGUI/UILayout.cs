@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIGrid, UIScrollView, UIDragDropItem and UIDragDropContainer (NGUI UI toolkit): grid placement of children; scrolling and dragging hold no motion here.
+// Stand-in for NGUI's UIGrid, UIScrollView, UIDragDropItem and UIDragDropContainer (NGUI UI toolkit): grid placement of children; scrolling holds no motion here; a dragged item (or its copy) is dropped where the drag ends.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -91,6 +91,24 @@ public class UIScrollView : MonoBehaviour
 
 public class UIDragDropItem : MonoBehaviour
 {
+	public bool cloneOnDrag;
+	UIDragDropItem mDragged;
+
+	// a drag starts on the item: it moves, or a copy of it does (cloneOnDrag)
+	void OnDragStart()
+	{
+		mDragged = cloneOnDrag ? NGUITools.AddChild(transform.parent.gameObject, gameObject).GetComponent<UIDragDropItem>() : this;
+	}
+
+	// the drag ends over UICamera.hoveredObject: what moved is dropped there
+	void OnDragEnd()
+	{
+		UIDragDropItem dragged = mDragged;
+		mDragged = null;
+		if (dragged != null)
+			dragged.OnDragDropRelease(UICamera.hoveredObject);
+	}
+
 	// the item was dropped on surface (null: on nothing); NGUI hands it on to the container under it
 	protected virtual void OnDragDropRelease(GameObject surface)
 	{

@@ -41,6 +41,11 @@ public class MenuPowerup : FinderBaseClass {
 			case ShopManager.ItemShopState.OWNED:
 			case ShopManager.ItemShopState.PURCHASED:
 				int currentSlot = ShopManager.GetCurrentSlotActive ();
+				if (manager == null) {
+					// in the menu's shop: the shop panel's slots
+					PanelShopManager.Instance.UpdateSlots ();
+					break;
+				}
 				MenuPowerUpShop menu = manager.getSlot (currentSlot).GetComponent<MenuPowerUpShop>();
 				menu.spawnPivot = sprite.transform;
 				menu.activeAnimation = true;

@@ -458,6 +458,11 @@ public class PanelShopManager : FinderBaseClass
 		this._UpdateHUD();
 	}
 
+	public void onGiftBag()
+	{
+		GiftBagPanel.Instance.ShowGift();
+	}
+
 	public void onPrizeCarSelected()
 	{
 		IP.Achievement aP = AchievementManager.GetAchievementByCar(ShopManager.Instance.GetCurrentCarId());
