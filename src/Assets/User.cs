@@ -987,7 +987,7 @@ public class User
 		setUserId(Convert.ToInt32(d[ppUserId]));
 		setUserHash(d[ppUserHash].ToString());
 		setLoginId(d[ppLoginId].ToString());
-		setEmail(d[ppUserEmail].ToString());
+		setEmail(Convert.ToString(d[ppUserEmail]));
 		setUserMoney(Convert.ToInt32(Utils.hexDecrypt(Convert.ToString(d[ppUserMoney]), moneySeed)));
 		setUserName(Convert.ToString(d[ppUserName]));
 		SetUserVersion(Convert.ToInt32(d[ppUserVersion]));
@@ -1107,10 +1107,10 @@ public class User
 		}
 		
 		if (PUs.Count > 0 && PUs.Count == GetUserSlotAvailable()) {
-			int rndPU = UnityEngine.Random.Range(0, PUs.Count-1);
+			int rndPU = UnityEngine.Random.Range(0, PUs.Count);
 			return PUs[rndPU];
 		} else {
-			int rndnew = UnityEngine.Random.Range(0, 3);
+			int rndnew = UnityEngine.Random.Range(0, 4);
 			return (IPowerUp.powerUpType) rndnew;
 		}
 	}
