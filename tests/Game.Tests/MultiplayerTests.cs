@@ -55,21 +55,13 @@ public class MultiplayerTests : GameTest, IDisposable
 		return User.getUserId();
 	}
 
-	static void Open(string scene)
+	// a click, and the requests it starts answered
+	static void Tap(string path)
 	{
-		Application.LoadLevel(scene);
-		PlayerLoop.Frames(30);
-	}
-
-	static void Click(string path)
-	{
-		GameObject target = GameObject.Find(path);
-		Assert.True(target != null, "no " + path);
-		UICamera.Click(target);
+		Click(path);
 		Settle();
 	}
 
-	// until the requests started are answered
 	static void Settle()
 	{
 		for (int i = 0; i < 2; i++)
@@ -90,12 +82,7 @@ public class MultiplayerTests : GameTest, IDisposable
 	static void OpenMultiplayer()
 	{
 		Open("menu");
-		Click("Menu/Splash/MultiplayerButton");
-	}
-
-	static string Label(string path)
-	{
-		return GameObject.Find(path).GetComponent<UILabel>().text;
+		Tap("Menu/Splash/MultiplayerButton");
 	}
 
 	static string Modal
@@ -120,15 +107,15 @@ public class MultiplayerTests : GameTest, IDisposable
 	}
 
 	[Fact]
-	public void OpeningMultiplayerRegistersThePlayerAndItsDeviceAndAStaleHashRegistersAgain()
+	public void OpeningMultiplayerRegistersThePlayerAsksItsNameAddsItsDeviceAndAStaleHashRegistersAgain()
 	{
+		// no prize or badge sync here: a stale hash stops them for the rest of the process
+		http.hasInternetConnection = false;
 		Be(alice);
-		User.setUserName("Alice");
 		Environment.SetEnvironmentVariable("GAME_GCM_TOKEN", "push-alice");
 		try
 		{
-			string log = Logged(OpenMultiplayer);
-			Assert.Contains("Device add success", log);
+			Assert.Contains("Device add success", Logged(OpenMultiplayer));
 		}
 		finally
 		{
@@ -136,13 +123,20 @@ public class MultiplayerTests : GameTest, IDisposable
 		}
 		int id = User.getUserId();
 		Assert.True(id > 0);
-		Assert.Equal("Alice", User.CurrentUser.username);
+		Assert.Equal(Translate.l("label.selectUsername"), Label("Camera/PromptModal(Clone)/Modal/Text"));
+		GameObject.Find("Camera/PromptModal(Clone)/Modal/InputField").GetComponent<UIInput>().value = "Alice";
+		Tap("Camera/PromptModal(Clone)/Modal/OkButton");
+		Assert.Equal("Alice", User.getUserName());
+		Assert.Equal(id, User.getUserId());
 
 		User.setUserHash("stale");
 		OpenMultiplayer();
 		Assert.NotEqual(id, User.getUserId());
 		Assert.NotEqual("stale", User.GetUserHash());
-		Assert.Equal("Alice", User.CurrentUser.username);
+		MUser me = null;
+		Server.GetUser(delegate(object r, string j, ResponsePackage p) { me = new MUser((Dictionary<string, object>)r, p.refMapper); });
+		RunUntil(() => me != null);
+		Assert.Equal("Alice", me.username);
 	}
 
 	const string Recording = "{\"w\":10,\"l\":3,\"car\":{\"uid\":\"1\",\"cid\":100,\"ov\":\"000\",\"cT\":\"\"},\"pos\":[[0,1,0,0,0,0],[0.1,2,0,0,5,0]]}";
@@ -235,7 +229,7 @@ public class MultiplayerTests : GameTest, IDisposable
 		Register(bob, "Bob");
 		Register(alice, "Alice");
 		OpenMultiplayer();
-		Click("Menu/MPMain/Tournaments/NewButton");
+		Tap("Menu/MPMain/Tournaments/NewButton");
 		Assert.Equal("Alice", Label("Menu/MPStats/Tournament/TopCont/User1/Label"));
 		Assert.Equal("Bob", Label("Menu/MPStats/Tournament/TopCont/User2/Label"));
 		Assert.Equal("0-0", Label("Menu/MPStats/Tournament/TopCont/ScoreCont/Label"));
@@ -251,7 +245,7 @@ public class MultiplayerTests : GameTest, IDisposable
 		string row = "Menu/MPMain/Tournaments/ScrollView/Grid/TournamentRow(Clone)";
 		Assert.Equal("Alice", Label(row + "/Label"));
 		Assert.Equal("game-icon", GameObject.Find(row + "/GeneralIcon").GetComponent<UISprite>().spriteName);
-		Click(row);
+		Tap(row);
 		Assert.Equal("Bob", Label("Menu/MPStats/Tournament/TopCont/User1/Label"));
 		Race("Menu/MPStats/Tournament/BottomCont/PlayButton");
 		Assert.Equal(1, AsyncMPRaceManager.CurrentGame.Status);
@@ -260,7 +254,7 @@ public class MultiplayerTests : GameTest, IDisposable
 
 		Be(alice);
 		OpenMultiplayer();
-		Click(row);
+		Tap(row);
 		string game1 = "Menu/MPStats/Tournament/MainCont/GameRow1";
 		Assert.Equal("LOSE", Label(game1 + "/Result1/Label"));
 		Assert.Equal("WIN", Label(game1 + "/Result2/Label"));
@@ -269,8 +263,8 @@ public class MultiplayerTests : GameTest, IDisposable
 		Assert.True(GameObject.Find("Menu/MPStats/Tournament/MainCont/GameRow2").activeSelf);
 		Assert.True(GameObject.Find("Menu/MPStats/Tournament/BottomCont").activeSelf);
 		// the next game abandoned: the tournament is left, the other one wins it; the played game replays
-		Click("Menu/MPStats/Tournament/BottomCont/AbortButton");
-		Click("Camera/ModalPanel(Clone)/Modal/OkButton");
+		Tap("Menu/MPStats/Tournament/BottomCont/AbortButton");
+		Tap("Camera/ModalPanel(Clone)/Modal/OkButton");
 		Assert.Equal(Translate.l("label.tournament.status.leaved"), Label("Menu/MPStats/Tournament/MainCont/InfoStatus/Label"));
 		Race(game1 + "/BtnReplay");
 		Assert.Equal(2, AsyncMPRaceManager.CurrentGame.Status);
@@ -289,7 +283,7 @@ public class MultiplayerTests : GameTest, IDisposable
 		Register(bob, "Bob");
 		Be(alice);
 		OpenMultiplayer();
-		Click("Menu/MPMain/Tournaments/NewButton");
+		Tap("Menu/MPMain/Tournaments/NewButton");
 		Race("Menu/MPStats/Tournament/BottomCont/PlayButton");
 		SendTournamentRace(false);
 
@@ -297,7 +291,7 @@ public class MultiplayerTests : GameTest, IDisposable
 		Open("mp_menu");
 		Settle();
 		Assert.True(GameObject.Find("MPMain/ScrollView/EmptyLabel").activeSelf);
-		Click("MPMain/NewGameButton");
+		Tap("MPMain/NewGameButton");
 		Assert.Equal("x3", Label("MPMain/Cards/Card1/MPRaceCard/Texture/Thumb/Bg/BgStar/Star/Points"));
 		Assert.Equal("x5", Label("MPMain/Cards/Card3/MPRaceCard/Texture/Thumb/Bg/BgStar/Star/Points"));
 		Race("MPMain/Cards/Card3/MPRaceCard");
@@ -313,7 +307,7 @@ public class MultiplayerTests : GameTest, IDisposable
 		NotificationsManager.RequestSyncBadge();
 		Open("menu");
 		RunUntil(() => NotificationsManager.NumBadge == 1);
-		Click("Menu/Splash/MultiplayerButton");
+		Tap("Menu/Splash/MultiplayerButton");
 		string row = "Menu/MPMain/Direct/ScrollView/Grid/DirectGameRow(Clone)";
 		Assert.Equal("Alice", Label(row + "/Label"));
 		Assert.Equal("x4", Label(row + "/Multiplier/MLabel"));
@@ -324,7 +318,7 @@ public class MultiplayerTests : GameTest, IDisposable
 		// two stars at x4
 		OpenMultiplayer();
 		Assert.Equal(8, User.getUserRankScore());
-		Click("Menu/MPMain/StatsButton");
+		Tap("Menu/MPMain/StatsButton");
 		Assert.Equal("1", Label("Menu/MPStats/Direct/StatsWon/Label"));
 		Assert.Equal("WIN", Label("Menu/MPStats/Direct/RaceHistory/BgPanel/ScrollView/Grid/DirectGameRow(Clone)/GeneralIcon/Label"));
 		Race("Menu/MPStats/Direct/RaceHistory/BgPanel/ScrollView/Grid/DirectGameRow(Clone)");
@@ -356,14 +350,14 @@ public class MultiplayerTests : GameTest, IDisposable
 		Open("menu");
 		RunUntil(() => GameObject.Find("Camera/ModalPanel(Clone)/Modal/Text") != null);
 		Assert.Equal("You won 500 credits!", Modal);
-		Click("Camera/ModalPanel(Clone)/Modal/OkButton");
+		Tap("Camera/ModalPanel(Clone)/Modal/OkButton");
 		Assert.Equal(2000, User.getUserMoney());
 		NotificationsManager.RequestSyncPrize();
 		PlayerLoop.Seconds(1f);
 		Assert.Equal(2000, User.getUserMoney());
 
-		Click("Menu/Splash/MultiplayerButton");
-		Click("Menu/MPMain/RankingButton");
+		Tap("Menu/Splash/MultiplayerButton");
+		Tap("Menu/MPMain/RankingButton");
 		string rows = "Menu/MPRanking/Ranking/BgPanel/ScrollView/Grid";
 		Transform grid = GameObject.Find(rows).transform;
 		Assert.Equal(2, grid.childCount);
@@ -389,17 +383,17 @@ public class MultiplayerTests : GameTest, IDisposable
 		// each one's friends panel puts its social account on the server
 		Be(bob, "fb-bob", "fb-alice=Alice");
 		OpenMultiplayer();
-		Click("Menu/MPMain/Direct/FriendsButton");
+		Tap("Menu/MPMain/Direct/FriendsButton");
 		Assert.Equal(0, GameObject.Find("Menu/FBFriends/ScrollView/Grid").transform.childCount);
 
 		Be(alice, "fb-alice", "fb-bob=Bob,fb-carol=Carol");
 		OpenMultiplayer();
-		Click("Menu/MPMain/Direct/FriendsButton");
+		Tap("Menu/MPMain/Direct/FriendsButton");
 		string row = "Menu/FBFriends/ScrollView/Grid/FriendsRow(Clone)";
 		Assert.Equal(1, GameObject.Find("Menu/FBFriends/ScrollView/Grid").transform.childCount);
 		Assert.StartsWith("Bob (", Label(row + "/Label"));
 		Assert.Equal("VS", Label(row + "/BtnVs/Label"));
-		Assert.Contains("fb-alice asked 2 friends", Logged(() => Click("Menu/FBFriends/InviteButton")));
+		Assert.Contains("fb-alice asked 2 friends", Logged(() => Tap("Menu/FBFriends/InviteButton")));
 
 		Race(row);
 		MDirectGame game = AsyncDirectMPRaceManager.CurrentGame;
@@ -414,26 +408,25 @@ public class MultiplayerTests : GameTest, IDisposable
 	{
 		Register(alice, "Alice");
 		OpenMultiplayer();
-		Click("Menu/MPMain/Tournaments/NewButton");
+		Tap("Menu/MPMain/Tournaments/NewButton");
 		Assert.Equal(Translate.l("multiplayer.NoUsersToChallenge"), Modal);
-		Click("Camera/ModalPanel(Clone)/Modal/OkButton");
-		Click("Menu/MPMain/Direct/NewGameButton");
-		UICamera.Click(GameObject.Find("Menu/MPMain/Direct/Cards/Card2/MPRaceCard"));
-		Settle();
+		Tap("Camera/ModalPanel(Clone)/Modal/OkButton");
+		Tap("Menu/MPMain/Direct/NewGameButton");
+		Tap("Menu/MPMain/Direct/Cards/Card2/MPRaceCard");
 		Assert.Equal(Translate.l("multiplayer.NoUsersToChallenge"), Modal);
-		Click("Camera/ModalPanel(Clone)/Modal/OkButton");
+		Tap("Camera/ModalPanel(Clone)/Modal/OkButton");
 
 		// three open matches are the most without premium
 		Register(bob, "Bob");
 		for (int i = 0; i < 3; i++)
 			PlayTurn(alice, 0, false);
 		OpenMultiplayer();
-		Click("Menu/MPMain/Tournaments/NewButton");
+		Tap("Menu/MPMain/Tournaments/NewButton");
 		Assert.Equal(Translate.l("multiplayer.NoPremiumMaxMatch"), Modal);
 
 		Be(alice, "fb-alice", "");
 		OpenMultiplayer();
-		Click("Menu/MPMain/Direct/FriendsButton");
+		Tap("Menu/MPMain/Direct/FriendsButton");
 		Assert.Equal(Translate.l("facebook.emptyfriendlist"), Modal);
 	}
 }
