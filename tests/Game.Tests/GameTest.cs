@@ -46,7 +46,7 @@ public abstract class GameTest
 		Assert.True(PlayerLoop.Until(done, 15f), "timed out");
 	}
 
-	// a scene opened as the host opens it, a click as the host gives it, an active label's text (null when not shown)
+	// a scene opened as the host opens it, a click as the host gives it, an active label's text (null when not shown), an active object
 	protected static void Open(string scene)
 	{
 		Application.LoadLevel(scene);
@@ -65,5 +65,19 @@ public abstract class GameTest
 	{
 		GameObject go = GameObject.Find(path);
 		return go != null ? go.GetComponent<UILabel>().text : null;
+	}
+
+	protected static bool Shown(string path)
+	{
+		return GameObject.Find(path) != null;
+	}
+
+	// the player registered again (the test's data starts empty) and the connection tested
+	protected static void Connect()
+	{
+		bool registered = false, connected = false;
+		Server.RegisterUser(delegate(object r, string j, ResponsePackage rp) { registered = true; });
+		http.TestConnection(delegate(bool c) { connected = c; });
+		RunUntil(() => registered && connected);
 	}
 }

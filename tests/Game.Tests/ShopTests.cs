@@ -47,17 +47,9 @@ public class ShopTests : GameTest
 		return GameObject.Find(path).GetComponent<UILabel>().text;
 	}
 
-	static bool Shown(string path)
+	static new void Connect()
 	{
-		return GameObject.Find(path) != null;
-	}
-
-	static void Connect()
-	{
-		bool registered = false, connected = false;
-		Server.RegisterUser(delegate(object r, string j, ResponsePackage rp) { registered = true; });
-		http.TestConnection(delegate(bool c) { connected = c; });
-		RunUntil(() => registered && connected);
+		GameTest.Connect();
 		ShopPurchase.Init();
 	}
 

@@ -547,9 +547,7 @@ public class CloudCar {
     {
         string result = "http://texturestore.example/carTextures/colouredTextures/"
             +"car" + Name + "/"
-            + file;
-
-        result = Uri.EscapeDataString(result);
+            + Uri.EscapeDataString(file);
 
         return result;
     }
@@ -565,7 +563,7 @@ public class CloudCar {
 
     public string getUrl()
     {
-        return Uri.EscapeUriString("http://texturestore.example/car" + FileName);
+        return Uri.EscapeUriString(Cloud.wwwUrl + FileName);
     }
 
     public string getOriginalThumbFileName()

@@ -4,8 +4,16 @@ using System;
 public static class IPAndroidUtility
 {
 	public static event Action<Uri> onGetUriIntentEvent;
-	// raised by the device when the application is paused or resumed; nothing pauses here
+	// raised by the device when the application is paused or resumed (here when Application.OpenURL leaves for the browser and comes back)
 	public static event Action<bool> onApplicationPauseEvent;
+
+	static IPAndroidUtility()
+	{
+		UnityEngine.Application.paused += (paused) => {
+			if (onApplicationPauseEvent != null)
+				onApplicationPauseEvent(paused);
+		};
+	}
 
 	public static void getUriIntent()
 	{

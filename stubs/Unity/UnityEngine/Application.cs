@@ -55,11 +55,16 @@ namespace UnityEngine
 			Pause(false);
 		}
 
-		static void Pause(bool paused)
+		// the device's bridges hear it too
+		internal static event Action<bool> paused;
+
+		static void Pause(bool pause)
 		{
 			foreach (GameObject go in GameObject.all.ToArray())
 				if (!go.destroyed)
-					go.Deliver("OnApplicationPause", paused);
+					go.Deliver("OnApplicationPause", pause);
+			if (paused != null)
+				paused(pause);
 		}
 
 		public static void Quit()

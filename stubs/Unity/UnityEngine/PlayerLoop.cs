@@ -22,9 +22,15 @@ namespace UnityEngine
 		// destroys every object (DontDestroyOnLoad ones too) and starts the clocks, input and level over; PlayerPrefs are read again
 		public static void Reset()
 		{
-			foreach (GameObject go in GameObject.all.ToArray())
-				if (!go.destroyed && (object)go.transform.parent == null)
-					Object.DestroyNow(go);
+			// again while the teardown makes new objects (an OnDisable starting a coroutine on a new host)
+			for (bool destroyed = true; destroyed; ) {
+				destroyed = false;
+				foreach (GameObject go in GameObject.all.ToArray())
+					if (!go.destroyed && (object)go.transform.parent == null) {
+						Object.DestroyNow(go);
+						destroyed = true;
+					}
+			}
 			GameObject.all.Clear();
 			behaviours.Clear();
 			coroutines.Clear();

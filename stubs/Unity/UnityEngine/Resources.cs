@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resources and TextAsset (Unity engine): text files and prefab layouts under Resources/, blank placeholders for art.
+// Stand-in for UnityEngine.Resources and TextAsset (Unity engine): text files and prefab layouts under Resources/, blank placeholders for art (sized by a blank picture where one is given).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -85,7 +85,8 @@ namespace UnityEngine
 			return prefab;
 		}
 
-		// art is not here: a blank object of the asked type, named after the path (an untyped load gets a Texture2D)
+		// art is not here: a blank object of the asked type, named after the path (an untyped load gets a Texture2D);
+		// a texture whose size the game reads has a blank picture of that size, Resources/<path>.png
 		static Object Placeholder(string path, Type type)
 		{
 			if (type.IsAssignableFrom(typeof(Texture2D)))
@@ -94,7 +95,10 @@ namespace UnityEngine
 			Object o;
 			if (placeholders.TryGetValue(key, out o))
 				return o;
+			string png = Path.Combine(Root, path + ".png");
 			o = Blank(type);
+			if (o is Texture2D && File.Exists(png))
+				((Texture2D)o).LoadImage(File.ReadAllBytes(png));
 			if (o == null)
 				return null;
 			o.name = Path.GetFileName(path);

@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine textures, materials, shaders, fonts and meshes (Unity engine): Texture2D keeps real pixels (PNG through BigGustave); the rest is plain state.
+// Stand-in for UnityEngine textures, materials, shaders, fonts and meshes (Unity engine): Texture2D keeps real pixels (PNG through BigGustave); the web camera shows a picture file (GAME_WEBCAM_IMAGE); the rest is plain state.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using BigGustave;
 
 namespace UnityEngine
@@ -135,9 +136,11 @@ namespace UnityEngine
 		}
 	}
 
-	// A camera device that shows nothing: a blank frame of the requested size
+	// A camera device: it shows the picture of the PNG file named by GAME_WEBCAM_IMAGE (at that picture's size), else a blank frame of the requested size
 	public class WebCamTexture : Texture
 	{
+		Texture2D picture;
+
 		public int videoRotationAngle { get { return 0; } }
 
 		public WebCamTexture() : this(640, 480) { }
@@ -146,6 +149,14 @@ namespace UnityEngine
 		{
 			m_Width = requestedWidth;
 			m_Height = requestedHeight;
+			string file = Environment.GetEnvironmentVariable("GAME_WEBCAM_IMAGE");
+			Texture2D shown = new Texture2D();
+			if (!string.IsNullOrEmpty(file) && File.Exists(file) && shown.LoadImage(File.ReadAllBytes(file)))
+			{
+				picture = shown;
+				m_Width = shown.width;
+				m_Height = shown.height;
+			}
 		}
 
 		public void Play() { }
@@ -156,8 +167,9 @@ namespace UnityEngine
 		{
 			if (colors == null || colors.Length < m_Width * m_Height)
 				colors = new Color32[m_Width * m_Height];
+			Color32[] shown = picture != null ? picture.GetPixels32() : new Color32[0];
 			for (int i = 0; i < colors.Length; i++)
-				colors[i] = new Color32(0, 0, 0, 255);
+				colors[i] = i < shown.Length ? shown[i] : new Color32(0, 0, 0, 255);
 			return colors;
 		}
 	}

@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.WWW and WWWForm (Unity engine): requests handed on to one HttpClient in the background; a body given means POST.
+// Stand-in for UnityEngine.WWW and WWWForm (Unity engine): requests handed on to one HttpClient in the background (file:// read from disk); a body given means POST.
 using System;
 using System.Collections;
+using System.IO;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -51,12 +52,16 @@ namespace UnityEngine
 		{
 			try
 			{
-				using (HttpResponseMessage response = await client.SendAsync(request, cancel.Token))
-				{
-					m_Bytes = await response.Content.ReadAsByteArrayAsync();
-					if (!response.IsSuccessStatusCode)
-						m_Error = (int)response.StatusCode + " " + response.ReasonPhrase;
-				}
+				// a file:// address is read from the disk, as Unity's WWW does
+				if (request.RequestUri.IsAbsoluteUri && request.RequestUri.IsFile)
+					m_Bytes = await File.ReadAllBytesAsync(request.RequestUri.LocalPath, cancel.Token);
+				else
+					using (HttpResponseMessage response = await client.SendAsync(request, cancel.Token))
+					{
+						m_Bytes = await response.Content.ReadAsByteArrayAsync();
+						if (!response.IsSuccessStatusCode)
+							m_Error = (int)response.StatusCode + " " + response.ReasonPhrase;
+					}
 			}
 			catch (Exception e)
 			{

@@ -1,7 +1,8 @@
-// Stand-in for IP.SocialManager and IP.SocialUser (the IP library's social sign-in, Facebook here): signed out until login; the account comes from GAME_FB_ID, GAME_FB_NAME, GAME_FB_EMAIL and the friends from GAME_FB_FRIENDS (id=name,id=name).
+// Stand-in for IP.SocialManager and IP.SocialUser (the IP library's social sign-in, Facebook here): signed out until login; the account comes from GAME_FB_ID, GAME_FB_NAME, GAME_FB_EMAIL and the friends from GAME_FB_FRIENDS (id=name,id=name); a posted image is written under GAME_DATA/facebook.
 // It lives beside the game because getAccountType answers with the game's MUserAccount.AccountType.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 namespace IP
@@ -84,9 +85,10 @@ namespace IP
 				onFriends(friends());
 		}
 
+		// the image goes to GAME_DATA/facebook/<id>_<n>.png
 		public static void postImage(byte[] image, string message, Action<string, object> callback)
 		{
-			post(message + " [image, " + image.Length + " bytes]", callback);
+			post(message, callback, image);
 		}
 
 		public static void postStatus(string message, Action<string, object> callback)
@@ -95,7 +97,7 @@ namespace IP
 		}
 
 		// callback(error, result): error is null when the post went out
-		static void post(string text, Action<string, object> callback)
+		static void post(string text, Action<string, object> callback, byte[] image = null)
 		{
 			if (!isLogged())
 			{
@@ -104,6 +106,13 @@ namespace IP
 				return;
 			}
 			posts++;
+			if (image != null)
+			{
+				string file = Path.Combine(Application.persistentDataPath, "facebook", user.id + "_" + posts + ".png");
+				Directory.CreateDirectory(Path.GetDirectoryName(file));
+				File.WriteAllBytes(file, image);
+				text += " [image " + file + "]";
+			}
 			Debug.Log("Facebook: " + user.id + " posted: " + text);
 			if (callback != null)
 				callback(null, new Dictionary<string, object> { { "id", user.id + "_" + posts } });

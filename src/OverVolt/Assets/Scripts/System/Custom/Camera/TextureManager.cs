@@ -689,9 +689,9 @@ public class TextureManager : FinderBaseClass
                     {
                         elaborateQRCode(str);
                     }
-                    else if (str.StartsWith("http://qr.example/car"))
+                    else if (str.StartsWith(Cloud.wwwUrl))
                     {
-                        Server.revertShortUrl(str.Replace("http://qr.example/car", ""), delegate(object response, string json, ResponsePackage resp)
+                        Server.revertShortUrl(str.Replace(Cloud.wwwUrl, ""), delegate(object response, string json, ResponsePackage resp)
                         {
                             if (resp.Error)
                             {
