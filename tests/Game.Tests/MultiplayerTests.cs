@@ -20,6 +20,7 @@ public class MultiplayerTests : GameTest, IDisposable
 
 	public void Dispose()
 	{
+		Be(Folder());
 		Server.serverUri = serverUri;
 		own.Dispose();
 	}
