@@ -32,6 +32,13 @@ static class Program
 					UICamera.Click(target);
 					PlayerLoop.Frame();
 					break;
+				case "press":
+				case "unpress":
+					GameObject pressed = GameObject.Find(arg);
+					if(pressed == null) { Console.WriteLine("no object " + arg); break; }
+					UICamera.Press(pressed, words[0] == "press");
+					PlayerLoop.Frame();
+					break;
 				case "type":
 					string[] pathText = arg.Split(new char[] { ' ' }, 2);
 					GameObject field = GameObject.Find(pathText[0]);
@@ -54,8 +61,8 @@ static class Program
 					PlayerLoop.Frame();
 					break;
 				case "show": Show(); break;
-				case "quit": return;
-				default: Console.WriteLine("commands: frames N, wait SECONDS, click PATH, key NAME, type PATH TEXT, show, load SCENE, quit"); break;
+				case "quit": Application.Quit(); return;
+				default: Console.WriteLine("commands: frames N, wait SECONDS, click PATH, press PATH, unpress PATH, key NAME, type PATH TEXT, show, load SCENE, quit"); break;
 			}
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIButtonScale and UIEventTrigger (NGUI UI toolkit): UIEventTrigger runs its EventDelegate list on a click.
+// Stand-in for NGUI's UIButtonScale and UIEventTrigger (NGUI UI toolkit): UIEventTrigger runs its EventDelegate lists on a click, a press and a release.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,9 +10,16 @@ public class UIButtonScale : MonoBehaviour
 public class UIEventTrigger : MonoBehaviour
 {
 	public List<EventDelegate> onClick = new List<EventDelegate>();
+	public List<EventDelegate> onPress = new List<EventDelegate>();
+	public List<EventDelegate> onRelease = new List<EventDelegate>();
 
 	void OnClick()
 	{
 		EventDelegate.Execute(onClick);
+	}
+
+	void OnPress(bool pressed)
+	{
+		EventDelegate.Execute(pressed ? onPress : onRelease);
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UICamera (NGUI UI toolkit): the UI camera's event system; here the host hands it the object clicked.
+// Stand-in for NGUI's UICamera (NGUI UI toolkit): the UI camera's event system; here the host hands it the object clicked or pressed.
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
@@ -12,5 +12,18 @@ public class UICamera : MonoBehaviour
 			return;
 		hoveredObject = target;
 		target.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+	}
+
+	// host-facing: the pointer goes down (or up) on target, and NGUI sends it OnPress
+	public static void Press(GameObject target, bool pressed)
+	{
+		if (target == null || !target.activeInHierarchy)
+			return;
+		hoveredObject = target;
+		if (pressed)
+			Input.Hold(KeyCode.Mouse0);
+		else
+			Input.Release(KeyCode.Mouse0);
+		target.SendMessage("OnPress", pressed, SendMessageOptions.DontRequireReceiver);
 	}
 }

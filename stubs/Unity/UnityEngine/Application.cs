@@ -62,9 +62,13 @@ namespace UnityEngine
 					go.Deliver("OnApplicationPause", paused);
 		}
 
+		// the behaviours hear OnApplicationQuit, as when the player closes the game
 		public static void Quit()
 		{
 			Debug.Log("Application.Quit");
+			foreach (GameObject go in GameObject.all.ToArray())
+				if (!go.destroyed)
+					go.Deliver("OnApplicationQuit", null);
 		}
 
 		public static string loadedLevelName {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input and KeyCode (Unity engine): keys pressed by the host (Input.Press), axes, mouse.
+// Stand-in for UnityEngine.Input and KeyCode (Unity engine): keys pressed or held by the host (Input.Press, Hold, Release), axes, mouse.
 using System;
 using System.Collections.Generic;
 
@@ -26,6 +26,7 @@ namespace UnityEngine
 		static HashSet<KeyCode> up = new HashSet<KeyCode>();
 		static List<KeyCode> queued = new List<KeyCode>();
 		static List<KeyCode> releaseNext = new List<KeyCode>();
+		static List<KeyCode> holdNext = new List<KeyCode>();
 
 		public static Vector3 mousePosition = new Vector3(0f, 0f, 0f);
 
@@ -33,6 +34,18 @@ namespace UnityEngine
 		public static void Press(KeyCode key)
 		{
 			queued.Add(key);
+		}
+
+		// host/test-facing: the key goes down on the next frame and stays down until Release
+		public static void Hold(KeyCode key)
+		{
+			holdNext.Add(key);
+		}
+
+		// host/test-facing: a held key goes up on the next frame
+		public static void Release(KeyCode key)
+		{
+			releaseNext.Add(key);
 		}
 
 		internal static void BeginFrame()
@@ -50,6 +63,11 @@ namespace UnityEngine
 				releaseNext.Add(k);
 			}
 			queued.Clear();
+			foreach (KeyCode k in holdNext) {
+				held.Add(k);
+				down.Add(k);
+			}
+			holdNext.Clear();
 		}
 
 		internal static void Reset()
@@ -59,6 +77,7 @@ namespace UnityEngine
 			up.Clear();
 			queued.Clear();
 			releaseNext.Clear();
+			holdNext.Clear();
 			mousePosition = new Vector3(0f, 0f, 0f);
 		}
 

@@ -23,6 +23,13 @@ namespace UnityEngine
 		}
 
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
+
+		public static implicit operator LayerMask(int intVal)
+		{
+			LayerMask mask;
+			mask.m_Mask = intVal;
+			return mask;
+		}
 	}
 
 	public struct RaycastHit
@@ -229,23 +236,30 @@ namespace UnityEngine
 				if (r != null && r.gameObject.activeInHierarchy)
 					r.Step(dt);
 
+			// each live collider with its body and bounds, taken once per step
 			List<Collider> live = new List<Collider>();
+			List<Rigidbody> bodies = new List<Rigidbody>();
+			List<Bounds> boxes = new List<Bounds>();
 			foreach (Collider c in Object.FindObjectsOfType(typeof(Collider)))
 				if (c.Live)
+				{
 					live.Add(c);
+					bodies.Add(c.attachedRigidbody);
+					boxes.Add(c.bounds);
+				}
 
 			Dictionary<(Collider, Collider), bool> now = new Dictionary<(Collider, Collider), bool>();
 			for (int i = 0; i < live.Count; i++)
 				for (int j = i + 1; j < live.Count; j++)
 				{
 					Collider a = live[i], b = live[j];
-					Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+					Rigidbody ra = bodies[i], rb = bodies[j];
 					if ((ra == null && rb == null) || ra == rb)
 						continue;
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && (ra == null || ra.isKinematic) && (rb == null || rb.isKinematic))
 						continue;
-					if (!a.Live || !b.Live || !a.bounds.Intersects(b.bounds))
+					if (!boxes[i].Intersects(boxes[j]) || !a.Live || !b.Live)
 						continue;
 					(Collider, Collider) key = Key(a, b);
 					now[key] = trigger;

@@ -22,9 +22,16 @@ namespace UnityEngine
 		// destroys every object (DontDestroyOnLoad ones too) and starts the clocks, input and level over; PlayerPrefs are read again
 		public static void Reset()
 		{
-			foreach (GameObject go in GameObject.all.ToArray())
-				if (!go.destroyed && (object)go.transform.parent == null)
-					Object.DestroyNow(go);
+			// what an OnDestroy creates on the way goes too
+			bool any = true;
+			for (int pass = 0; any && pass < 10; pass++) {
+				any = false;
+				foreach (GameObject go in GameObject.all.ToArray())
+					if (!go.destroyed && (object)go.transform.parent == null) {
+						Object.DestroyNow(go);
+						any = true;
+					}
+			}
 			GameObject.all.Clear();
 			behaviours.Clear();
 			coroutines.Clear();

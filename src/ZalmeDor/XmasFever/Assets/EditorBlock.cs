@@ -2,7 +2,9 @@ using UnityEngine;
 
 // A block token of a track file: the block prefab it places, and where the next block starts
 // (offset in the block's frame, turn in degrees). The pivot of a block is the middle of the road where
-// a car enters it; r2cdx/r2csx turn right/left by 90 degrees around a centre 13.6 to the side.
+// a car enters it; r2cdx/r2csx turn right/left by 90 degrees around a centre 13.6 to the side (so do the
+// fast curves r2cdxv/r2csxv, whose prefabs only have a higher speed limit); the crossing r2x is two
+// straights long: where a car asks to switch, then where it changes lane.
 public class EditorBlock {
 	public const string PrefabsPath = "Prefabs/RaceBlocks/";
 	const float straightLength = 18f;
@@ -19,17 +21,23 @@ public class EditorBlock {
 		AnchorBlock = Resources.Load<GameObject> (PrefabsPath + type);
 		switch (type) {
 		case "r2cdx":
+		case "r2cdxv":
 			FinalPosition = new Vector3 (curveRadius, 0f, curveRadius);
 			FinalRotation = new Vector3 (0f, 90f, 0f);
 			Length = Mathf.PI * curveRadius / 2f;
 			break;
 		case "r2csx":
+		case "r2csxv":
 			FinalPosition = new Vector3 (-curveRadius, 0f, curveRadius);
 			FinalRotation = new Vector3 (0f, -90f, 0f);
 			Length = Mathf.PI * curveRadius / 2f;
 			break;
+		case "r2x":
+			FinalPosition = new Vector3 (0f, 0f, 2f * straightLength);
+			Length = 2f * straightLength;
+			break;
 		default:
-			// r2start, r2s, r2x and the other straight pieces
+			// r2start, r2s and the other straight pieces
 			FinalPosition = new Vector3 (0f, 0f, straightLength);
 			Length = straightLength;
 			break;

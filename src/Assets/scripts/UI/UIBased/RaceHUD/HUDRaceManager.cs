@@ -80,6 +80,13 @@ public class HUDRaceManager : SceneSingleton<HUDRaceManager>
 
         if (panels.ContainsKey(s) && !panels[s].activeSelf)
         {
+            if (s == RaceManager.gameStatus.ended)
+            {
+                bool won = SceneSingleton<RaceManager>.Instance.PlayerWonThisGame;
+                panels[s].transform.FindChild("WinPanel").gameObject.SetActive(won);
+                panels[s].transform.FindChild("LosePanel").gameObject.SetActive(!won);
+            }
+
             panels[s].SetActive(true);
 
             if (s == RaceManager.gameStatus.loading)
