@@ -936,6 +936,9 @@ public class Car : MonoBehaviour
         _lastProgression = Convert.ToSingle(dict["lp"]);
         CurvesOkCount = Convert.ToInt32(dict["cOk"]);
         CurvesTotCount = Convert.ToInt32(dict["cTot"]);
+        OffRoadCount = Convert.ToInt32(dict["off"]);
+        EnemiesBlckedCount = Convert.ToInt32(dict["eb"]);
+        LapBonus = Convert.ToSingle(dict["lb"]);
     }
 
     public Dictionary<string, object> GetRestoreDictionary()
@@ -960,6 +963,9 @@ public class Car : MonoBehaviour
         dic.Add("cOk", CurvesOkCount);
         dic.Add("cTot", CurvesTotCount);
         dic.Add("lap", numLaps);
+        dic.Add("off", OffRoadCount);
+        dic.Add("eb", EnemiesBlckedCount);
+        dic.Add("lb", LapBonus);
         return dic;
     }
 
