@@ -22,14 +22,13 @@ namespace UnityEngine
 		// destroys every object (DontDestroyOnLoad ones too) and starts the clocks, input and level over; PlayerPrefs are read again
 		public static void Reset()
 		{
-			// what an OnDestroy creates on the way goes too
-			bool any = true;
-			for (int pass = 0; any && pass < 10; pass++) {
-				any = false;
+			// again while the teardown makes new objects (an OnDisable starting a coroutine on a new host)
+			for (bool destroyed = true; destroyed; ) {
+				destroyed = false;
 				foreach (GameObject go in GameObject.all.ToArray())
 					if (!go.destroyed && (object)go.transform.parent == null) {
 						Object.DestroyNow(go);
-						any = true;
+						destroyed = true;
 					}
 			}
 			GameObject.all.Clear();
