@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIButtonScale and UIEventTrigger (NGUI UI toolkit): UIEventTrigger runs its EventDelegate list on a click.
+// Stand-in for NGUI's UIButtonScale and UIEventTrigger (NGUI UI toolkit): UIEventTrigger runs its EventDelegate lists on a click, a press and a release.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -31,4 +31,17 @@ public class UICamera : MonoBehaviour
 		hoveredObject = target;
 		target.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
 	}
+
+	// host-facing: the pointer goes down (or up) on target, and NGUI sends it OnPress
+	public static void Press(GameObject target, bool pressed)
+	{
+		if (target == null || !target.activeInHierarchy)
+			return;
+		hoveredObject = target;
+		if (pressed)
+			Input.Hold(KeyCode.Mouse0);
+		else
+			Input.Release(KeyCode.Mouse0);
+		target.SendMessage("OnPress", pressed, SendMessageOptions.DontRequireReceiver);
+	}
 }

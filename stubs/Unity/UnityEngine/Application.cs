@@ -67,9 +67,13 @@ namespace UnityEngine
 				paused(pause);
 		}
 
+		// the behaviours hear OnApplicationQuit, as when the player closes the game
 		public static void Quit()
 		{
 			Debug.Log("Application.Quit");
+			foreach (GameObject go in GameObject.all.ToArray())
+				if (!go.destroyed)
+					go.Deliver("OnApplicationQuit", null);
 		}
 
 		public static string loadedLevelName {
