@@ -331,10 +331,10 @@ namespace GameServerStub
 			return Ok(TournamentView(tournament));
 		}
 
-		// Tracks are those of world 10 (MP), levels 1-9; the client decodes TrackId as (world - 9) * 100 + level
+		// Tracks are those of world 10 (MP), levels 1-3 (TrackFiles/10_<level>); the client decodes TrackId as (world - 9) * 100 + level
 		void NextGame(Tournament tournament, Player first)
 		{
-			Game game = new Game { ID = ++lastId, TrackId = 100 + random.Next(1, 10), NextTurn = first, Tournament = tournament,
+			Game game = new Game { ID = ++lastId, TrackId = 100 + random.Next(1, 4), NextTurn = first, Tournament = tournament,
 				Races = new[] { new Race { User = tournament.Challenger }, new Race { User = tournament.Opponent } } };
 			tournament.Games.Add(game);
 			games[game.ID] = game;

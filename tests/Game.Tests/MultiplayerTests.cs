@@ -6,7 +6,8 @@ using UnityEngine;
 using Xunit;
 
 // Async multiplayer between two players (two data folders) on one stand-in server of the test's own, so that the
-// random opponent is the other player: the multiplayer panels of the menu and mp_menu scenes, the server's rules.
+// random opponent is the other player: the multiplayer panels of the menu and mp_menu scenes, the races against
+// the ghosts (one lap long, through the code's own DebugRaceManager), the server's rules.
 public class MultiplayerTests : GameTest, IDisposable
 {
 	readonly GameServer own = new GameServer();
@@ -16,11 +17,14 @@ public class MultiplayerTests : GameTest, IDisposable
 	{
 		Server.serverUri = "http://127.0.0.1:" + own.Start(0) + "/api/";
 		http.hasInternetConnection = true;
+		DebugRaceManager.Active = true;
+		DebugRaceManager.TestLapNum = 1;
 	}
 
 	public void Dispose()
 	{
 		Be(Folder());
+		DebugRaceManager.Active = false;
 		Server.serverUri = serverUri;
 		own.Dispose();
 	}
@@ -107,6 +111,114 @@ public class MultiplayerTests : GameTest, IDisposable
 		return log.ToString();
 	}
 
+	static GameObject HUD(string path)
+	{
+		Transform t = GameObject.Find("UI/HUD").transform.Find(path);
+		return t != null ? t.gameObject : null;
+	}
+
+	// frames (not paced) until done, at most two minutes of game time
+	static void Frames(Func<bool> done)
+	{
+		for (int i = 0; !done(); i++)
+		{
+			Assert.True(i < 7200, "timed out");
+			PlayerLoop.Frame();
+		}
+	}
+
+	static AsyncMPRaceManager Manager
+	{
+		get { return (AsyncMPRaceManager)RaceManager.Instance; }
+	}
+
+	// the race opened, from the waiting room to its end, the throttle held from the start or that many frames late;
+	// a race that records sends its recording (one second after the end) and its answer comes
+	static void Drive(int late = 0)
+	{
+		Frames(() => RaceManager.IsInstanced() && RaceManager.Instance.Status == RaceManager.gameStatus.waiting);
+		UICamera.Click(HUD("WaitingPanel"));
+		PlayerLoop.Frame();
+		if (HUD("PowerupPanel").activeSelf)
+			UICamera.Click(HUD("PowerupPanel/StartButton"));
+		Frames(() => RaceManager.Instance.Status == RaceManager.gameStatus.started);
+		// the race buttons show a frame after the start
+		PlayerLoop.Frames(1 + late);
+		UICamera.Press(HUD("StartedPanel/RaceButtons/AccButton"), true);
+		Frames(() => RaceManager.Instance.Status == RaceManager.gameStatus.ended);
+		if (Manager.AsyncMode != AsyncMPRaceManager.asyncMode.replay)
+		{
+			PanelMPTournament.fromRace = false;
+			RunUntil(() => PanelMPTournament.fromRace || ModalPanel.Instance.isVisible);
+		}
+	}
+
+	static MTournament Tournament(int id)
+	{
+		MTournament tournament = null;
+		Server.GetTournamentById(id, delegate(object r, string j, ResponsePackage p) { tournament = new MTournament((Dictionary<string, object>)r, p.refMapper); });
+		RunUntil(() => tournament != null);
+		return tournament;
+	}
+
+	// that player's turn in the tournament (a new one against a random opponent when 0), raced as PanelMPTournament opens it
+	static int PlayTurn(string folder, int tournament, int late)
+	{
+		Be(folder);
+		if (tournament == 0)
+		{
+			Server.CreateTournament(-1, false, delegate(object r, string j, ResponsePackage p) { tournament = Convert.ToInt32(((Dictionary<string, object>)r)["ID"]); });
+			RunUntil(() => tournament != 0);
+		}
+		AsyncMPRaceManager.CurrentTournament = Tournament(tournament);
+		AsyncMPRaceManager.CurrentGame = null;
+		foreach (MGame game in AsyncMPRaceManager.CurrentTournament.Games)
+			if (game.NextTurn != null && game.NextTurn.ID == User.getUserId())
+				Server.GetGameById(game.ID, delegate(object r, string j, ResponsePackage p) { AsyncMPRaceManager.CurrentGame = new MGame((Dictionary<string, object>)r, p.refMapper); });
+		RunUntil(() => AsyncMPRaceManager.CurrentGame != null);
+		RaceModesManager.mode = RaceModesManager.RaceModes.AsyncTournament;
+		RaceManager.world = 10;
+		RaceManager.level = AsyncMPRaceManager.CurrentGame.TrackId % 100;
+		Application.LoadLevel("race_scene");
+		Drive(late);
+		return tournament;
+	}
+
+	// a random direct game of the player against another's last race, raced as PanelMPMainDirect opens it
+	static void PlayDirect(int late)
+	{
+		Server.GetUser(delegate(object r, string j, ResponsePackage p) { User.CurrentUser = new MUser((Dictionary<string, object>)r, p.refMapper); });
+		RunUntil(() => User.CurrentUser != null);
+		AsyncDirectMPRaceManager.CurrentGame = null;
+		Server.CreateDirectGame(0, -1, (int)MultiplayerDifficulty.Medium, delegate(object r, string j, ResponsePackage p) {
+			AsyncDirectMPRaceManager.CurrentGame = new MDirectGame((Dictionary<string, object>)r, p.refMapper);
+		});
+		RunUntil(() => AsyncDirectMPRaceManager.CurrentGame != null);
+		RaceModesManager.mode = RaceModesManager.RaceModes.AsyncDirect;
+		RaceManager.world = AsyncDirectMPRaceManager.CurrentGame.World;
+		RaceManager.level = AsyncDirectMPRaceManager.CurrentGame.TrackId;
+		Application.LoadLevel("race_scene");
+		Drive(late);
+	}
+
+	static List<object> Samples(string recording)
+	{
+		return (List<object>)((Dictionary<string, object>)IP.Json.Deserialize(recording))["pos"];
+	}
+
+	static MUser Other(IEnumerable<MUser> users)
+	{
+		foreach (MUser user in users)
+			if (user.ID != User.getUserId())
+				return user;
+		return null;
+	}
+
+	static MUser Opponent(MDirectGame game)
+	{
+		return Other(new MUser[] { game.Races[0].User, game.Races[1].User });
+	}
+
 	[Fact]
 	public void OpeningMultiplayerRegistersThePlayerAsksItsNameAddsItsDeviceAndAStaleHashRegistersAgain()
 	{
@@ -140,95 +252,11 @@ public class MultiplayerTests : GameTest, IDisposable
 		Assert.Equal("Alice", me.username);
 	}
 
-	const string Recording = "{\"w\":10,\"l\":3,\"car\":{\"uid\":\"1\",\"cid\":100,\"ov\":\"000\",\"cT\":\"\"},\"pos\":[[0,1,0,0,0,0],[0.1,2,0,0,5,0]]}";
-
-	static MUser Other(IEnumerable<MUser> users)
-	{
-		foreach (MUser user in users)
-			if (user.ID != User.getUserId())
-				return user;
-		return null;
-	}
-
-	// the player's race of AsyncMPRaceManager.CurrentGame as OnRecordingReady sends it at the race's end
-	static void SendTournamentRace(bool won)
-	{
-		MGame game = AsyncMPRaceManager.CurrentGame;
-		MTournament tournament = AsyncMPRaceManager.CurrentTournament;
-		MUser other = Other(tournament.Users);
-		if (game.Status == 0)
-		{
-			game.Status = 1;
-			game.NextTurn = other;
-		}
-		else
-		{
-			game.Status = 2;
-			game.NextTurn = null;
-			game.Winner = won ? tournament.GetUserById(User.getUserId()) : other;
-			game.GetRaceByUserId(other.ID).Data = null;
-		}
-		game.GetRaceByUserId(User.getUserId()).Status = 1;
-		game.GetRaceByUserId(User.getUserId()).Data = Recording;
-		bool done = false;
-		Server.UpdateGame(game, delegate(object r, string j, ResponsePackage p) { done = true; });
-		RunUntil(() => done);
-		PanelMPTournament.fromRace = true;
-	}
-
-	// the player's race of AsyncDirectMPRaceManager.CurrentGame as OnRecordingReady sends it, with PlayerWon's points
-	static void SendDirectRace(int stars)
-	{
-		MDirectGame game = AsyncDirectMPRaceManager.CurrentGame;
-		MUser other = null;
-		foreach (MDirectRace race in game.Races)
-			if (race.User.ID != User.getUserId())
-				other = race.User;
-		game.Status = (int)MDirectGame.STATUS.COMPLETED;
-		game.Winner = stars > 0 ? game.GetUserById(User.getUserId()) : other;
-		game.Points = stars;
-		MDirectRace mine = game.GetRaceByUserId(User.getUserId());
-		mine.Status = (int)MDirectRace.STATUS.COMPLETED;
-		mine.CarLevel = User.CurrentCarShop.carLevel;
-		mine.Data = Recording;
-		game.GetRaceByUserId(other.ID).Data = null;
-		bool done = false;
-		Server.UpdateDirectGame(game, delegate(object r, string j, ResponsePackage p) { done = true; });
-		RunUntil(() => done);
-	}
-
-	static MTournament Tournament(int id)
-	{
-		MTournament tournament = null;
-		Server.GetTournamentById(id, delegate(object r, string j, ResponsePackage p) { tournament = new MTournament((Dictionary<string, object>)r, p.refMapper); });
-		RunUntil(() => tournament != null);
-		return tournament;
-	}
-
-	// that player's turn in the tournament (a new one against a random opponent when 0): raced and sent
-	static int PlayTurn(string folder, int tournament, bool won)
-	{
-		Be(folder);
-		if (tournament == 0)
-		{
-			Server.CreateTournament(-1, false, delegate(object r, string j, ResponsePackage p) { tournament = Convert.ToInt32(((Dictionary<string, object>)r)["ID"]); });
-			RunUntil(() => tournament != 0);
-		}
-		AsyncMPRaceManager.CurrentTournament = Tournament(tournament);
-		AsyncMPRaceManager.CurrentGame = null;
-		foreach (MGame game in AsyncMPRaceManager.CurrentTournament.Games)
-			if (game.NextTurn != null && game.NextTurn.ID == User.getUserId())
-				Server.GetGameById(game.ID, delegate(object r, string j, ResponsePackage p) { AsyncMPRaceManager.CurrentGame = new MGame((Dictionary<string, object>)r, p.refMapper); });
-		RunUntil(() => AsyncMPRaceManager.CurrentGame != null);
-		SendTournamentRace(won);
-		return tournament;
-	}
-
 	[Fact]
-	public void ATournamentPassesTheTurnHandsOnTheRecordingAndReplaysTheFinishedGame()
+	public void ATournamentPassesTheTurnRacesTheRecordedGhostAndReplaysTheFinishedGame()
 	{
 		Register(bob, "Bob");
-		Register(alice, "Alice");
+		int aliceId = Register(alice, "Alice");
 		OpenMultiplayer();
 		Tap("Menu/MPMain/Tournaments/NewButton");
 		Assert.Equal("Alice", Label("Menu/MPStats/Tournament/TopCont/User1/Label"));
@@ -238,8 +266,11 @@ public class MultiplayerTests : GameTest, IDisposable
 		Assert.Equal(RaceModesManager.RaceModes.AsyncTournament, RaceModesManager.mode);
 		Assert.Equal(10, RaceManager.world);
 		Assert.Equal(AsyncMPRaceManager.CurrentGame.TrackId % 100, RaceManager.level);
-		Assert.Equal(0, AsyncMPRaceManager.CurrentGame.Status);
-		SendTournamentRace(false);
+		// the first race of a game: alone, recorded, sent
+		Drive(30);
+		Assert.Single(Manager.Cars);
+		Assert.NotNull(Manager.Cars[0].GetComponent<CarPositionRecorder>());
+		Assert.Equal(1, AsyncMPRaceManager.CurrentGame.Status);
 
 		Be(bob);
 		OpenMultiplayer();
@@ -249,9 +280,22 @@ public class MultiplayerTests : GameTest, IDisposable
 		Tap(row);
 		Assert.Equal("Bob", Label("Menu/MPStats/Tournament/TopCont/User1/Label"));
 		Race("Menu/MPStats/Tournament/BottomCont/PlayButton");
-		Assert.Equal(1, AsyncMPRaceManager.CurrentGame.Status);
-		Assert.Equal(Recording, AsyncMPRaceManager.CurrentGame.GetRaceByUserId(Other(AsyncMPRaceManager.CurrentTournament.Users).ID).Data);
-		SendTournamentRace(true);
+		// Alice's recording comes back as the ghost Bob races (and beats)
+		List<object> samples = Samples(AsyncMPRaceManager.CurrentGame.GetRaceByUserId(aliceId).Data);
+		Assert.True(samples.Count >= 2);
+		Drive();
+		Car ghost = Manager.Cars[1];
+		Assert.Equal(samples.Count, ghost.GetComponent<CarPositionPlayer>().records[0].Count);
+		Assert.NotNull(ghost.GetComponent<AsyncPlayerGhost>());
+		Assert.NotNull(Manager.Cars[0].GetComponent<CarPositionRecorder>());
+		Assert.True(Manager.PlayerWonThisGame);
+		Assert.Equal(2, AsyncMPRaceManager.CurrentGame.Status);
+		// the win pays the multiplayer world's credits; no rank points in a tournament
+		int money = User.getUserMoney();
+		string prize = "UI/HUD/EndedPanel/WinPanel/BgPanel/Prize/Label";
+		RunUntil(() => Label(prize) != null);
+		Assert.Equal(money + int.Parse(Label(prize)), User.getUserMoney());
+		Assert.Null(Label("UI/HUD/EndedPanel/WinPanel/BgPanel/MultiPlayerChartCont/stars"));
 
 		Be(alice);
 		OpenMultiplayer();
@@ -261,37 +305,36 @@ public class MultiplayerTests : GameTest, IDisposable
 		Assert.Equal("WIN", Label(game1 + "/Result2/Label"));
 		Assert.Equal("0-1", Label("Menu/MPStats/Tournament/TopCont/ScoreCont/Label"));
 		// the loser starts the next game
-		Assert.True(GameObject.Find("Menu/MPStats/Tournament/MainCont/GameRow2").activeSelf);
-		Assert.True(GameObject.Find("Menu/MPStats/Tournament/BottomCont").activeSelf);
-		// the next game abandoned: the tournament is left, the other one wins it; the played game replays
+		Assert.NotNull(GameObject.Find("Menu/MPStats/Tournament/MainCont/GameRow2"));
+		Assert.NotNull(GameObject.Find("Menu/MPStats/Tournament/BottomCont"));
+
+		// the next game abandoned: the tournament is left, the other one wins it; the played game replays both ghosts
 		Tap("Menu/MPStats/Tournament/BottomCont/AbortButton");
 		Tap("Camera/ModalPanel(Clone)/Modal/OkButton");
 		Assert.Equal(Translate.l("label.tournament.status.leaved"), Label("Menu/MPStats/Tournament/MainCont/InfoStatus/Label"));
 		Race(game1 + "/BtnReplay");
-		Assert.Equal(2, AsyncMPRaceManager.CurrentGame.Status);
-		foreach (MRace race in AsyncMPRaceManager.CurrentGame.Races)
-			Assert.Equal(Recording, race.Data);
+		Drive();
+		Assert.Equal(AsyncMPRaceManager.asyncMode.replay, Manager.AsyncMode);
+		Assert.NotNull(Manager.Cars[0].GetComponent<CarPositionPlayer>());
+		Assert.NotNull(Manager.Cars[1].GetComponent<CarPositionPlayer>());
+		Assert.False(Manager.PlayerWonThisGame);
 		Be(bob);
 		OpenMultiplayer();
 		Assert.Equal("WIN", Label(row + "/GeneralIcon/Label"));
 	}
 
 	[Fact]
-	public void ARandomDirectGameByDifficultyRacesAGhostAndTheListsTheStatsAndTheBadgeShowIt()
+	public void ARandomDirectGameByDifficultyRacesAGhostForStarsTimesTheMultiplierAndTheListsStatsAndBadgeShowIt()
 	{
-		// Alice's tournament race: her ghost is the opponent
 		Register(alice, "Alice");
 		Register(bob, "Bob");
-		Be(alice);
-		OpenMultiplayer();
-		Tap("Menu/MPMain/Tournaments/NewButton");
-		Race("Menu/MPStats/Tournament/BottomCont/PlayButton");
-		SendTournamentRace(false);
+		// Alice's race: her ghost is the opponent
+		PlayTurn(alice, 0, 30);
 
 		Be(bob);
 		Open("mp_menu");
 		Settle();
-		Assert.True(GameObject.Find("MPMain/ScrollView/EmptyLabel").activeSelf);
+		Assert.NotNull(GameObject.Find("MPMain/ScrollView/EmptyLabel"));
 		Tap("MPMain/NewGameButton");
 		Assert.Equal("x3", Label("MPMain/Cards/Card1/MPRaceCard/Texture/Thumb/Bg/BgStar/Star/Points"));
 		Assert.Equal("x5", Label("MPMain/Cards/Card3/MPRaceCard/Texture/Thumb/Bg/BgStar/Star/Points"));
@@ -299,12 +342,11 @@ public class MultiplayerTests : GameTest, IDisposable
 		MDirectGame game = AsyncDirectMPRaceManager.CurrentGame;
 		Assert.Equal(RaceModesManager.RaceModes.AsyncDirect, RaceModesManager.mode);
 		Assert.Equal((int)MDirectGame.STATUS.MID, game.Status);
-		Assert.Equal(Recording, game.GetRaceByUserId(Other(new MUser[] { game.Races[0].User, game.Races[1].User }).ID).Data);
+		Assert.True(Samples(game.GetRaceByUserId(Opponent(game).ID).Data).Count >= 2);
 		Assert.Equal(10, RaceManager.world);
-		Assert.Equal(3, RaceManager.level);
 		Assert.Equal(1, User.getNumMPPlayed());
 
-		// not raced yet: the badge counts it, a row plays it
+		// left before racing: the badge counts it, its row resumes it
 		NotificationsManager.RequestSyncBadge();
 		Open("menu");
 		RunUntil(() => NotificationsManager.NumBadge == 1);
@@ -314,16 +356,22 @@ public class MultiplayerTests : GameTest, IDisposable
 		Assert.Equal("x4", Label(row + "/Multiplier/MLabel"));
 		Assert.Null(GameObject.Find(row + "/GeneralIcon"));
 		Race(row);
-		SendDirectRace(2);
+		Drive();
+		Assert.True(Manager.PlayerWonThisGame);
+		int points = Manager.starsAssigned * 4;
+		Assert.Equal(points, ((AsyncDirectMPRaceManager)Manager).AssignedPoint);
+		Assert.Equal("x4", Label("UI/HUD/EndedPanel/WinPanel/BgPanel/MultiPlayerChartCont/Multiplier/MLabel"));
 
-		// two stars at x4
+		// the server counts the same points
 		OpenMultiplayer();
-		Assert.Equal(8, User.getUserRankScore());
+		Assert.Equal(points, User.getUserRankScore());
 		Tap("Menu/MPMain/StatsButton");
 		Assert.Equal("1", Label("Menu/MPStats/Direct/StatsWon/Label"));
-		Assert.Equal("WIN", Label("Menu/MPStats/Direct/RaceHistory/BgPanel/ScrollView/Grid/DirectGameRow(Clone)/GeneralIcon/Label"));
-		Race("Menu/MPStats/Direct/RaceHistory/BgPanel/ScrollView/Grid/DirectGameRow(Clone)");
-		Assert.Equal((int)MDirectGame.STATUS.COMPLETED, AsyncDirectMPRaceManager.CurrentGame.Status);
+		string played = "Menu/MPStats/Direct/RaceHistory/BgPanel/ScrollView/Grid/DirectGameRow(Clone)";
+		Assert.Equal("WIN", Label(played + "/GeneralIcon/Label"));
+		Race(played);
+		Drive();
+		Assert.Equal(AsyncMPRaceManager.asyncMode.replay, Manager.AsyncMode);
 	}
 
 	[Fact]
@@ -331,39 +379,35 @@ public class MultiplayerTests : GameTest, IDisposable
 	{
 		Register(alice, "Alice");
 		Register(bob, "Bob");
-		// Alice wins two games of two: the tournament and its prize are hers
-		int tournament = PlayTurn(alice, 0, false);
-		PlayTurn(bob, tournament, false);
-		PlayTurn(bob, tournament, false);
-		PlayTurn(alice, tournament, true);
-		// Bob wins a direct game against Alice's ghost with three stars (x4)
+		// Alice wins both games: the tournament and its prize are hers
+		int tournament = PlayTurn(alice, 0, 30);
+		PlayTurn(bob, tournament, 60);
+		PlayTurn(bob, tournament, 60);
+		PlayTurn(alice, tournament, 30);
+		Assert.True(Manager.PlayerWonThisGame);
+		// Bob beats Alice's ghost in a direct game
 		Be(bob);
-		bool created = false;
-		Server.CreateDirectGame(0, -1, (int)MultiplayerDifficulty.Medium, delegate(object r, string j, ResponsePackage p) {
-			AsyncDirectMPRaceManager.CurrentGame = new MDirectGame((Dictionary<string, object>)r, p.refMapper);
-			created = true;
-		});
-		RunUntil(() => created);
-		SendDirectRace(3);
+		PlayDirect(0);
+		int points = Manager.starsAssigned * 4;
 
 		Be(alice);
 		NotificationsManager.RequestSyncPrize();
 		Open("menu");
 		RunUntil(() => GameObject.Find("Camera/ModalPanel(Clone)/Modal/Text") != null);
 		Assert.Equal("You won 500 credits!", Modal);
+		int money = User.getUserMoney();
 		Tap("Camera/ModalPanel(Clone)/Modal/OkButton");
-		Assert.Equal(2000, User.getUserMoney());
+		Assert.Equal(money + 500, User.getUserMoney());
 		NotificationsManager.RequestSyncPrize();
 		PlayerLoop.Seconds(1f);
-		Assert.Equal(2000, User.getUserMoney());
+		Assert.Equal(money + 500, User.getUserMoney());
 
 		Tap("Menu/Splash/MultiplayerButton");
 		Tap("Menu/MPMain/RankingButton");
-		string rows = "Menu/MPRanking/Ranking/BgPanel/ScrollView/Grid";
-		Transform grid = GameObject.Find(rows).transform;
+		Transform grid = GameObject.Find("Menu/MPRanking/Ranking/BgPanel/ScrollView/Grid").transform;
 		Assert.Equal(2, grid.childCount);
 		Assert.Equal("Bob", grid.GetChild(0).Find("Row/Name").GetComponent<UILabel>().text);
-		Assert.Equal("12", grid.GetChild(0).Find("Row/Score").GetComponent<UILabel>().text);
+		Assert.Equal(points.ToString(), grid.GetChild(0).Find("Row/Score").GetComponent<UILabel>().text);
 		Assert.Equal("Alice", grid.GetChild(1).Find("Row/Name").GetComponent<UILabel>().text);
 		Assert.Equal("2°", grid.GetChild(1).Find("Row/Position").GetComponent<UILabel>().text);
 		Assert.True(grid.GetChild(1).Find("Row/Me").gameObject.activeSelf);
@@ -379,7 +423,7 @@ public class MultiplayerTests : GameTest, IDisposable
 	{
 		Register(alice, "Alice");
 		Register(bob, "Bob");
-		PlayTurn(bob, 0, false);
+		PlayTurn(bob, 0, 30);
 
 		// each one's friends panel puts its social account on the server
 		Be(bob, "fb-bob", "fb-alice=Alice");
@@ -399,13 +443,19 @@ public class MultiplayerTests : GameTest, IDisposable
 		Race(row);
 		MDirectGame game = AsyncDirectMPRaceManager.CurrentGame;
 		Assert.True(game.Friends);
-		Assert.Equal((int)MDirectGame.STATUS.MID, game.Status);
-		Assert.Equal("Bob", Other(new MUser[] { game.Races[0].User, game.Races[1].User }).username);
-		Assert.Equal(Recording, game.GetRaceByUserId(Other(new MUser[] { game.Races[0].User, game.Races[1].User }).ID).Data);
+		Assert.Equal("Bob", Opponent(game).username);
+		Drive();
+		Assert.True(Manager.PlayerWonThisGame);
+		List<object> games = null;
+		Server.GetDirectGames(delegate(object r, string j, ResponsePackage p) { games = (List<object>)r; });
+		RunUntil(() => games != null);
+		MDirectGame played = new MDirectGame((Dictionary<string, object>)games[0], new AzureWebApiJsonRefMapper());
+		Assert.Equal((int)MDirectGame.STATUS.COMPLETED, played.Status);
+		Assert.Equal("Alice", played.Winner.username);
 	}
 
 	[Fact]
-	public void NoOpponentTooManyOpenMatchesAndNoFriendsReachTheirMessages()
+	public void NoOpponentTooManyOpenMatchesNoFriendsAndARefusedRaceReachTheirMessages()
 	{
 		Register(alice, "Alice");
 		OpenMultiplayer();
@@ -419,11 +469,29 @@ public class MultiplayerTests : GameTest, IDisposable
 
 		// three open matches are the most without premium
 		Register(bob, "Bob");
+		Be(alice);
 		for (int i = 0; i < 3; i++)
-			PlayTurn(alice, 0, false);
+		{
+			bool created = false;
+			Server.CreateTournament(-1, false, delegate(object r, string j, ResponsePackage p) { created = true; });
+			RunUntil(() => created);
+		}
 		OpenMultiplayer();
 		Tap("Menu/MPMain/Tournaments/NewButton");
 		Assert.Equal(Translate.l("multiplayer.NoPremiumMaxMatch"), Modal);
+		Tap("Camera/ModalPanel(Clone)/Modal/CancelButton");
+
+		// the game left on another device while this one races it: the server refuses the race, the race offers to retry
+		Tap("Menu/MPMain/Tournaments/ScrollView/Grid/TournamentRow(Clone)");
+		Race("Menu/MPStats/Tournament/BottomCont/PlayButton");
+		MGame copy = null;
+		Server.GetGameById(AsyncMPRaceManager.CurrentGame.ID, delegate(object r, string j, ResponsePackage p) { copy = new MGame((Dictionary<string, object>)r, p.refMapper); });
+		RunUntil(() => copy != null);
+		bool aborted = false;
+		Server.AbortGame(copy, delegate(object r, string j, ResponsePackage p) { aborted = true; });
+		RunUntil(() => aborted);
+		Drive();
+		Assert.Equal(Translate.l("modal.errorServer"), Label("UI/ModalPanel(Clone)/Modal/Text"));
 
 		Be(alice, "fb-alice", "");
 		OpenMultiplayer();

@@ -73,7 +73,7 @@ public class WinPanelNew : FinderBaseClass
 
         if (RaceModesManager.mode != RaceModesManager.RaceModes.SinglePlayer)
         {
-            if (RaceManager.Instance.PlayerCanTakeMoneyFromRace())
+            if (RaceManager.Instance.PlayerCanTakeChartScoreFromRace())
             {
                 AsyncDirectMPRaceManager async = (AsyncDirectMPRaceManager)RaceManager.Instance;
                 currentRankPoints = User.getUserRankScore() - async.AssignedPoint;

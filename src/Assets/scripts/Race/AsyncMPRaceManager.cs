@@ -32,7 +32,7 @@ public class AsyncMPRaceManager : RaceManager
         if (Server.CatchCancelationToken(instance.cancelToken))
             return;
 
-        if (www.error.Contains("500"))
+        if (www.error != null && www.error.Contains("500"))
         {
             ModalPanel.Instance.ShowModalCancel("multiplayer.CriticalServerError", "?").onClickOk += () => instance.GoToMenu();
         }

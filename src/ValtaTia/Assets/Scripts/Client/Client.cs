@@ -19,13 +19,13 @@ public static class Client
 		{ 3, new Dictionary<int, int> { { 5, 104 } } },
 	};
 
-	// per world: credits for a lost race, for a won race, then for the 1st, 2nd and 3rd star
-	public static int[][] StarsCredits = new int[][]
+	// per world (10: the multiplayer tracks): credits for a lost race, for a won race, then for the 1st, 2nd and 3rd star
+	public static Dictionary<int, int[]> StarsCredits = new Dictionary<int, int[]>
 	{
-		new int[] { 0, 0, 0, 0, 0 },
-		new int[] { 20, 100, 50, 75, 100 },
-		new int[] { 30, 150, 75, 100, 150 },
-		new int[] { 40, 200, 100, 150, 200 },
+		{ 1, new int[] { 20, 100, 50, 75, 100 } },
+		{ 2, new int[] { 30, 150, 75, 100, 150 } },
+		{ 3, new int[] { 40, 200, 100, 150, 200 } },
+		{ 10, new int[] { 20, 100, 50, 75, 100 } },
 	};
 
 	public static string GetVersionApp()
