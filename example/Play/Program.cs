@@ -72,9 +72,9 @@ static class Program
 					UICamera.Drag(dragged, dx, onto);
 					PlayerLoop.Frame();
 					break;
-				case "show": Show(); break;
+				case "show": if(arg.Length > 0) ShowChildren(arg); else Show(); break;
 				case "quit": Application.Quit(); return;
-				default: Console.WriteLine("commands: frames N, wait SECONDS, click PATH, press PATH, unpress PATH, key NAME, type PATH TEXT, drag PATH DX|ONTO, show, load SCENE, quit"); break;
+				default: Console.WriteLine("commands: frames N, wait SECONDS, click PATH, press PATH, unpress PATH, key NAME, type PATH TEXT, drag PATH DX|ONTO, show [PATH], load SCENE, quit"); break;
 			}
 		}
 	}
@@ -95,6 +95,17 @@ static class Program
 		foreach(UISprite sprite in UnityEngine.Object.FindObjectsOfType(typeof(UISprite)))
 			if(sprite.isVisible)
 				Console.WriteLine("sprite " + PathOf(sprite.transform) + ": " + sprite.spriteName);
+	}
+
+	// an object's children, by name
+	static void ShowChildren(string path)
+	{
+		GameObject go = GameObject.Find(path);
+		if(go == null) { Console.WriteLine("no object " + path); return; }
+		string names = string.Empty;
+		foreach(Transform child in go.transform)
+			names += " " + child.name;
+		Console.WriteLine("object " + path + ": " + go.transform.childCount + " children:" + names);
 	}
 
 	static string PathOf(Transform t)

@@ -37,6 +37,11 @@ namespace UnityEngine
 			}
 		}
 
+		// the folder that holds Resources/ (in Unity's editor, the project's Assets)
+		public static string dataPath {
+			get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar); }
+		}
+
 		public static SystemLanguage systemLanguage {
 			get {
 				CultureInfo c = CultureInfo.CurrentUICulture;

@@ -142,7 +142,8 @@ public class TrackEditor : SceneSingleton<TrackEditor>
 
 	public void saveToFile (string filename)
 	{
-
+		var splitted = Resources.Load<TextAsset> ("TrackFiles/" + fileName).text.Split ('\n');
+		System.IO.File.WriteAllText (Application.dataPath + "/Resources/TrackFiles/" + filename + ".txt", splitted [0] + "\n" + objectDescriptor);
 	}
 
 	public static string printV3 (Vector3 v)

@@ -26,7 +26,7 @@ public class PowerUpButtonSplit : PowerUpButton
         isEnabled = false;
 
         //Si el slot no tiene powerup equipado
-        if(currentSlot.num == 0)
+        if(currentSlot.num <= 0)
         {
             gameObject.SetActive(false);
         }

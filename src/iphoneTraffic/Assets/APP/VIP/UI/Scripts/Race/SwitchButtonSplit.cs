@@ -29,6 +29,11 @@ public class SwitchButtonSplit : SwitchButton
         CrossBlock.OnExitBlockCar += CrossBlock_OnExitBlockCar;
     }
 
+    private void OnDestroy()
+    {
+        CrossBlock.OnExitBlockCar -= CrossBlock_OnExitBlockCar;
+    }
+
     private void CrossBlock_OnExitBlockCar(Car c)
     {
     	if(c.IsCurrentUserCar())
