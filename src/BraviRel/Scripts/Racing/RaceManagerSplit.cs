@@ -27,7 +27,7 @@ public class RaceManagerSplit : RaceManager
     protected override void Awake()
     {
         User.deleteLocalData();
-        PPCache.SetInt("ShowCount", 100);
+        PPCache.SetInt(Utils.hash("ShowCount"), 100);
 
         Init();
     }
