@@ -226,18 +226,7 @@ public class CustomizationTests : GameTest
 	public void TheCustomizeButtonOpensTheCarsPageOnTheWebsite()
 	{
 		OpenEditMode();
-		StringWriter log = new StringWriter();
-		TextWriter console = Console.Out;
-		Console.SetOut(log);
-		try
-		{
-			Click("Menu/Shop/CarEditor/CustomizeButton");
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		Assert.Contains("Application.OpenURL: http://cars.example/customize/car100?game=1", log.ToString());
+		Assert.Contains("Application.OpenURL: http://cars.example/customize/car100?game=1", Logged(() => Click("Menu/Shop/CarEditor/CustomizeButton")));
 	}
 
 	[Fact]

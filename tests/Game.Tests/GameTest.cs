@@ -72,6 +72,23 @@ public abstract class GameTest
 		return GameObject.Find(path) != null;
 	}
 
+	// what the game logs while action runs
+	protected static string Logged(Action action)
+	{
+		StringWriter log = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(log);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return log.ToString();
+	}
+
 	// the player registered again (the test's data starts empty) and the connection tested
 	protected static void Connect()
 	{

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -178,18 +176,7 @@ public class MenuTests : GameTest
 		Click("Menu/Splash/CustomizationButton");
 		string code = Label("Menu/Customization/Code");
 		Assert.Equal(User.getWebSiteHashCode(), code);
-		StringWriter log = new StringWriter();
-		TextWriter console = Console.Out;
-		Console.SetOut(log);
-		try
-		{
-			Click("Menu/Customization/WebsiteButton");
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		Assert.Contains("Application.OpenURL: http://cars-customizer.example/customize/" + code + "?game=1", log.ToString());
+		Assert.Contains("Application.OpenURL: http://cars-customizer.example/customize/" + code + "?game=1", Logged(() => Click("Menu/Customization/WebsiteButton")));
 		Assert.False(WaitPanel.Instance.isVisible);
 	}
 

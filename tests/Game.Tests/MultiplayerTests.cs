@@ -95,22 +95,6 @@ public class MultiplayerTests : GameTest, IDisposable
 		get { return Label("Camera/ModalPanel(Clone)/Modal/Text"); }
 	}
 
-	static string Logged(Action action)
-	{
-		StringWriter log = new StringWriter();
-		TextWriter console = Console.Out;
-		Console.SetOut(log);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return log.ToString();
-	}
-
 	static GameObject HUD(string path)
 	{
 		Transform t = GameObject.Find("UI/HUD").transform.Find(path);
