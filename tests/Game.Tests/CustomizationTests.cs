@@ -176,8 +176,16 @@ public class CustomizationTests : GameTest
 		Assert.Equal("abc", User.getCarCustomization(100));
 		RaceSpecificAssets shopCar = ShopManager.Instance._carsG[0].GetComponentInChildren<RaceSpecificAssets>();
 		Assert.Equal(4, shopCar.customizableMesh[0].materials[0].GetTexture("_MainTex").width);
-		// the race's player
-		Assert.Equal(4, User.GetRacePlayer().CustomTexture.width);
+		// the race paints the player's car with it
+		RaceModesManager.mode = RaceModesManager.RaceModes.SinglePlayer;
+		RaceManager.world = 1;
+		RaceManager.level = 1;
+		Open("race_scene");
+		RunUntil(() => RaceManager.IsInstanced() && RaceManager.Instance.Cars != null && RaceManager.Instance.Cars.Count > 0);
+		RaceSpecificAssets raceCar = RaceManager.Instance.Cars[0].GetComponent<RaceSpecificAssets>();
+		Assert.Equal(4, raceCar.customizableMesh[0].materials[0].GetTexture("_MainTex").width);
+		OpenEditMode();
+		RunUntil(() => Shown(Thumb));
 
 		Click(Thumb + "/Buttons/DeleteButton");
 		Assert.Equal("Delete this car?", Label(Modal + "Text"));
