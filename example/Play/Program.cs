@@ -76,6 +76,9 @@ static class Program
 				case "quit": Application.Quit(); return;
 				default: Console.WriteLine("commands: frames N, wait SECONDS, click PATH, press PATH, unpress PATH, key NAME, type PATH TEXT, drag PATH DX|ONTO, show [PATH], load SCENE, quit"); break;
 			}
+			// the game quit (e.g. the back key on the first screen)
+			if(PlayerLoop.quit)
+				return;
 		}
 	}
 

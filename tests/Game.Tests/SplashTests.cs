@@ -3,15 +3,15 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The start: the host opens the scene that holds Splash, which leads to the first dialog scene.
+// The start: the host opens the scene that holds Splash, which leads through the first dialog scene to the menu.
 public class SplashTests : GameTest
 {
 	[Fact]
-	public void AFirstRunRegistersThePlayerWithTheServer()
+	public void AFirstRunRegistersThePlayerWithTheServerAndGoesOnToTheMenu()
 	{
 		User.deleteLocalData();
 		Application.LoadLevel("splash");
-		RunUntil(() => User.getUserId() > 0 && Application.loadedLevelName == "dialogLogoffensive");
+		RunUntil(() => User.getUserId() > 0 && Application.loadedLevelName == "menu");
 		Assert.NotEqual("Hash", User.GetUserHash());
 		Assert.Equal(100, User.getCurrentCar());
 	}

@@ -72,10 +72,11 @@ namespace UnityEngine
 				paused(pause);
 		}
 
-		// the behaviours hear OnApplicationQuit, as when the player closes the game
+		// the behaviours hear OnApplicationQuit, as when the player closes the game, and the game ends
 		public static void Quit()
 		{
 			Debug.Log("Application.Quit");
+			PlayerLoop.quit = true;
 			foreach (GameObject go in GameObject.all.ToArray())
 				if (!go.destroyed)
 					go.Deliver("OnApplicationQuit", null);

@@ -19,6 +19,9 @@ namespace UnityEngine
 		internal static List<Coroutine> coroutines = new List<Coroutine>();
 		static List<PendingDestroy> destroys = new List<PendingDestroy>();
 
+		// set by Application.Quit: the game ends after the frame that quit, as on a device
+		public static bool quit;
+
 		// destroys every object (DontDestroyOnLoad ones too) and starts the clocks, input and level over; PlayerPrefs are read again
 		public static void Reset()
 		{
@@ -40,11 +43,12 @@ namespace UnityEngine
 			Time.Reset();
 			Input.Reset();
 			PlayerPrefs.Reload();
+			quit = false;
 		}
 
 		public static void Frames(int n)
 		{
-			for (int i = 0; i < n; i++)
+			for (int i = 0; i < n && !quit; i++)
 				Frame();
 		}
 
@@ -52,7 +56,7 @@ namespace UnityEngine
 		public static void Seconds(float s)
 		{
 			double end = Time.timeValue + s;
-			while (Time.timeValue < end - 0.00001)
+			while (Time.timeValue < end - 0.00001 && !quit)
 				PacedFrame();
 		}
 
