@@ -225,6 +225,10 @@ public class MultiplayerTests : GameTest, IDisposable
 		Tap("Camera/PromptModal(Clone)/Modal/OkButton");
 		Assert.Equal("Alice", User.getUserName());
 		Assert.Equal(id, User.getUserId());
+		// the back key then leaves the panel that opened the prompt
+		Input.Press(KeyCode.Escape);
+		Settle();
+		Assert.Same(SceneSingleton<TransitionMenu>.Instance.PanelSplash, SceneSingleton<TransitionMenu>.Instance.getCurrentPanel());
 
 		User.setUserHash("stale");
 		OpenMultiplayer();

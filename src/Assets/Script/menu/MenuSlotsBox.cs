@@ -45,6 +45,11 @@ public class MenuSlotsBox : FinderBaseClass {
         {
             manager.refreshSlots();
         }
+        else
+        {
+            // in the menu's shop: the shop panel's slots
+            PanelShopManager.Instance.UpdateSlots();
+        }
 	}
 
 	public void startAnimation() {

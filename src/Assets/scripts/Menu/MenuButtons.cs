@@ -21,8 +21,10 @@ public class MenuButtons : SceneSingleton<MenuButtons>
 	private static void moveForward(TransitionMenuPanel panel)
 	{
 		TransitionMenuPanel previous = SceneSingleton<TransitionMenu>.Instance.getCurrentPanel();
-		if (show(panel))
-			Utils.AddNativeBackButtonOp(() => show(previous), false);
+		// before the move: a prompt that the panel opens puts its own step above
+		Utils.AddNativeBackButtonOp(() => show(previous), false);
+		if (!show(panel))
+			Utils.RemoveLastNativeBackButtonOp();
 	}
 
 	private static TransitionMenu Menu

@@ -273,8 +273,10 @@ public class GiftBagPanel : FinderBaseClass {
 				_DelayedClose();
 				break;
 			case ShopManager.ItemShopState.CANCELED:
+				state = GiftState.TO_BUY;
 				break;
 			default: // Error
+				state = GiftState.TO_BUY;
 				Utils.CallDelayCoroutine(() => {
 					ModalPanel.Instance.ShowModal("shop.buy.credits.fulfillment", "!");
 				}, resultViewTime, this);
