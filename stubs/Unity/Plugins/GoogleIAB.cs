@@ -1,4 +1,4 @@
-// Stand-in for Prime31's Google IAB plug-in (GoogleIAB, GoogleIABManager, GoogleSkuInfo, GooglePurchase: Google Play in-app billing): every purchase answers unpaid unless a test sets GoogleIAB.testPurchaseAnswer; answers come on the next frame.
+// Stand-in for Prime31's Google IAB plug-in (GoogleIAB, GoogleIABManager, GoogleSkuInfo, GooglePurchase: Google Play in-app billing): the inventory holds no product details; every purchase answers unpaid unless a test sets GoogleIAB.testPurchaseAnswer; answers come on the next frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -90,11 +90,11 @@ public static class GoogleIAB
 	public static void queryInventory(string[] skus)
 	{
 		log("queryInventory " + string.Join(",", skus));
+		// no product details: the store's catalogue is not known here, the game's own stands
 		List<GoogleSkuInfo> infos = new List<GoogleSkuInfo>();
 		List<GooglePurchase> purchases = new List<GooglePurchase>();
 		foreach (string sku in skus)
 		{
-			infos.Add(new GoogleSkuInfo { productId = sku, description = sku, price = "€0.99" });
 			GooglePurchase p = owned.Find(o => o.productId == sku);
 			if (p != null)
 				purchases.Add(p);
