@@ -1,4 +1,4 @@
-// Stand-in for GooglePlayGames.PlayGamesPlatform (Google Play Games plug-in, with the Drive calls of the game's build): the player id comes from GAME_GPG_ID (e-mail GAME_GPG_EMAIL), Drive files lie under Application.persistentDataPath/drive.
+// Stand-in for GooglePlayGames.PlayGamesPlatform (Google Play Games plug-in, with the Drive calls of the game's build): the player id comes from GAME_GPG_ID (e-mail GAME_GPG_EMAIL), Drive files lie under the temp folder's game-drive/<player id>, shared by every device on this machine.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -207,10 +207,10 @@ namespace GooglePlayGames
 
 		#endregion
 
-		// a file's id is its path under the drive folder
+		// a file's id is its path under the player's drive folder, one for every device on this machine
 		string path(string fileId)
 		{
-			return Path.Combine(Application.persistentDataPath, "drive", fileId);
+			return Path.Combine(Path.GetTempPath(), "game-drive", userId, fileId);
 		}
 
 		bool exists(string fileId)
