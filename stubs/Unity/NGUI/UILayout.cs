@@ -78,14 +78,24 @@ public class UIScrollView : MonoBehaviour
 
 	public OnDragNotification onStoppedMoving;
 
-	// the bounds of the widgets inside, relative to the view
+	Bounds mBounds;
+	bool mCalculatedBounds;
+
+	// the bounds of the widgets inside, relative to the view: computed once, kept until ResetPosition
 	public Bounds bounds {
-		get { return NGUIMath.CalculateRelativeWidgetBounds(transform); }
+		get {
+			if (!mCalculatedBounds) {
+				mCalculatedBounds = true;
+				mBounds = NGUIMath.CalculateRelativeWidgetBounds(transform);
+			}
+			return mBounds;
+		}
 	}
 
-	// nothing scrolls here: the content stays where it is
+	// nothing scrolls here: the content stays where it is; the bounds are computed anew
 	public void ResetPosition()
 	{
+		mCalculatedBounds = false;
 	}
 }
 
