@@ -190,7 +190,7 @@ namespace GameServerStub
 				case "shorturl/add":
 					shortUrls[Str(dict, "hash")] = new Dictionary<string, object> { { "qrcode", Str(dict, "qrcode") }, { "url", Str(dict, "url") } };
 					return Ok(null);
-				case "directgame/new": return NewDirectGame(me, Int(query["type"]), Int(query["uid"]));
+				case "directgame/new": return NewDirectGame(me, Int(query["type"]), Int(query["uid"]), Int(query["carLevel"]));
 				case "directgame/update": return UpdateDirectGame(me, dict);
 				case "directgame/getall":
 					return Ok(DirectGamesOf(me).Where(g => g.Status != ABORTED).Select(g => (object)DirectGameView(g, false)).ToList());
@@ -396,8 +396,9 @@ namespace GameServerStub
 		#endregion
 
 		#region Direct games
-		// The opponent's last recorded race is put against the caller, on its track: the game starts at MID
-		Dictionary<string, object> NewDirectGame(Player me, int type, int uid)
+		// The opponent's last recorded race is put against the caller, on its track: the game starts at MID.
+		// A card's difficulty (carLevel 1..3) is the opponent's car level; a friend's game (-1) keeps the recorded race's
+		Dictionary<string, object> NewDirectGame(Player me, int type, int uid, int carLevel)
 		{
 			if (!me.IsPremium && OpenMatches(me) >= MaxFreeMatches)
 				return Error(USER_MAX_MULTIPLAYER_MATCH, "Too many open matches");
@@ -418,7 +419,7 @@ namespace GameServerStub
 			}
 			Ghost ghost = opponent.Ghost;
 			DirectGame game = new DirectGame { ID = ++lastId, Status = MID, World = ghost.World, TrackId = ghost.Level, Friends = type == 1,
-				Races = new[] { new Race { User = me }, new Race { User = opponent, Status = RACED, CarLevel = ghost.CarLevel, Data = ghost.Data } } };
+				Races = new[] { new Race { User = me }, new Race { User = opponent, Status = RACED, CarLevel = carLevel > 0 ? carLevel : ghost.CarLevel, Data = ghost.Data } } };
 			directGames[game.ID] = game;
 			return Ok(DirectGameView(game, true));
 		}
@@ -448,12 +449,12 @@ namespace GameServerStub
 			return Ok(DirectGameView(game, true));
 		}
 
-		// User.getDifficultyMultiplier: 3 + (3 - car level) - (3 - difficulty), the difficulty set by the opponent's car level against the user's
+		// User.getDifficultyMultiplier: 3 + (3 - car level) - (3 - difficulty), the difficulty the opponent's car level (Medium when unknown)
 		static int Multiplier(int level, int opponentLevel)
 		{
 			if (opponentLevel == 0)
-				opponentLevel = level;
-			return 3 - level + Math.Clamp(opponentLevel - level + 2, 1, 3);
+				opponentLevel = 2;
+			return 3 - level + opponentLevel;
 		}
 
 		IEnumerable<DirectGame> DirectGamesOf(Player me)

@@ -322,7 +322,7 @@ public class MultiplayerTests : GameTest, IDisposable
 		Tap("MPMain/NewGameButton");
 		Assert.Equal("x3", Label("MPMain/Cards/Card1/MPRaceCard/Texture/Thumb/Bg/BgStar/Star/Points"));
 		Assert.Equal("x5", Label("MPMain/Cards/Card3/MPRaceCard/Texture/Thumb/Bg/BgStar/Star/Points"));
-		Race("MPMain/Cards/Card3/MPRaceCard");
+		Race("MPMain/Cards/Card1/MPRaceCard");
 		MDirectGame game = AsyncDirectMPRaceManager.CurrentGame;
 		Assert.Equal(RaceModesManager.RaceModes.AsyncDirect, RaceModesManager.mode);
 		Assert.Equal((int)MDirectGame.STATUS.MID, game.Status);
@@ -337,14 +337,15 @@ public class MultiplayerTests : GameTest, IDisposable
 		Tap("Menu/Splash/MultiplayerButton");
 		string row = "Menu/MPMain/Direct/ScrollView/Grid/DirectGameRow(Clone)";
 		Assert.Equal("Alice", Label(row + "/Label"));
-		Assert.Equal("x4", Label(row + "/Multiplier/MLabel"));
+		// the Easy card's multiplier, with the first car
+		Assert.Equal("x3", Label(row + "/Multiplier/MLabel"));
 		Assert.Null(GameObject.Find(row + "/GeneralIcon"));
 		Race(row);
 		Drive();
 		Assert.True(Manager.PlayerWonThisGame);
-		int points = Manager.starsAssigned * 4;
+		int points = Manager.starsAssigned * 3;
 		Assert.Equal(points, ((AsyncDirectMPRaceManager)Manager).AssignedPoint);
-		Assert.Equal("x4", Label("UI/HUD/EndedPanel/WinPanel/BgPanel/MultiPlayerChartCont/Multiplier/MLabel"));
+		Assert.Equal("x3", Label("UI/HUD/EndedPanel/WinPanel/BgPanel/MultiPlayerChartCont/Multiplier/MLabel"));
 
 		// the server counts the same points
 		OpenMultiplayer();

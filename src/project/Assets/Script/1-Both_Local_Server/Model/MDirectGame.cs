@@ -1,4 +1,3 @@
-using UnityEngine;
 using System.Collections.Generic;
 using System;
 
@@ -62,18 +61,17 @@ public class MDirectGame : Model<MDirectGame>
         return MTournament.UserStatusInTournament.wait;
     }
 
-    //User.getDifficultyMultiplier of the difficulty the opponent's car sets against the current car:
-    //a lower car level is Easy, the same Medium, a higher one Hard
+    //User.getDifficultyMultiplier of the game's difficulty, the opponent's car level (the card's, or the friend's
+    //recorded car); Medium when the opponent's race has none
     public int CalculateUserMultiplier(MUser user)
     {
-        int level = User.CurrentCarShop.carLevel;
-        int opponentLevel = level;
+        int opponentLevel = (int)MultiplayerDifficulty.Medium;
         foreach(MDirectRace race in Races)
         {
             if(race.User.ID != user.ID && race.CarLevel > 0)
                 opponentLevel = race.CarLevel;
         }
-        return User.getDifficultyMultiplier((MultiplayerDifficulty)Mathf.Clamp(opponentLevel - level + 2, 1, 3));
+        return User.getDifficultyMultiplier((MultiplayerDifficulty)opponentLevel);
     }
 
     //A copy whose users carry no accounts, to be sent
