@@ -52,13 +52,13 @@ public class TrailerCamera : FinderBaseClass
 			followTarget = !followTarget;
 		}
 		
-		if( Input.GetKeyUp( KeyCode.G ) ) 
+		if( Input.GetKeyUp( KeyCode.G ) && cameraMover != null ) 
 		{
 			cameraMover.enabled = !cameraMover.enabled;
 		}
 		if( Input.GetKeyUp( KeyCode.H ) ) 
 		{
-			if(  target == null ) 
+			if(  target == null && cameraMover != null ) 
 			{
 				target = cameraMover.target;
 			} else {
@@ -71,7 +71,7 @@ public class TrailerCamera : FinderBaseClass
 			isObjectsDisabled = !isObjectsDisabled;
 			foreach (GameObject g in toDisable)
 			{
-				g.SetActive(isObjectsDisabled);
+				g.SetActive(!isObjectsDisabled);
 			}
 		}
 
@@ -91,7 +91,7 @@ public class TrailerCamera : FinderBaseClass
 			fixPositionStatus = true;	
 		}
 
-		if( Input.GetKeyUp( KeyCode.X ) ) 
+		if( Input.GetKeyUp( KeyCode.X ) && cameraMover != null ) 
 		{
 			foreach( Car car in SceneSingleton<RaceManager>.Instance.Cars ) 
 			{
@@ -138,7 +138,7 @@ public class TrailerCamera : FinderBaseClass
 			if ( Input.GetKey("e")){movement.y -= panYSpeed;}
 			transform.Translate(movement, Space.Self);
 			transform.LookAt(target);
-		} else if( cameraMover.enabled ) {
+		} else if( cameraMover != null && cameraMover.enabled ) {
 			return;	
 		} else if( target != null ) {			
 			if (Input.GetKey (KeyCode.UpArrow)) {

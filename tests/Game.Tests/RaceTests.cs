@@ -360,6 +360,24 @@ public class RaceTests : GameTest
 	}
 
 	[Fact]
+	public void AMissileInARaceOpenedAgainFromTheMenuWarnsOnlyItsOwnHud()
+	{
+		OpenRace(1, 1);
+		StartRace();
+		UISprite left = Find("StartedPanel/MissileAim").GetComponent<UISprite>();
+		Input.Press(KeyCode.Escape);
+		PlayerLoop.Frames(2);
+		Tap("PausedPanel/BgPanel/Buttons/Menu");
+		Menu();
+
+		OpenRace(1, 1);
+		StartRace();
+		IPowerUp.GetPowerUpById(IPowerUp.powerUpType.rocket).ActivatePowerup(Bot);
+		Assert.True(Find("StartedPanel/MissileAim").GetComponent<UISprite>().enabled);
+		Assert.False(left.enabled);
+	}
+
+	[Fact]
 	public void OvervoltSkillsBoughtForTheCarRaiseItsRaceValues()
 	{
 		// as the garage's purchase leaves them

@@ -69,6 +69,31 @@ public class SplitTests : GameTest
 	}
 
 	[Fact]
+	public void PlayerTwosLastMissileEmptiesItsOwnButtonAndWarnsNoHudOfAnEarlierRace()
+	{
+		Run(() => Race.Status == RaceManager.gameStatus.started);
+		PlayerLoop.Frame();
+		UISprite left = Find("StartedPanel/MissileAim").GetComponent<UISprite>();
+		RaceManagerSplit earlier = Race;
+		Application.LoadLevel("race_split");
+		Run(() => Race != earlier && Race.Status == RaceManager.gameStatus.waiting);
+		Tap("WaitingPanel");
+		Tap("PowerupPanel/StartButton");
+		Run(() => Race.Status == RaceManager.gameStatus.started);
+		PlayerLoop.Frame();
+
+		// each player starts with one missile: player 2 fires it, player 1's HUD warns
+		Tap("StartedPanel/RaceButtons/PowerUpContainerL/powerupbutton1");
+		Assert.True(Find("StartedPanel/MissileAim").GetComponent<UISprite>().enabled);
+		Assert.False(left.enabled);
+		Run(() => Race.OtherPlayer.powerUps[0].powerup.HasFinished);
+		PlayerLoop.Frame();
+		Assert.Equal("+", Find("StartedPanel/RaceButtons/PowerUpContainerL/powerupbutton1/number/Label").GetComponent<UILabel>().text);
+		Assert.Null(Find("StartedPanel/RaceButtons/PowerUpContainerL/powerupbutton1/pUpBtn/icon"));
+		Assert.Equal("1", Find("StartedPanel/RaceButtons/PowerUpContainer/powerupbutton1/number/Label").GetComponent<UILabel>().text);
+	}
+
+	[Fact]
 	public void BothPlayersInputsReachTheirCarsOnlyOnceTheRaceRuns()
 	{
 		Run(() => Race.Status == RaceManager.gameStatus.starting);

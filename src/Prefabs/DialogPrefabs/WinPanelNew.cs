@@ -60,6 +60,7 @@ public class WinPanelNew : FinderBaseClass
         showPrizesButton.SetActive(false);
         buttons.SetActive(false);
 
+        if (totalAnimator != null) Destroy(totalAnimator);
         totalAnimator                                         = getLabel("BgPanel/Counters/TotalValue").gameObject.AddComponent<AnimateCounterLabel>();
         getLabel("BgPanel/Counters/TotalValue").gameObject.SetActive(true);
         totalAnimator.OnEndAnimation                         += OnEndAnimation;

@@ -31,7 +31,7 @@ public class StartedPanelManagerSplit : StartedPanelManager
         getLabel("RaceButtons/LapsIndicatorL/LabelTotLaps").text = "" + RaceManager.Instance.TotalLaps;
     }
 
-    protected override void OnDestroy()
+    protected override void OnDisable()
     {
         Instance = null;
 

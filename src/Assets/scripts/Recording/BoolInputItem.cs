@@ -43,8 +43,8 @@ public class BoolInputItem
 
     public string ToJson()
     {
-        return "{\"s\":" + startFixedTime + ", " +
-            "\"e\":" + endFixedTime + "}";
+        return "{\"s\":" + startFixedTime.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " +
+            "\"e\":" + endFixedTime.ToString(System.Globalization.CultureInfo.InvariantCulture) + "}";
     }
 
     public Dictionary<string, object> ToDictionary()

@@ -205,12 +205,13 @@ public class RaceManager : SceneSingleton<RaceManager>
         gameStatus preStatus = gameStatus.powerup;
 
         PlayCurrentMusic();
-        if (TrackEditor.Instance.FileName != world + "_" + level)
+        string trackName = (world < 30 ? Math.Min(10, world) : world) + "_" + level;
+        if (TrackEditor.Instance.FileName != trackName)
         {
             preStatus = gameStatus.waiting;
             TrackEditor.Instance.Track.StartBlock.onLapCheck -= _CheckLapsCount;
             TrackEditor.Instance.Reset();
-            TrackEditor.Instance.Init(world + "_" + level);
+            TrackEditor.Instance.Init(trackName);
             TrackEditor.Instance.Track.StartBlock.onLapCheck += _CheckLapsCount;
         }
 
@@ -687,6 +688,7 @@ public class RaceManager : SceneSingleton<RaceManager>
         PlayerWonThisGame = false;
         unlockedCarId = -1;
         totalScore = 0;
+        winResult = 0;
     }
 
     private void calcWinOrLose()

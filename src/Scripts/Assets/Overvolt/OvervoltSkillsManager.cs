@@ -22,6 +22,7 @@ public class OvervoltSkillsManager : FinderBaseClass
 
 	private bool _loopAnimation;
 	private float _loopAnimationTime;
+	private float _loopAnimationDelay;
 
 	public static bool locked = false;
 
@@ -54,9 +55,10 @@ public class OvervoltSkillsManager : FinderBaseClass
 		if (_loopAnimation && Client.GlobalActiveAnim)
 		{
 			_loopAnimationTime += Time.deltaTime;
-			if(_loopAnimationTime >= Random.Range(4f,8f))
+			if(_loopAnimationTime >= _loopAnimationDelay)
 			{
 				_loopAnimationTime = 0f;
+				_loopAnimationDelay = Random.Range(4f,8f);
 				SoundManager.playFX( soundFX.fx_unlock_level, 1f );
 				effect.SetActive(true);
 			}
@@ -101,6 +103,7 @@ public class OvervoltSkillsManager : FinderBaseClass
 	public void ShowOvervolt()
 	{
 		_loopAnimationTime = 0f;
+		_loopAnimationDelay = Random.Range(4f,8f);
 		buyObj.SetActive (false);
 		iconBolt.SetActive (false);
 		btnOver.gameObject.SetActive (false);

@@ -108,7 +108,7 @@ public class TrackEditor : SceneSingleton<TrackEditor>
 	private void loadFileTrack ()
 	{
 		var textData = Resources.Load<TextAsset> ("TrackFiles/" + fileName).text;
-		var splitted = textData.Split ('\n');
+		var splitted = textData.TrimEnd ().Split ('\n');
 		objectDescriptor = null;
 		if (splitted.Length == 2) {
 			objectDescriptor = splitted [1];

@@ -127,7 +127,7 @@ public class TrackModel : MonoBehaviour
 	private void _tuneMesh (GameObject last, float angle, float scale, int ind, int switchAngle)
 	{
 		
-		Mesh m = new Mesh ();
+		Mesh m;
 		m = last.GetComponentInChildren<MeshFilter> ().mesh;
 		
 		Vector3[] vertices = new Vector3[m.vertexCount];

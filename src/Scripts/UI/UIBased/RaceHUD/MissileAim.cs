@@ -14,6 +14,13 @@ public class MissileAim : SceneSingleton<MissileAim>
 		MissilePowerUp.OnMissileDestroyed += MissileDestroied;
 	}
 	
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+		MissilePowerUp.OnMissileInstantiated -= MissileInstantiated;
+		MissilePowerUp.OnMissileDestroyed -= MissileDestroied;
+	}
+	
 	private void Start () 
 	{	
 		rot = GetComponent<TweenRotation>();

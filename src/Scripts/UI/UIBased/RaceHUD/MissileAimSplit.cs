@@ -15,6 +15,12 @@ public class MissileAimSplit : MonoBehaviour
 		MissilePowerUp.OnMissileDestroyed += MissileDestroied;
 	}
 	
+	private void OnDestroy()
+	{
+		MissilePowerUp.OnMissileInstantiated -= MissileInstantiated;
+		MissilePowerUp.OnMissileDestroyed -= MissileDestroied;
+	}
+	
 	private void Start () 
 	{	
 		rot = GetComponent<TweenRotation>();

@@ -76,6 +76,16 @@ public class RaceMiniMap : FinderBaseClass
 		SceneSingleton<RaceManager>.Instance.onPauseDipendentUpdate += PausedUpdate;
 	}
 	
+	void OnDisable()
+	{
+		if(car1 != null)
+			car1.OnClacsonEvent -= OnClacson;
+		if(car2 != null)
+			car2.OnClacsonEvent -= OnClacson;
+		if(SceneSingleton<RaceManager>.IsInstanced())
+			SceneSingleton<RaceManager>.Instance.onPauseDipendentUpdate -= PausedUpdate;
+	}
+	
 	private void PausedUpdate()
 	{
 		if(!initialized)

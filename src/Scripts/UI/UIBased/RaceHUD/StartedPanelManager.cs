@@ -49,7 +49,7 @@ public class StartedPanelManager : FinderBaseClass
         getLabel("RaceButtons/LapsIndicator/LabelTotLaps").text = "" + SceneSingleton<RaceManager>.Instance.TotalLaps;
     }
 
-    protected virtual void OnDestroy()
+    protected virtual void OnDisable()
     {
         Instance = null;
 		if(SceneSingleton<RaceManager>.IsInstanced())

@@ -1,10 +1,11 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 public class RaceInputManager : SceneSingleton<RaceInputManager>
 {
-    //variable to count time from last update
-    private float lastTimeBotUpdate = 0;
-    private float lastTimeBotPowerupUpdate = 0;
+    //variables to count time from last update, one per bot car
+    private Dictionary<int, float> lastTimeBotUpdate = new Dictionary<int, float>();
+    private Dictionary<int, float> lastTimeBotPowerupUpdate = new Dictionary<int, float>();
     //We count to update the bot actions randomly between 0 and this number
     public float botUpdateRatio = 0.3f;
     public float botUpdatePowerupRatio = 5;
@@ -106,24 +107,28 @@ public class RaceInputManager : SceneSingleton<RaceInputManager>
 
     void GetBasicActionsForBotCar(RacePlayer player)
     {
-        if (lastTimeBotUpdate == 0 || lastTimeBotUpdate > botUpdateRatio)
+        float last;
+        lastTimeBotUpdate.TryGetValue(player.currentRaceCar.playerId, out last);
+        if (last == 0 || last > botUpdateRatio)
         {
-            lastTimeBotUpdate = Time.deltaTime;
+            lastTimeBotUpdate[player.currentRaceCar.playerId] = Time.deltaTime;
 
             RaceManager.Instance.SetActionForCar(player.currentRaceCar.playerId, Car.actions.acc, BotManager.Instance.GetAccForRacePlayer(player), 1);
             RaceManager.Instance.SetActionForCar(player.currentRaceCar.playerId, Car.actions.switchLine, BotManager.Instance.GetSwitchForRacePlayer(player), 1);
         }
         else
         {
-            lastTimeBotUpdate += Time.deltaTime;
+            lastTimeBotUpdate[player.currentRaceCar.playerId] = last + Time.deltaTime;
         }
     }
 
     void GetPowerUpForBotCar(RacePlayer player)
     {
-        if (lastTimeBotPowerupUpdate > botUpdatePowerupRatio)
+        float last;
+        lastTimeBotPowerupUpdate.TryGetValue(player.currentRaceCar.playerId, out last);
+        if (last > botUpdatePowerupRatio)
         {
-            lastTimeBotPowerupUpdate = 0;
+            lastTimeBotPowerupUpdate[player.currentRaceCar.playerId] = 0;
 
             int slot = 0;
             bool use;
@@ -175,7 +180,7 @@ public class RaceInputManager : SceneSingleton<RaceInputManager>
         }
         else
         {
-            lastTimeBotPowerupUpdate += Time.deltaTime;
+            lastTimeBotPowerupUpdate[player.currentRaceCar.playerId] = last + Time.deltaTime;
         }
     }
 }//public class RaceInputManager : SceneSingleton<RaceInputManager>

@@ -34,6 +34,11 @@ public class SwitchButton : MonoBehaviour
     {
     }
 
+    private void OnDestroy()
+    {
+        CrossBlock.OnExitBlockCar -= CurrentCarPassedSwitch;
+    }
+
     protected virtual void OnEnable()
     {
         //Nos registramos en la cola de eventos al evento OnSwitchChanged de touchInputController

@@ -9,6 +9,7 @@ public class PowerUpButton : FinderBaseClass
 
     public int powerupSlot;
 
+    protected RacePlayer player;
     protected RacePlayer.PowerUpSlot currentSlot;
     protected bool isEnabled;
     
@@ -25,7 +26,8 @@ public class PowerUpButton : FinderBaseClass
 
     protected virtual void OnEnable()
     {
-        currentSlot = RaceManager.Instance.UserPlayer.powerUps[powerupSlot];
+        player = RaceManager.Instance.UserPlayer;
+        currentSlot = player.powerUps[powerupSlot];
         isEnabled = false;
 
         // If slot has no powerup equipped
@@ -75,7 +77,7 @@ public class PowerUpButton : FinderBaseClass
     /// <param name="powerup">El powerup desactivado</param>
     protected void OnPUpDeactivate(IPowerUp powerup)
 	{
-        currentSlot = RaceManager.Instance.UserPlayer.powerUps[powerupSlot];
+        currentSlot = player.powerUps[powerupSlot];
 
         if(currentSlot.num == 0)
         {

@@ -14,12 +14,14 @@ public class PowerUpButtonSplit : PowerUpButton
     {
         if(joystick == 0)
         {
-            currentSlot = RaceManagerSplit.Instance.UserPlayer.powerUps[powerupSlot];
+            player = RaceManagerSplit.Instance.UserPlayer;
+            currentSlot = player.powerUps[powerupSlot];
             c = RaceManagerSplit.Instance.UserPlayer.currentRaceCar;
         }
         else
         {
-            currentSlot = RaceManagerSplit.Instance.OtherPlayer.powerUps[powerupSlot];
+            player = RaceManagerSplit.Instance.OtherPlayer;
+            currentSlot = player.powerUps[powerupSlot];
             c = RaceManagerSplit.Instance.OtherPlayer.currentRaceCar;
         }
 
