@@ -822,7 +822,7 @@ public class User
 	
 	// Retorna o ID do proximo a ser compartilhado
 	public static string nextCarSharing() {
-		string[] shares = getCarSharing().Split(';');
+		string[] shares = getCarSharing().Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 		if(shares.Length == 0) {
 			return null;
 		} else {
@@ -965,10 +965,10 @@ public class User
 							plevel = car.Key;
 							if(car.Value.ContainsValue(pair.id)) {
 								D.L("Check prize car "+i+" - "+plevel+" "+getCurrentLevel(plevel)+" "+car.Key, LogType.Log);
-								if(isWorldUnlocked(plevel) && getCurrentLevel(plevel) > car.Key) {
+								if(isWorldUnlocked(plevel) && getCurrentLevel(plevel) > pair.level) {
 									D.L("ABILITO "+i+" - "+pair, LogType.Log);
 									setCarOwned(pair.id, true,true);
-									SetCarOvervolt(pair.id, d[ppCarOvervolt(pair.id)].ToString());
+									SetCarOvervolt(pair.id, d.ContainsKey(ppCarOvervolt(pair.id)) ? d[ppCarOvervolt(pair.id)].ToString() : "000");
 								}
 							}
 						}
@@ -986,7 +986,7 @@ public class User
 		// UserData
 		setUserId(Convert.ToInt32(d[ppUserId]));
 		setUserHash(d[ppUserHash].ToString());
-		setLoginId(d[ppLoginId].ToString());
+		setLoginId(Convert.ToString(d[ppLoginId]));
 		setEmail(Convert.ToString(d[ppUserEmail]));
 		setUserMoney(Convert.ToInt32(Utils.hexDecrypt(Convert.ToString(d[ppUserMoney]), moneySeed)));
 		setUserName(Convert.ToString(d[ppUserName]));

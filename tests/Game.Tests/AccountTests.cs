@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
 using GooglePlayGames;
@@ -141,6 +142,17 @@ public class AccountTests : GameTest
 		User.importData("");
 		Assert.Equal(1620, User.getUserMoney());
 		Assert.True(User.hasStateChange);
+
+		// a backup from before the prize cars: those that its progress has won are given
+		User.setWorldUnlocked(1, true);
+		User.setCurrentLevel(1, 4);
+		Dictionary<string, object> old = (Dictionary<string, object>)IP.Json.Deserialize(User.exportData());
+		foreach (string key in new string[] { "cO101", "cOver101", "cO102", "cOver102" })
+			old.Remove(Utils.hash(key));
+		PPCache.DeleteAll();
+		User.importData(IP.Json.Serialize(old));
+		Assert.True(User.isCarOwned(101));
+		Assert.False(User.isCarOwned(102));
 	}
 
 	[Fact]

@@ -322,4 +322,31 @@ public class CustomizationTests : GameTest
 			RunUntil(() => string.IsNullOrEmpty(User.nextCarSharing()));
 		});
 	}
+
+	[Fact]
+	public void AFailedListingOfTheDriveHoldsBackNoShareAndAFileGoneFromTheDriveSaysSo()
+	{
+		SignedIn(() => {
+			Open("menu");
+			bool logged = false;
+			User.Login(() => logged = true);
+			RunUntil(() => logged);
+			IP.SocialManager.login(null, null, null);
+			// the device signs out of Google Play while the cloud gets its folder: the listing fails
+			Cloud.Instance.refreshCars(true);
+			PlayGamesPlatform.Instance.SignOut();
+			PlayerLoop.Seconds(1f);
+			logged = false;
+			User.Login(() => logged = true);
+			RunUntil(() => logged);
+			Cloud.Instance.shareCar(Cloud.Instance.getCar(100, "abc"));
+			RunUntil(() => string.IsNullOrEmpty(User.nextCarSharing()));
+
+			// its thumb gone from the drive, the car's next share fails and says so
+			File.Delete(new Uri(Cloud.Instance.getCar(100, "abc").ThumbUrl).LocalPath);
+			Cloud.Instance.shareCar(Cloud.Instance.getCar(100, "abc"));
+			RunUntil(() => ModalPanel.Instance.isVisible);
+			Assert.Equal("Something went wrong. Please try again.", Label(Modal + "Text"));
+		});
+	}
 }

@@ -294,6 +294,7 @@ public class CloudCar {
     public Texture2D getThumb(Utils.Compression compress)
     {
         Texture2D texture = new Texture2D(512, 512);
+        texture.LoadImage(Utils.ReadAllBytes(thumbPath));
         if(compress == Utils.Compression.high)
         {
             texture.Compress(true);
@@ -302,8 +303,6 @@ public class CloudCar {
         {
             texture.Compress(false);
         }
-
-        texture.LoadImage(Utils.ReadAllBytes(thumbPath));
 
         return texture;
     }
@@ -483,6 +482,10 @@ public class CloudCar {
             else if(!string.IsNullOrEmpty(TexturePath) && (string.IsNullOrEmpty(TextureId) || string.IsNullOrEmpty(TextureUrl)))
             {
                 uploadTexture(syncAgain, onProgress, internalErrorCallback);
+            }
+            else
+            {
+                internalErrorCallback();
             }
         }
         else

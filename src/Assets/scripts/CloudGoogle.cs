@@ -99,6 +99,7 @@ public class CloudGoogle : Cloud {
 	public override void logout()
 	{
 		gPlay.SignOut();
+		appFolder = string.Empty;
 		StopConsuming();
 		clearOnlineCars(-1);
 		User.setLoginId(null);
@@ -132,6 +133,10 @@ public class CloudGoogle : Cloud {
 					callback(false);
 				}
 			});
+		}
+		else if(callback != null)
+		{
+			callback(false);
 		}
 	}
 
@@ -214,7 +219,15 @@ public class CloudGoogle : Cloud {
 						}
 					}
 				}
-			}, errorCallback);
+			}, ()=>{
+				gettingAppFolder = false;
+				appFolderQueue.Clear();
+				while (appFolderErrorQueue.Count > 0)
+				{
+					Action cbo = appFolderErrorQueue.Dequeue();
+					if (cbo != null) cbo();
+				}
+			});
 		}
 	}
 

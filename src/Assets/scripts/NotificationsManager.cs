@@ -122,7 +122,9 @@ public static class NotificationsManager
 		_initialized = false;
 		User.setDisabledNotification(true);
 		callbackDisableNotification = onComplete;
+		IPAndroidGCM.onUnregistrationSuccessEvent -= onUnregistrationSuccess;
 		IPAndroidGCM.onUnregistrationSuccessEvent += onUnregistrationSuccess;
+		IPAndroidGCM.onUnregistrationFailedEvent -= onUnregistrationFailed;
 		IPAndroidGCM.onUnregistrationFailedEvent += onUnregistrationFailed;
 		IPAndroidGCM.unregister();
 	}
@@ -291,6 +293,7 @@ public static class NotificationsManager
 			prizesID,
 			delegate(object r, string j, ResponsePackage rp)
 			{
+				Prizes.Clear();
 				List<object> lDict = (List<object>) r;
 				foreach(Dictionary<string, object> pDict in lDict)
 				{
@@ -309,6 +312,8 @@ public static class NotificationsManager
 			
 			delegate(WWW www, ResponsePackage p)
 			{
+				_triedSyncPrizes++;
+				_syncronizedPrizes = false;
 			}
 		);
 	}
@@ -403,7 +408,7 @@ public static class NotificationsManager
 		{
 			int credits = System.Convert.ToInt32(p.Data["cheatDailyReward"]);
 			if(credits < 0) {
-				new QueueModalPanel(string.Format(Translate.l("prizes.cheatDailyReward"), 100), delegate {
+				new QueueModalPanel(string.Format(Translate.l("prizes.cheatDailyReward"), -credits), delegate {
 					User.addUserMoney(credits);
 				}, null, false, true);
 			}

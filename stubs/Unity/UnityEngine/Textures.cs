@@ -29,6 +29,8 @@ namespace UnityEngine
 		public Texture2D() : this(0, 0) { }
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true) { }
 
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height, format, mipmap) { }
+
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
 			this.format = format;

@@ -105,12 +105,14 @@ public static class Utils
 		if (!string.IsNullOrEmpty(www.error))
 		{
 			D.L("fetchImageFromUrl " + url + " " + www.error, LogType.Error);
+			www.Dispose();
 			callback(null);
 			yield break;
 		}
 		if (!string.IsNullOrEmpty(savePath))
 			WriteAllBytes(savePath, www.bytes);
 		callback(www.texture);
+		www.Dispose();
 	}
 	#endregion
 
@@ -308,7 +310,7 @@ public static class Utils
 	{
 		RenderTexture previous = RenderTexture.active;
 		RenderTexture.active = rTexture;
-		Texture2D texture = new Texture2D(rTexture.width, rTexture.height, format, mipmap);
+		Texture2D texture = new Texture2D(rTexture.width, rTexture.height, format, mipmap, linear);
 		texture.ReadPixels(new Rect(0, 0, rTexture.width, rTexture.height), 0, 0);
 		texture.Apply();
 		RenderTexture.active = previous;

@@ -303,7 +303,12 @@ public abstract class Cloud {
 							}, waitBeforeConsumeSharing);
 						}
 						
-					}, errorCallback);
+					}, () => {
+						isSynchronizing = false;
+						if(errorCallback != null) {
+							errorCallback();
+						}
+					});
 				}
 			} else {
 				D.E("SHARING CAR IS IN PROGRESS! RETRYING IN " + 6F + "s");
@@ -420,8 +425,8 @@ public abstract class Cloud {
 				((CloudGoogle)Instance).shareFile(car.TextureId, car.FileName, () => { //onSharingFileTexture
 					D.L("sharingTexture DONE!: " + car.ThumbId + " " + car.Name + "_" + car.FileName, LogType.Error);
 					innserSharingCar(car, carThumbUrl, carTextureUrl, callback);
-				});
-			});
+				}, shareErrorCallback);
+			}, shareErrorCallback);
 		}
 	}
 	
@@ -440,7 +445,9 @@ public abstract class Cloud {
 	
 	private void shareErrorCallback() {
 		isSharingCars = false;
-		consumeSharing();
+		Utils.CallDelayCoroutine(() => {
+			consumeSharing();
+		}, 6F);
 		WaitPanel.Instance.CloseModal();
 		ModalPanel.Instance.ShowModal("facebook.retry", "!");
 	}
@@ -461,6 +468,7 @@ public abstract class Cloud {
 						}
 					}
 				}
+				Texture2D.Destroy(thumb);
 				string url = car.getUrl();
 				IP.QRCodeWrapper.write((data) => {
 					Texture2D tex = new Texture2D(256, 256, TextureFormat.RGB24, false);
@@ -472,14 +480,18 @@ public abstract class Cloud {
 							final.SetPixel(x + i, y + j, tex.GetPixel(i, j));
 						}
 					}
+					Texture2D.Destroy(tex);
 					final.Apply();
 					if(callback != null) {
 						callback(car, final);
 					}
+					Texture2D.Destroy(final);
 				}, url, QRCodeWidth, QRCodeHeight, 1);
 			}, (www, resp) => { //errorCallback
 				isSharingCars = false;
-				consumeSharing();
+				Utils.CallDelayCoroutine(() => {
+					consumeSharing();
+				}, 6F);
 			});
 	}
 }
