@@ -29,15 +29,19 @@ public class UIGridAlignement : FinderBaseClass {
 		float adPadding = adWidth + (adWidth / 2.0f);
 		float gridWidthWithPadding = adPadding * cpt;
 		//set position of ads
+		int pos = 0;
+		Transform lastAd = null;
 		for (int i=0; i < t.childCount; i++) {
 			Transform child = t.GetChild(i);
 			if (!NGUITools.GetActive(child.gameObject))continue;
-			child.transform.localPosition = new Vector3(adPadding * i, child.transform.localPosition.y, child.transform.localPosition.z);
+			child.transform.localPosition = new Vector3(adPadding * pos++, child.transform.localPosition.y, child.transform.localPosition.z);
 			child.GetComponent<UIGridElement>().gridCenter = gridWidthWithPadding / 2.0f;
+			lastAd = child;
 		}
+		if (lastAd == null) return;
 		// adjust gridleft to be at center
 		//calculate last ad width
-		float lastAdWidth = NGUIMath.CalculateRelativeWidgetBounds (t.GetChild(t.childCount - 1)).size.x;
+		float lastAdWidth = NGUIMath.CalculateRelativeWidgetBounds (lastAd).size.x;
 		//calculate padding of last ad
 		float paddingLastAd = adPadding - lastAdWidth;
 		float halfLastAdWidth = lastAdWidth / 2.0f;

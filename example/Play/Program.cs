@@ -19,11 +19,21 @@ static class Program
 			string arg = words.Length > 1 ? words[1].Trim() : string.Empty;
 			switch(words[0])
 			{
-				case "frames": PlayerLoop.Frames(int.Parse(arg)); break;
-				case "wait": PlayerLoop.Seconds(float.Parse(arg, CultureInfo.InvariantCulture)); break;
+				case "frames":
+					int frames;
+					if(!int.TryParse(arg, out frames)) { Console.WriteLine("not a number " + arg); break; }
+					PlayerLoop.Frames(frames);
+					break;
+				case "wait":
+					float seconds;
+					if(!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) { Console.WriteLine("not a number " + arg); break; }
+					PlayerLoop.Seconds(seconds);
+					break;
 				case "load": Load(arg); break;
 				case "key":
-					Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+					KeyCode key;
+					if(!Enum.TryParse(arg, true, out key)) { Console.WriteLine("no key " + arg); break; }
+					Input.Press(key);
 					PlayerLoop.Frames(2);
 					break;
 				case "click":
@@ -53,7 +63,9 @@ static class Program
 					else if(slider != null)
 					{
 						// a slider dragged to that value
-						slider.value = float.Parse(text, CultureInfo.InvariantCulture);
+						float value;
+						if(!float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value)) { Console.WriteLine("not a number " + text); break; }
+						slider.value = value;
 						if(slider.onDragFinished != null)
 							slider.onDragFinished();
 					}

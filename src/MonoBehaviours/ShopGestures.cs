@@ -26,10 +26,6 @@ public class ShopGestures : MonoBehaviour {
 	
 	private void Update() {
 		if( _pressed ) {
-			if( ScenesManager.Instance.getCurrentScene() == ScenesManager.Scene.menu ) {
-				FlurryEvents.Instance.ShoppingCarInteractionStart(SceneSingleton<ShopManager>.Instance.GetCurrentCarId());
-			}
-			
 			float delta = Input.mousePosition.x - _mouseCurrent.x;
 	
 	        if (Mathf.Abs(delta) > tollerance) {
@@ -90,6 +86,10 @@ public class ShopGestures : MonoBehaviour {
 		_completeAnim = false;
 		
 		if(appliesTo.Count == 0) _currentItemAnim = SceneSingleton<ShopManager>.Instance.GetCurrentItemIndex();
+		
+		if( ScenesManager.Instance.getCurrentScene() == ScenesManager.Scene.menu ) {
+			FlurryEvents.Instance.ShoppingCarInteractionStart(SceneSingleton<ShopManager>.Instance.GetCurrentCarId());
+		}
 	}
 	
 	public void Release() {

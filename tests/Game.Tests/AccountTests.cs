@@ -256,17 +256,33 @@ public class AccountTests : GameTest
 		RunUntil(() => Label(text) == "");
 		RunUntil(() => Label(text) == "c");
 
+		// the toasts that wait behind an achievement come after its card, all of them
+		NotificationPanel.Instance.ShowAchievement(AchievementManager.Achievements["sound1"]).ShowToast("d", 1).ShowToast("e", 1);
+		RunUntil(() => Shown(Toast + "Achievement"));
+		Click(Toast + "Achievement");
+		Click("Camera/AchievementPanel(Clone)/Container/OkButton");
+		RunUntil(() => Label(text) == "d");
+		RunUntil(() => Label(text) == "e");
+
+		bool shown = false;
+		ModalPanel.Instance.onShowModal += () => shown = true;
 		ModalPanel.Instance.ShowModal("first");
 		ModalPanel.Instance.ShowModalCancel("second");
 		Assert.Equal("first", Label(Modal + "Text"));
 		Assert.False(GameObject.Find(Modal + "CancelButton") != null);
+		PlayerLoop.Frames(60);
+		Assert.True(shown);
 		Click(Modal + "OkButton");
 		Assert.False(ModalPanel.Instance.isVisible);
 
 		string given = null, typed = null;
+		shown = false;
+		PromptModal.Instance.onShowModal += () => shown = true;
 		PromptModal.Instance.ShowModalCancel("label.selectUsername", "Bob").onClickOk += (o, n) => { given = o; typed = n; };
 		Assert.Equal("Bob", GameObject.Find("Camera/PromptModal(Clone)/Modal/InputField").GetComponent<UIInput>().value);
 		GameObject.Find("Camera/PromptModal(Clone)/Modal/InputField").GetComponent<UIInput>().value = "Alice";
+		PlayerLoop.Frames(60);
+		Assert.True(shown);
 		Click("Camera/PromptModal(Clone)/Modal/OkButton");
 		Assert.Equal("Bob", given);
 		Assert.Equal("Alice", typed);

@@ -22,6 +22,8 @@ public class MenuTests : GameTest
 		Open("menu");
 		TransitionMenu menu = SceneSingleton<TransitionMenu>.Instance;
 		Assert.Same(menu.PanelSplash, Current);
+		int moves = 0;
+		menu.animationFinishedCallback += () => moves++;
 
 		UICamera.Click(GameObject.Find("Menu/Splash/PlayButton"));
 		// a second move while the first one runs is ignored
@@ -34,6 +36,8 @@ public class MenuTests : GameTest
 		Click("Menu/World/Worlds/World1/MenuWorld");
 		Assert.Same(menu.PanelLevel, Current);
 		Assert.Equal("World 1", Label("Menu/Level/Title/Label"));
+		// one end per move, though the world panel's tween served both
+		Assert.Equal(2, moves);
 
 		Escape();
 		Assert.Same(menu.PanelWorld, Current);
@@ -200,5 +204,11 @@ public class MenuTests : GameTest
 		Assert.Same(SceneSingleton<TransitionMenu>.Instance.PanelLevel, Current);
 		Open("menu");
 		Assert.Same(SceneSingleton<TransitionMenu>.Instance.PanelSplash, Current);
+
+		// chosen while the menu is open, it shows at once (and again at the menu's next opening)
+		TransitionMenu.setPanel(3, TransitionMenu.align.center);
+		PlayerLoop.Frames(10);
+		Assert.Same(SceneSingleton<TransitionMenu>.Instance.PanelLevel, Current);
+		Open("menu");
 	}
 }

@@ -179,6 +179,11 @@ public class ShopTests : GameTest
 		Assert.Equal(10, ShopManager.MAX_POW_COUNT);
 		Assert.Equal("10/10", Label(box + "SlotFrom/Number"));
 		Assert.Equal(MenuSlotsBox.infinte.ToString(), Label(box + "SlotTo/Number"));
+		// the sign keeps its size when the box shows again
+		int size = GameObject.Find(box + "SlotTo/Number").GetComponent<UILabel>().fontSize;
+		Click(Shop + "SwitchButton/CarButton");
+		Click(Shop + "SwitchButton/PowerUpButton");
+		Assert.Equal(size, GameObject.Find(box + "SlotTo/Number").GetComponent<UILabel>().fontSize);
 	}
 
 	[Fact]

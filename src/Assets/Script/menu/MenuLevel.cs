@@ -166,6 +166,7 @@ public class MenuLevel : FinderBaseClass {
 		loadStars();
         image.color = Utils.brightenColor(Utils.fullColor, colorFactor);
 		container.GetComponent<UIButtonScale>().enabled = true;
+		container.GetComponent<PlaySoundFx> ().Effect = soundFX.fx_blip;
 			padlock.SetActive(false);
 	}
 

@@ -9,12 +9,14 @@ public class MenuSlotsBox : FinderBaseClass {
 	protected UILabel price;
 
 	private bool animating = false;
+	private int slotToFontSize;
 
     public PowerupPanelManager manager;
 
 	private void Awake() {
 		slotFrom = getLabel ("SlotFrom/Number");
 		slotTo = getLabel ("SlotTo/Number");
+		slotToFontSize = slotTo.fontSize;
 		price = getLabel ("PurchaseButton/Price");
 	}
 
@@ -35,7 +37,7 @@ public class MenuSlotsBox : FinderBaseClass {
 			if (SlotManager.nextLevelUnlimited()) {
 				slotTo.trueTypeFont = Resources.Load("Fonts/GranaPadano") as Font;
 				slotTo.text = infinte.ToString();
-				slotTo.fontSize = slotTo.fontSize + 10;
+				slotTo.fontSize = slotToFontSize + 10;
 			} else {
 				slotTo.text = (SlotManager.getSlotLimit ()).ToString() + "/" + SlotManager.nextLevelLimit ();
 			}

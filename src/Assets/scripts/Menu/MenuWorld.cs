@@ -137,6 +137,7 @@ public class MenuWorld : FinderBaseClass {
 		levelLabel.color = Color.black;
 		image.color = Utils.brightenColor (Utils.fullColor, colorFactor);
 		boss.color = Utils.brightenColor (Utils.fullColor, colorFactor);
+		container.GetComponent<PlaySoundFx>().Effect=soundFX.fx_blip;
 		
 		padlock.SetActive(false);
 	}

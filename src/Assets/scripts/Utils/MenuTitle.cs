@@ -23,8 +23,6 @@ public class MenuTitle : FinderBaseClass {
 			} else if (SceneSingleton<TransitionMenu>.Instance.getCurrentPanel() == SceneSingleton<TransitionMenu>.Instance.PanelMPRanking) {
 				getLabel("Label").text=Translate.l("label.multiplayer");
 			} else if (SceneSingleton<TransitionMenu>.Instance.getCurrentPanel() == SceneSingleton<TransitionMenu>.Instance.PanelFBFriends) {
-				getLabel("Label").text=Translate.l("label.multiplayer");
-			} else if (SceneSingleton<TransitionMenu>.Instance.getCurrentPanel() == SceneSingleton<TransitionMenu>.Instance.PanelFBFriends) {
 				getLabel("Label").text=Translate.l("label.friends.button");
 			} else if (SceneSingleton<TransitionMenu>.Instance.getCurrentPanel() == SceneSingleton<TransitionMenu>.Instance.PanelOptions) {
 				getLabel("Label").text=Translate.l("label.options");

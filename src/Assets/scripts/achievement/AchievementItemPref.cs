@@ -25,7 +25,6 @@ public class AchievementItemPref : FinderBaseClass {
         _bg = getGO("Background");
         _bgSelected = getGO("BackgroundSelected");
 
-        AchievementPanelPref.Instance.onClickAchievement += _AchievementClick;
         refresh();
     }
 
@@ -36,6 +35,7 @@ public class AchievementItemPref : FinderBaseClass {
 
     public void OnEnable()
     {
+        AchievementPanelPref.Instance.onClickAchievement += _AchievementClick;
         refresh();
     }
 

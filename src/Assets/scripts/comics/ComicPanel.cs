@@ -147,6 +147,7 @@ public abstract class ComicPanel : FinderBaseClass {
 
 	public void skipStep()
 	{
+		onPause = false;
 		if(currentTween != null)
 		{
 			currentTween.enabled = false;

@@ -104,7 +104,9 @@ public class ModalPanel : FinderBaseClass {
 			this.text.text = Translate.l(text);
 			this.textSymbol.text = textSymbol;
 			
-			TweenAlpha.Begin( overlayer.gameObject, time, 0.5f );
+			TweenAlpha ta = TweenAlpha.Begin( overlayer.gameObject, time, 0.5f );
+			ta.eventReceiver = gameObject;
+			ta.callWhenFinished = "OnShowModalComplete";
 			
 			tp = TweenPosition.Begin( modal, time, Vector3.zero );
 			tp.animationCurve = TweenAnimations.rebound;

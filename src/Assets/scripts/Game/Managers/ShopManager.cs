@@ -438,6 +438,7 @@ public class ShopManager : SceneSingleton<ShopManager> {
 				callback (s);
 			}, true );
 		} catch (Exception) {
+			WaitPanel.Instance.CloseModal ();
 			callback (ItemShopState.ERROR);
 		}
 	}
@@ -556,7 +557,8 @@ public class ShopManager : SceneSingleton<ShopManager> {
 				_carsG.Add (InstantiateCarShopItemAtPosition(a));
 			}
 			else {
-				a--;
+				// a hidden car in this list is owned: it keeps its place, as _carsG goes by the cars' index
+				_carsG.Add (InstantiateCarShopItemAtPosition(a));
 			}
 		}
 	}

@@ -78,7 +78,7 @@ public class CreditsPanel : FinderBaseClass {
         var pivotPosY = 1000000f;
 
         for (var i = 0; i < _containerScroll.transform.childCount; i++) {
-            if (_containerScroll.transform.GetChild(i).localPosition.y < pivotPosY) {
+            if (_containerScroll.transform.GetChild(i).localPosition.y - _containerScroll.transform.GetChild(i).GetComponent<UIWidget>().height / 2 < pivotPosY) {
                 pivotPosY = _containerScroll.transform.GetChild(i).localPosition.y - _containerScroll.transform.GetChild(i).GetComponent<UIWidget>().height / 2;
             }
         }

@@ -145,6 +145,7 @@ public class TransitionMenu : SceneSingleton<TransitionMenu>
         if (SceneSingleton<TransitionMenu>.IsInstanced())
         {
             TransitionMenu instance = SceneSingleton<TransitionMenu>.Instance;
+            instance.actualizePanel(true);
             instance.StartCoroutine(instance.refresh(true));
             return;
         }
@@ -436,6 +437,7 @@ public class TransitionMenu : SceneSingleton<TransitionMenu>
         TweenAlpha.Begin(previousPanel.gameObject, this.alphaDuration, 0.0f);
         TweenPosition tweenPosition = TweenPosition.Begin(previousPanel.gameObject, this.moveDuration, new Vector3(x, y, z));
         tweenPosition.animationCurve = TweenAnimations.rebound;
+        tweenPosition.onFinished.Clear();
         tweenPosition.onFinished.Add(new EventDelegate(new EventDelegate.Callback(this.onPreviousPanelAnimationFinished)));
     }
 
@@ -445,6 +447,7 @@ public class TransitionMenu : SceneSingleton<TransitionMenu>
         TweenAlpha.Begin(currentPanel.gameObject, this.alphaDuration, 1f);
         TweenPosition tweenPosition = TweenPosition.Begin(currentPanel.gameObject, this.moveDuration, new Vector3(x, y, z));
         tweenPosition.animationCurve = TweenAnimations.rebound;
+        tweenPosition.onFinished.Clear();
         tweenPosition.onFinished.Add(new EventDelegate(new EventDelegate.Callback(this.onCurrentPanelAnimationFinished)));
     }
 

@@ -321,7 +321,7 @@ public class NotificationPanel : FinderBaseClass
 			return;
 		}
 		nextTimeForceClose = -1;
-		NotificationForceClose();
+		NotificationForceClose(true);
 		AchievementPanelPref.Instance.OnClose = ()=>{
 			showNext();
 		};

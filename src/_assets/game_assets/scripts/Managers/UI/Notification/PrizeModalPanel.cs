@@ -130,6 +130,8 @@ public class PrizeModalPanel : FinderBaseClass
 	{
 		if (null!=onClickCancel) onClickCancel();
 		onClickCancel = null;
+		onClickOk = null;
+		onClickStore = null;
 		CloseModal();
 	}
 
@@ -137,6 +139,8 @@ public class PrizeModalPanel : FinderBaseClass
 	{
 		if (null!=onClickOk) onClickOk();
 		onClickOk = null;
+		onClickCancel = null;
+		onClickStore = null;
 		CloseModal();
 	}
 }

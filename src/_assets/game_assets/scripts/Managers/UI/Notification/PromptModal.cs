@@ -110,7 +110,9 @@ public class PromptModal : FinderBaseClass
 			this.textSymbol.text = textSymbol;
 			inputField.value = text;
 			inputField.isSelected = true;
-			TweenAlpha.Begin(overlayer.gameObject, time, 0.5f);
+			TweenAlpha ta = TweenAlpha.Begin(overlayer.gameObject, time, 0.5f);
+			ta.eventReceiver = this.gameObject;
+			ta.callWhenFinished = "OnShowModalComplete";
 			TweenPositionTo(Vector3.zero);
 		}
 		return this;
