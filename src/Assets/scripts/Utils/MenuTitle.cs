@@ -24,6 +24,8 @@ public class MenuTitle : FinderBaseClass {
 				getLabel("Label").text=Translate.l("label.multiplayer");
 			} else if (SceneSingleton<TransitionMenu>.Instance.getCurrentPanel() == SceneSingleton<TransitionMenu>.Instance.PanelFBFriends) {
 				getLabel("Label").text=Translate.l("label.friends.button");
+			} else if (SceneSingleton<TransitionMenu>.Instance.getCurrentPanel() == SceneSingleton<TransitionMenu>.Instance.PanelFBFriends) {
+				getLabel("Label").text=Translate.l("label.friends.button");
 			} else if (SceneSingleton<TransitionMenu>.Instance.getCurrentPanel() == SceneSingleton<TransitionMenu>.Instance.PanelOptions) {
 				getLabel("Label").text=Translate.l("label.options");
 			}
