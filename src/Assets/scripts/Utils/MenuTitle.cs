@@ -23,7 +23,7 @@ public class MenuTitle : FinderBaseClass {
 			} else if (SceneSingleton<TransitionMenu>.Instance.getCurrentPanel() == SceneSingleton<TransitionMenu>.Instance.PanelMPRanking) {
 				getLabel("Label").text=Translate.l("label.multiplayer");
 			} else if (SceneSingleton<TransitionMenu>.Instance.getCurrentPanel() == SceneSingleton<TransitionMenu>.Instance.PanelFBFriends) {
-				getLabel("Label").text=Translate.l("label.multiplayer");
+				getLabel("Label").text=Translate.l("label.friends.button");
 			} else if (SceneSingleton<TransitionMenu>.Instance.getCurrentPanel() == SceneSingleton<TransitionMenu>.Instance.PanelFBFriends) {
 				getLabel("Label").text=Translate.l("label.friends.button");
 			} else if (SceneSingleton<TransitionMenu>.Instance.getCurrentPanel() == SceneSingleton<TransitionMenu>.Instance.PanelOptions) {
