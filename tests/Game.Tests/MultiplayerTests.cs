@@ -145,8 +145,8 @@ public class MultiplayerTests : GameTest, IDisposable
 		return tournament;
 	}
 
-	// that player's turn in the tournament (a new one against a random opponent when 0), raced as PanelMPTournament opens it
-	static int PlayTurn(string folder, int tournament, int late)
+	// that player's turn in the tournament (a new one against a random opponent when 0), set up as PanelMPTournament opens it
+	static int TakeTurn(string folder, int tournament)
 	{
 		Be(folder);
 		if (tournament == 0)
@@ -163,9 +163,32 @@ public class MultiplayerTests : GameTest, IDisposable
 		RaceModesManager.mode = RaceModesManager.RaceModes.AsyncTournament;
 		RaceManager.world = 10;
 		RaceManager.level = AsyncMPRaceManager.CurrentGame.TrackId % 100;
+		return tournament;
+	}
+
+	// ... and raced
+	static int PlayTurn(string folder, int tournament, int late)
+	{
+		tournament = TakeTurn(folder, tournament);
 		Application.LoadLevel("race_scene");
 		Drive(late);
 		return tournament;
+	}
+
+	// the race opened, left from its pause while the server is out of reach: the player is told, OK goes to the menu
+	static void LeaveOutOfReach()
+	{
+		Frames(() => RaceManager.IsInstanced() && RaceManager.Instance.Status == RaceManager.gameStatus.waiting);
+		string uri = Server.serverUri;
+		Server.serverUri = "http://127.0.0.1:9/api/";
+		Input.Press(KeyCode.Escape);
+		PlayerLoop.Frame();
+		Click("UI/HUD/PausedPanel/BgPanel/Buttons/Menu");
+		Click("UI/ModalPanel(Clone)/Modal/OkButton");
+		RunUntil(() => Label("UI/ModalPanel(Clone)/Modal/Text") == Translate.l("multiplayer.ServerError"));
+		Server.serverUri = uri;
+		Click("UI/ModalPanel(Clone)/Modal/OkButton");
+		RunUntil(() => Application.loadedLevelName == "menu");
 	}
 
 	// a random direct game of the player against another's last race, raced as PanelMPMainDirect opens it
@@ -392,6 +415,16 @@ public class MultiplayerTests : GameTest, IDisposable
 		Assert.Equal(money + 500, User.getUserMoney());
 
 		Tap("Menu/Splash/MultiplayerButton");
+		// the won tournament viewed, then a new one left from its panel
+		Tap("Menu/MPMain/Tournaments/ScrollView/Grid/TournamentRow(Clone)");
+		Input.Press(KeyCode.Escape);
+		Settle();
+		Tap("Menu/MPMain/Tournaments/NewButton");
+		Tap("Menu/MPStats/Tournament/BottomCont/AbortButton");
+		Tap("Camera/ModalPanel(Clone)/Modal/OkButton");
+		Assert.Equal(Translate.l("label.tournament.status.leaved"), Label("Menu/MPStats/Tournament/MainCont/InfoStatus/Label"));
+		Input.Press(KeyCode.Escape);
+		Settle();
 		Tap("Menu/MPMain/RankingButton");
 		Transform grid = GameObject.Find("Menu/MPRanking/Ranking/BgPanel/ScrollView/Grid").transform;
 		Assert.Equal(2, grid.childCount);
@@ -405,6 +438,32 @@ public class MultiplayerTests : GameTest, IDisposable
 		Assert.Equal("5000", Label("Menu/MPRanking/Prizes/GoldPrize/RankPrize/SpriteStamp/Quantity"));
 		Assert.Equal("1° - 1°", Label("Menu/MPRanking/Prizes/GoldPrize/RankPrize/SpriteStamp/SpriteLabel/Label"));
 		Assert.NotNull(GameObject.Find("Menu/MPRanking/Prizes/BronzePrize/RankPrize/SpriteStamp/Powerups"));
+	}
+
+	[Fact]
+	public void AGhostWhoseTextureIsGoneStillRacesAndARaceLeftOutOfTheServersReachIsToldAndGoesToTheMenu()
+	{
+		int aliceId = Register(alice, "Alice");
+		Register(bob, "Bob");
+		int tournament = PlayTurn(alice, 0, 30);
+
+		// Bob's turn against Alice's recording of a shared car whose texture is no longer on the drive
+		TakeTurn(bob, tournament);
+		MRace recorded = AsyncMPRaceManager.CurrentGame.GetRaceByUserId(aliceId);
+		Dictionary<string, object> recording = (Dictionary<string, object>)IP.Json.Deserialize(recorded.Data);
+		((Dictionary<string, object>)recording["car"])["cT"] = new Uri(Path.Combine(alice, "Cars", "gone_texture.png")).AbsoluteUri;
+		recorded.Data = IP.Json.Serialize(recording);
+		Application.LoadLevel("race_scene");
+		Frames(() => RaceManager.IsInstanced() && RaceManager.Instance.Status == RaceManager.gameStatus.waiting);
+		Assert.NotNull(Manager.Cars[1].GetComponent<AsyncPlayerGhost>());
+		Assert.Same(Manager.UserPlayer, Manager.GetRacePlayerByUserId(User.getUserId()));
+		LeaveOutOfReach();
+
+		// the same in a direct game
+		OpenMultiplayer();
+		Tap("Menu/MPMain/Direct/NewGameButton");
+		Race("Menu/MPMain/Direct/Cards/Card1/MPRaceCard");
+		LeaveOutOfReach();
 	}
 
 	[Fact]

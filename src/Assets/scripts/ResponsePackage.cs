@@ -65,12 +65,12 @@ public class ResponsePackage : Model<ResponsePackage>
 	
 	public override ResponsePackage RetrieveFromDictionay (Dictionary<string, object> dict, AzureWebApiJsonRefMapper refm = null)
 	{
-		refMapper = new AzureWebApiJsonRefMapper();
+		refMapper = refm != null ? refm : new AzureWebApiJsonRefMapper();
 		if(dict.ContainsKey("$ref"))
 		{
 			return this.RetrieveFromDictionay(
 				refMapper.references[Convert.ToInt32(dict["$ref"])]
-				, null);
+				, refMapper);
 		}
 		else
 		{

@@ -93,6 +93,8 @@ class PanelMPMain : MonoBehaviour
 			UserLoaded = true;
 
 			_syncNotification = true;
+
+			GetTournaments ();
 		}, errorCallBack, false);
 	}
 

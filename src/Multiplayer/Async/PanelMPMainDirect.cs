@@ -128,6 +128,8 @@ public class PanelMPMainDirect : SceneSingleton<PanelMPMainDirect>
 			UserLoaded = true;
 			
 			_syncNotification = true;
+
+			GetGames();
 		}, errorCallBack, false);
 	}
 	

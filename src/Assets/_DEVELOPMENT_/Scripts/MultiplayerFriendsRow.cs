@@ -56,8 +56,12 @@ public class MultiplayerFriendsRow : FinderBaseClass
 				var _params = new Dictionary<string, string>();
 				_params.Add("0", this.user.username);
 				_params.Add("1", "http://game-site.example/download/");
-				IP.SocialManager.postStatus(Translate.l(_text, _params), (message, error) => {
+				IP.SocialManager.postStatus(Translate.l(_text, _params), (error, result) => {
 					WaitPanel.Instance.CloseModal();
+					if (!string.IsNullOrEmpty(error)) {
+						ModalPanel.Instance.ShowModal("error.tryLater", "!");
+						return;
+					}
 					NotificationPanel.Instance.ShowToast("social.invite.sent", 2f);
 					this.button.color = Palette.RED;
 					this.buttonLabel.text = Translate.l("social.invited");

@@ -15,6 +15,7 @@ public class http : Singleton<http>
 
 	// Contains a true value if a request is running asyncronously
 	public static bool isRequesting = false;
+	private static int requestsRunning = 0;
 
 	public static bool hasInternetConnection = false;
 
@@ -67,6 +68,7 @@ public class http : Singleton<http>
 	private IEnumerator WaitForRequest(WWW www, NetworkCallback callback = null, NetworkErrorCallback errorCallback = null, NetworkCallback extraCallback = null)
 	{
 		isRequesting = true;
+		requestsRunning++;
 		yield return www;
 
 		D.L("RESP Check 1 " + www.url + " " + www.error);
@@ -96,7 +98,7 @@ public class http : Singleton<http>
 					extraCallback(resp.Content, response, resp);
 			}
 		}
-		isRequesting = false;
+		isRequesting = --requestsRunning > 0;
 	}
 
 	// Waiter for request made to a weblink or url

@@ -136,7 +136,7 @@ public class AsyncDirectMPRaceManager: AsyncMPRaceManager
 		}
 		
 		cars.Clear();
-		bool execCallbackOnCarInitialized = true;
+		int texturesToFetch = 0;
 		for(int i = 0; i < racePlayers.Count;i++)
 		{
 			RacePlayer racePl = racePlayers[i];
@@ -160,7 +160,7 @@ public class AsyncDirectMPRaceManager: AsyncMPRaceManager
 				if(racePl.TextureUrl != string.Empty)
 				{
 					D.L ("Trovata texture per entity online: " + racePl.TextureUrl, LogType.Error);
-					execCallbackOnCarInitialized = false;
+					texturesToFetch++;
 					StartCoroutine(Utils.fetchImageFromUrl(racePl.TextureUrl, texture => 
                     { // success callback
                         if(texture != null)
@@ -175,7 +175,7 @@ public class AsyncDirectMPRaceManager: AsyncMPRaceManager
                                 car.gameObject.AddComponent<AsyncPlayerGhost>();
                             }
                         }
-                        if(onCarInitialized != null)
+                        if(--texturesToFetch == 0 && onCarInitialized != null)
                         {
                             onCarInitialized();
                             onCarInitialized = null;
@@ -207,7 +207,7 @@ public class AsyncDirectMPRaceManager: AsyncMPRaceManager
 			cars.Add(car);
 		}
 		
-		if(onCarInitialized != null && execCallbackOnCarInitialized)
+		if(onCarInitialized != null && texturesToFetch == 0)
 		{
 			onCarInitialized();
 			onCarInitialized = null;
@@ -282,7 +282,7 @@ public class AsyncDirectMPRaceManager: AsyncMPRaceManager
 			};
 			
 			ModalPanel.Instance.onClickOk += delegate() { 
-				Utils.CallDelayCoroutine(delegate() { 
+				Utils.CallDelayCoroutine(delegate() {
 					sendGame();
 				}, 1, this); 
 			};
@@ -355,6 +355,10 @@ public class AsyncDirectMPRaceManager: AsyncMPRaceManager
 			}, delegate(WWW www, ResponsePackage p) {
 				Debug.Log(www.error);
 				Debug.Log(www);
+				// told once the leave alert has closed
+				Utils.CallDelayCoroutine(delegate() {
+					ModalPanel.Instance.ShowModal("multiplayer.ServerError", "!").onClickOk += GoToMenu;
+				}, 1, this);
 			}
 		);
 	}

@@ -110,8 +110,8 @@ public class AsyncMPRaceManager : RaceManager
 
         racePlayers.Add(User.GetRacePlayer(true));
 
-        RacePlayerPerUserId.Add(User.getUserId(), userPlayer);
         userPlayer = racePlayers[0];
+        RacePlayerPerUserId.Add(User.getUserId(), userPlayer);
 
         switch (AsyncMode)
         {
@@ -155,7 +155,7 @@ public class AsyncMPRaceManager : RaceManager
 
         cars.Clear();
 
-        bool carsReady = true;
+        int texturesToFetch = 0;
 
 
 
@@ -180,7 +180,7 @@ public class AsyncMPRaceManager : RaceManager
                 if (p.TextureUrl != string.Empty)
                 {
                     D.L("Trovata texture per entity online: " + p.TextureUrl);
-                    carsReady = false;
+                    texturesToFetch++;
                     int playerIndex = i;
 
                     StartCoroutine(Utils.fetchImageFromUrl(
@@ -191,16 +191,16 @@ public class AsyncMPRaceManager : RaceManager
                         {
                             textures.Add(texture);
                             rsa.MainTexture = texture;
-
-                            if (onCarInitialized != null)
-                            {
-                                onCarInitialized();
-                                onCarInitialized = null;
-                            }
-
-                            if (AsyncMode != asyncMode.onlyRec && playerIndex != UserId)
-                                car.gameObject.AddComponent<AsyncPlayerGhost>();
                         }
+
+                        if (--texturesToFetch == 0 && onCarInitialized != null)
+                        {
+                            onCarInitialized();
+                            onCarInitialized = null;
+                        }
+
+                        if (AsyncMode != asyncMode.onlyRec && playerIndex != UserId)
+                            car.gameObject.AddComponent<AsyncPlayerGhost>();
                     }, string.Empty));
 
                 }
@@ -228,7 +228,7 @@ public class AsyncMPRaceManager : RaceManager
 
         }
 
-        if (onCarInitialized != null && carsReady)
+        if (onCarInitialized != null && texturesToFetch == 0)
         {
             onCarInitialized();
 
@@ -402,6 +402,11 @@ public class AsyncMPRaceManager : RaceManager
         {
             Debug.Log(www.error);
             Debug.Log(www);
+            // told once the leave alert has closed
+            Utils.CallDelayCoroutine(delegate ()
+            {
+                ModalPanel.Instance.ShowModal("multiplayer.ServerError", "!").onClickOk += () => this.GoToMenu();
+            }, 1f, this);
         }));
     }
 

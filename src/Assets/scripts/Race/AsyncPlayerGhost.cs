@@ -22,7 +22,7 @@ public class AsyncPlayerGhost : MonoBehaviour
             for (int i = 0; i < item.materials.Length; i++)
             {
                 originalMaterial.Add(item.materials[i]);
-                Material mat = new Material(item.material);
+                Material mat = new Material(item.materials[i]);
                 mat.shader = sha;
                 mat.color = transp;
                 transpMaterial.Add(mat);

@@ -55,6 +55,7 @@ public class PanelMPTournament : FinderBaseClass
 		
 		MGame prevGame = null;
 		NextGame = null;
+		_isLastGame = false;
 		int idx = 1;
 		foreach(MGame game in SelectedTournament.Games)
 		{
@@ -258,7 +259,9 @@ public class PanelMPTournament : FinderBaseClass
 		getLabel("TopCont/ScoreCont/Label").text = "-";
 
 		ShowWaitModal();
-		Server.GetTournamentById(id, new NetworkCallback( (object response, string json, ResponsePackage respP) => {
+		_token = Server.GetTournamentById(id, new NetworkCallback( (object response, string json, ResponsePackage respP) => {
+			if(Server.CatchCancelationToken(_token)) { return; }
+			
 			SelectedTournament = new MTournament(response as Dictionary<string, object>, respP.refMapper);
 			AsyncMPRaceManager.CurrentTournament = SelectedTournament;
 			RefreshTournamentView();

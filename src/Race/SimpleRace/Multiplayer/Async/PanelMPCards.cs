@@ -59,6 +59,7 @@ public class PanelMPCards : SceneSingleton<PanelMPCards>
 
 				TweenPosition tp = c.GetComponent<TweenPosition> ();
 				tp.delay = (cards.Count - (i + 1)) * 0.25f;
+				tp.onFinished.Clear ();
 				tp.onFinished.Add (new EventDelegate (delegate {
 					count++;
 					if (count == 3) {

@@ -93,6 +93,8 @@ public class MDirectGame : Model<MDirectGame>
 
     public override MDirectGame RetrieveFromDictionay(Dictionary<string, object> dict, AzureWebApiJsonRefMapper refm = null)
     {
+        if(refm == null)
+            refm = new AzureWebApiJsonRefMapper();
         if(dict.ContainsKey("$ref"))
             return RetrieveFromDictionay(refm.references[Convert.ToInt32(dict["$ref"])], refm);
 

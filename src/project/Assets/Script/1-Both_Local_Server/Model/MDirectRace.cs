@@ -31,6 +31,8 @@ public class MDirectRace : Model<MDirectRace>
 
     public override MDirectRace RetrieveFromDictionay(Dictionary<string, object> dict, AzureWebApiJsonRefMapper refm = null)
     {
+        if(refm == null)
+            refm = new AzureWebApiJsonRefMapper();
         if(dict.ContainsKey("$ref"))
             return RetrieveFromDictionay(refm.references[Convert.ToInt32(dict["$ref"])], refm);
 

@@ -48,6 +48,8 @@ public class MGame : Model<MGame>
 
     public override MGame RetrieveFromDictionay(Dictionary<string, object> dict, AzureWebApiJsonRefMapper refm = null)
     {
+        if(refm == null)
+            refm = new AzureWebApiJsonRefMapper();
         if(dict.ContainsKey("$ref"))
             return RetrieveFromDictionay(refm.references[Convert.ToInt32(dict["$ref"])], refm);
 

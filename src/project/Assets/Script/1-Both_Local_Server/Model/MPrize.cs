@@ -27,6 +27,8 @@ public class MPrize : Model<MPrize>
 
     public override MPrize RetrieveFromDictionay(Dictionary<string, object> dict, AzureWebApiJsonRefMapper refm = null)
     {
+        if(refm == null)
+            refm = new AzureWebApiJsonRefMapper();
         if(dict.ContainsKey("$ref"))
             return RetrieveFromDictionay(refm.references[Convert.ToInt32(dict["$ref"])], refm);
 

@@ -18,6 +18,8 @@ public class MRace : Model<MRace>
 
     public override MRace RetrieveFromDictionay(Dictionary<string, object> dict, AzureWebApiJsonRefMapper refm = null)
     {
+        if(refm == null)
+            refm = new AzureWebApiJsonRefMapper();
         if(dict.ContainsKey("$ref"))
             return RetrieveFromDictionay(refm.references[Convert.ToInt32(dict["$ref"])], refm);
 
