@@ -282,7 +282,7 @@ public class AsyncDirectMPRaceManager: AsyncMPRaceManager
 			};
 			
 			ModalPanel.Instance.onClickOk += delegate() { 
-				Utils.CallDelayCoroutine(delegate() {
+				Utils.CallDelayCoroutine(delegate() { 
 					sendGame();
 				}, 1, this); 
 			};
