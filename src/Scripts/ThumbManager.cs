@@ -144,6 +144,7 @@ public class ThumbManager : FinderBaseClass
 				}, 0.25f);
 			} else {
 				processingTextureQueue = false;
+				processTextureQueue();
 			}
 		}
 	}

@@ -110,8 +110,7 @@ public class CarEditor : FinderBaseClass
 		ThumbManager.textureLoadingQueue.Clear();
 
 		// killo le coroutines
-		StopCoroutine (LoadThumbsAsync());
-		StopCoroutine (ShowNextThumb());
+		StopAllCoroutines ();
 
 		// distruggo le thumbs
 		_DestroyThumbs ();

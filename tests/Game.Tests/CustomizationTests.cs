@@ -238,7 +238,7 @@ public class CustomizationTests : GameTest
 	}
 
 	[Fact]
-	public void TheImporterMovesEachTextureToItsCarsFolderBesideAThumbAndRefusesAnIdThatIsNoNumber()
+	public void TheImporterMovesEachTextureToItsCarsFolderBesideAThumbReplacingOneOfTheSameNameAndRefusesAnIdThatIsNoNumber()
 	{
 		string toProcess = Path.Combine(Application.persistentDataPath, "toProcess");
 		RedPng(Path.Combine(toProcess, "a.png"));
@@ -262,6 +262,17 @@ public class CustomizationTests : GameTest
 		Assert.True(IsRed(saved + "texture.png"));
 		Assert.True(File.Exists(saved + "thumb.png"));
 		Assert.Single(Directory.GetFiles(toProcess));
+
+		// the same car and name again: the texture is replaced
+		RunUntil(() => Shown("Importer/Panel/Buttons/ButtonPhoto"));
+		GameObject.Find(Inputs + "CarName").GetComponent<UIInput>().value = "101";
+		GameObject.Find(Inputs + "TextureName").GetComponent<UIInput>().value = "Red One";
+		Click("Importer/Panel/Buttons/ButtonPhoto");
+		RunUntil(() => Shown("Importer/Panel/Buttons/ButtonConfirm"));
+		Click("Importer/Panel/Buttons/ButtonConfirm");
+		RunUntil(() => Label(Modal + "Text") == "No more texture to process! Yuppi!" && !WaitPanel.Instance.isVisible);
+		Assert.Empty(Directory.GetFiles(toProcess));
+		Assert.True(IsRed(saved + "texture.png"));
 	}
 
 	[Fact]

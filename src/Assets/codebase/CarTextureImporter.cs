@@ -163,8 +163,8 @@ public class CarTextureImporter : FinderBaseClass {
                 LabelTexture.text = TextureName.value;
             }
         }
-        catch (Exception) {
-            ModalPanel.Instance.ShowModal("Invalid Car Name: " + CarName.value, "!");
+        catch (Exception ex) {
+            ModalPanel.Instance.ShowModal(ex is FormatException || ex is OverflowException ? "Invalid Car Name: " + CarName.value : ex.Message, "!");
             ButtonPhoto.gameObject.SetActive(true);
             ButtonSkip.gameObject.SetActive(true);
         }
@@ -198,6 +198,7 @@ public class CarTextureImporter : FinderBaseClass {
             Directory.CreateDirectory(texturePath);
         }
         yield return new WaitForEndOfFrame();
+        File.Delete(textureName + "_texture.png");
         File.Move(currentFile, textureName + "_texture.png");
         yield return new WaitForEndOfFrame();
         Texture2D tmp2D = Utils.renderTextureTo2D(Utils.Compression.none, rTexture, TextureFormat.ARGB32, true, false);
@@ -205,6 +206,7 @@ public class CarTextureImporter : FinderBaseClass {
         byte[] data = tmp2D.EncodeToPNG();
         yield return new WaitForEndOfFrame();
         Utils.WriteAllBytes(textureName + "_thumb.png", data);
+        Destroy(tmp2D);
         yield return new WaitForEndOfFrame();
         Utils.DestroyImmediateAllChildren(carWrapper.transform);
         yield return new WaitForEndOfFrame();
@@ -222,6 +224,7 @@ public class CarTextureImporter : FinderBaseClass {
         catch (Exception ex) {
             ModalPanel.Instance.ShowModal("Car " + CarName.value + " Found: " + ex.Message, "!");
             ButtonPhoto.gameObject.SetActive(true);
+            ButtonSkip.gameObject.SetActive(true);
             return false;
         }
         currentCarName = carToSpawn;

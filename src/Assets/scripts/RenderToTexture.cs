@@ -30,6 +30,7 @@ public class RenderToTexture : MonoBehaviour {
 
     void OnDisable() {
         Destroy(_instanceCamera);
+        Destroy(_renderT);
     }
 
     IEnumerator _GetRenderTexture() {
@@ -41,6 +42,8 @@ public class RenderToTexture : MonoBehaviour {
         GetComponent<UITexture>().mainTexture = tmp2D;
     }
     public void Init(GameObject toRender, Vector3 pos, Vector3 scale, Vector3 rot) {
+        Destroy(_instanceCamera);
+        Destroy(_renderT);
         _IstantiateCamera();
         _rend = toRender;
         _rend.transform.parent = _instanceCamera.transform;

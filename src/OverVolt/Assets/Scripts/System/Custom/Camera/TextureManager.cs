@@ -434,12 +434,14 @@ public class TextureManager : FinderBaseClass
 
     private void newCombineTextures()
     {
+        Destroy(newTexture);
         newTexture = Utils.renderTextureTo2D(Utils.Compression.none, rTextureWebcam, TextureFormat.RGB24);
         carRender.GetComponent<RaceSpecificAssets>().MainTexture = newTexture;
 
         //La texture del riquadro grigio richiede alcuni secondi in più per l'aggiornamento
         Utils.CallDelayCoroutine(delegate()
         {
+            Destroy(PolaroidTexture.mainTexture);
             PolaroidTexture.mainTexture = Utils.renderTextureTo2D(Utils.Compression.low, rTexture);
         }, 0.01f);
 
@@ -481,6 +483,7 @@ public class TextureManager : FinderBaseClass
             FlurryEvents.Instance.CarCustomizations(carToSpawn, share);
         }
 
+        Destroy(thumbTexture);
         thumbTexture = Utils.renderTextureTo2D(Utils.Compression.none, rTexture);
         WaitPanel.Instance.onShowModal += () =>
         {
@@ -625,12 +628,12 @@ public class TextureManager : FinderBaseClass
         scanning = true;
         if (image == null)
             image = new Color32[webcamTexture.width * webcamTexture.height];
-        StartCoroutine(scanCheck());
+        scanRoutine = StartCoroutine(scanCheck());
     }
 
     private void StopScanning(bool found = false)
     {
-        StopCoroutine(scanCheck());
+        StopCoroutine(scanRoutine);
         StartCoroutine(PauseWebcam());
         if (found)
         {
@@ -644,6 +647,7 @@ public class TextureManager : FinderBaseClass
     }
 
     Color32[] image;
+    Coroutine scanRoutine;
 
     IEnumerator scanCheck()
     {
@@ -658,7 +662,7 @@ public class TextureManager : FinderBaseClass
         {
             if (TextureManager.scanning)
             {
-                StartCoroutine(scanCheck());
+                scanRoutine = StartCoroutine(scanCheck());
             }
         }, image, webcamTexture.width, webcamTexture.height, TextureFormat.ARGB32);
     }
@@ -733,7 +737,7 @@ public class TextureManager : FinderBaseClass
     private void elaborateQRCode(string qrcode)
     {
         string[] vars = qrcode.ToString().Split(new char[] { '}' });
-        if (String.IsNullOrEmpty(qrcode) || vars.Length != 4 || !isPlainFileName(vars[2]))
+        if (String.IsNullOrEmpty(qrcode) || vars.Length != 4 || !int.TryParse(vars[1], out qrCarName) || !isPlainFileName(vars[2]))
         {
             qrCodeScanned = false;
             WaitPanel.Instance.CloseModal();
@@ -741,7 +745,6 @@ public class TextureManager : FinderBaseClass
         }
         else
         {
-            qrCarName = int.Parse(vars[1]);
             FlurryEvents.Instance.CameraEditorPage(qrCarName, true);
             qrFileName = vars[2];
             string url = vars[3];
@@ -761,6 +764,7 @@ public class TextureManager : FinderBaseClass
                         spawnCar();
                         setDefaultTexture();
 
+                        Destroy(newTexture);
                         newTexture = texture;
                         carRender.GetComponent<RaceSpecificAssets>().MainTexture = texture;
 
@@ -788,6 +792,7 @@ public class TextureManager : FinderBaseClass
         PanelCamera.gameObject.SetActive(false);
         PanelPhoto.gameObject.SetActive(true);
         yield return new WaitForEndOfFrame();
+        Destroy(PolaroidTexture.mainTexture);
         PolaroidTexture.mainTexture = Utils.renderTextureTo2D(Utils.Compression.low, rTexture);
         PolaroidTexture.alpha = 0f;
         yield return new WaitForEndOfFrame();
