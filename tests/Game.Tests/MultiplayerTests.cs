@@ -175,10 +175,25 @@ public class MultiplayerTests : GameTest, IDisposable
 		return tournament;
 	}
 
-	// the race opened, left from its pause while the server is out of reach: the player is told, OK goes to the menu
-	static void LeaveOutOfReach()
+	// the race opened, started, paused and restarted: it comes back to the power-ups with the same players
+	static void Restart()
 	{
 		Frames(() => RaceManager.IsInstanced() && RaceManager.Instance.Status == RaceManager.gameStatus.waiting);
+		UICamera.Click(HUD("WaitingPanel"));
+		PlayerLoop.Frame();
+		UICamera.Click(HUD("PowerupPanel/StartButton"));
+		Frames(() => RaceManager.Instance.Status == RaceManager.gameStatus.started);
+		Input.Press(KeyCode.Escape);
+		PlayerLoop.Frame();
+		Click("UI/HUD/PausedPanel/BgPanel/Buttons/Restart");
+		Assert.Equal(RaceManager.gameStatus.powerup, RaceManager.Instance.Status);
+		Assert.Same(Manager.UserPlayer, Manager.GetRacePlayerByUserId(User.getUserId()));
+	}
+
+	// the race opened (or restarted), left from its pause while the server is out of reach: the player is told, OK goes to the menu
+	static void LeaveOutOfReach()
+	{
+		Frames(() => RaceManager.IsInstanced() && (RaceManager.Instance.Status == RaceManager.gameStatus.waiting || RaceManager.Instance.Status == RaceManager.gameStatus.powerup));
 		string uri = Server.serverUri;
 		Server.serverUri = "http://127.0.0.1:9/api/";
 		Input.Press(KeyCode.Escape);
@@ -441,7 +456,7 @@ public class MultiplayerTests : GameTest, IDisposable
 	}
 
 	[Fact]
-	public void AGhostWhoseTextureIsGoneStillRacesAndARaceLeftOutOfTheServersReachIsToldAndGoesToTheMenu()
+	public void AGhostWhoseTextureIsGoneStillRacesARestartKeepsItsPlayersAndARaceLeftOutOfTheServersReachIsToldAndGoesToTheMenu()
 	{
 		int aliceId = Register(alice, "Alice");
 		Register(bob, "Bob");
@@ -457,12 +472,14 @@ public class MultiplayerTests : GameTest, IDisposable
 		Frames(() => RaceManager.IsInstanced() && RaceManager.Instance.Status == RaceManager.gameStatus.waiting);
 		Assert.NotNull(Manager.Cars[1].GetComponent<AsyncPlayerGhost>());
 		Assert.Same(Manager.UserPlayer, Manager.GetRacePlayerByUserId(User.getUserId()));
+		Restart();
 		LeaveOutOfReach();
 
 		// the same in a direct game
 		OpenMultiplayer();
 		Tap("Menu/MPMain/Direct/NewGameButton");
 		Race("Menu/MPMain/Direct/Cards/Card1/MPRaceCard");
+		Restart();
 		LeaveOutOfReach();
 	}
 

@@ -66,6 +66,7 @@ public class AsyncDirectMPRaceManager: AsyncMPRaceManager
 		//add the user's race player
 		races.Add (User.GetRacePlayer (true));
 		userPlayer = races [0];
+		RacePlayerPerUserId.Clear();
 
 		switch (AsyncMode) {
 			case asyncMode.recPlusGhost:

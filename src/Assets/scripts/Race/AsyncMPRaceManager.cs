@@ -111,6 +111,7 @@ public class AsyncMPRaceManager : RaceManager
         racePlayers.Add(User.GetRacePlayer(true));
 
         userPlayer = racePlayers[0];
+        RacePlayerPerUserId.Clear();
         RacePlayerPerUserId.Add(User.getUserId(), userPlayer);
 
         switch (AsyncMode)
