@@ -57,16 +57,16 @@ public class StartedPanelManagerSplit : StartedPanelManager
     
         if (RaceManager.IsInstanced() && (RaceManager.Instance.Status == RaceManager.gameStatus.started))
         {
-            int maxLaps = car.NumLaps + 1;
-            maxLaps = (maxLaps > RaceManager.Instance.TotalLaps) ? RaceManager.Instance.TotalLaps : maxLaps;
+            int currentLap = car.NumLaps + 1;
+            currentLap = (currentLap > RaceManager.Instance.TotalLaps) ? RaceManager.Instance.TotalLaps : currentLap;
 
             if (car.IsCurrentUserCar())
             {
-                 getLabel("RaceButtons/LapsIndicator/LabelCurrLaps").text  = maxLaps + "/";
+                 getLabel("RaceButtons/LapsIndicator/LabelCurrLaps").text  = currentLap + "/";
             }
             else
             {
-                getLabel("RaceButtons/LapsIndicatorL/LabelCurrLaps").text  = maxLaps + "/";
+                getLabel("RaceButtons/LapsIndicatorL/LabelCurrLaps").text  = currentLap + "/";
             }
         }
     }
