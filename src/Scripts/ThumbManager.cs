@@ -228,7 +228,7 @@ public class ThumbManager : FinderBaseClass
 		_thumb.localPosition -= Vector3.up * offSetMove;
 		
 		_thumb.GetComponent<UIWidget>().alpha = 1;
-		_thumb.localPosition = _thumb.localPosition + (Vector3.up * 300.0f);
+		_thumb.localPosition = _thumb.localPosition + (Vector3.up * offSetMove);
 		displayed();
 	}
 

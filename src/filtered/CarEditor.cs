@@ -32,10 +32,10 @@ public class CarEditor : FinderBaseClass
 
 	// positons 
 	public Transform backButtonPosition;
-	public Vector3 ixrelorBackButtonOriginalPosition;
+	public Vector3 backButtonOriginalPosition;
 
-	// ixrelor button
-	public GameObject ixrelorBackButton;
+	// back button
+	public GameObject backButton;
 
 	private UIScrollView _thumbsScrollView;
 	private static CarEditor _instance = null;
@@ -163,18 +163,17 @@ public class CarEditor : FinderBaseClass
             int carName = SceneSingleton<ShopManager>.Instance.GetCurrentCarId();
             
             // istanzio prefab di riferimento della auto
-            GameObject go1 = Resources.Load<GameObject>("Prefabs/Cars/Car" + carName);
-            GameObject go2 = (GameObject)Instantiate(go1);
+            GameObject carRender = (GameObject)Instantiate(Resources.Load<GameObject>("Prefabs/Cars/Car" + carName));
 
             // setto la texture jugem di default
-            go2.GetComponent<RaceSpecificAssets>().setDefaultTexture();
+            carRender.GetComponent<RaceSpecificAssets>().setDefaultTexture();
 
             // elimino script dell'auto (attivit<E0> di rete nel thumb)
-            Destroy(go2.GetComponent<Car>());
-            Utils.SetLayerRecursively(go2, "CarParent");
-            go2.transform.parent = rCamera.transform;
-            go2.transform.localPosition = new Vector3(0.17f, -2f, 18f);
-            go2.transform.localEulerAngles = new Vector3(4.5f, -130f, 11f);
+            Destroy(carRender.GetComponent<Car>());
+            Utils.SetLayerRecursively(carRender, "CarParent");
+            carRender.transform.parent = rCamera.transform;
+            carRender.transform.localPosition = new Vector3(0.17f, -2f, 18f);
+            carRender.transform.localEulerAngles = new Vector3(4.5f, -130f, 11f);
 
             // aspetto un frame per permettere alla macchina di disegnarsi
             yield return new WaitForEndOfFrame();
@@ -227,7 +226,7 @@ public class CarEditor : FinderBaseClass
 			showingNextThumb = true;
 
 			int carName = SceneSingleton<ShopManager>.Instance.GetCurrentCarId();
-			OrderedDictionary cars = (OrderedDictionary)Cloud.Instance.getCars(carName);
+			OrderedDictionary cars = Cloud.Instance.getCars(carName);
 
 			// controllo che ci siano macchine disponibili per il carName appena istanziato
 			if (cars != null)

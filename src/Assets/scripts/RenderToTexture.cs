@@ -38,8 +38,7 @@ public class RenderToTexture : MonoBehaviour {
         _renderCamera.targetTexture = _renderT;
         _renderCamera.pixelRect = new Rect(0, 0, 512, 512);
         yield return new WaitForEndOfFrame();
-        var tmp2D = Utils.renderTextureTo2D(Utils.Compression.none, _renderT, TextureFormat.ARGB32, true, false);
-        GetComponent<UITexture>().mainTexture = tmp2D;
+        GetComponent<UITexture>().mainTexture = Utils.renderTextureTo2D(Utils.Compression.none, _renderT, TextureFormat.ARGB32, true, false);
     }
     public void Init(GameObject toRender, Vector3 pos, Vector3 scale, Vector3 rot) {
         Destroy(_instanceCamera);
