@@ -52,8 +52,7 @@ public class RacePlayer
 
 	public GameObject GetCarGO()
 	{
-		GameObject carGo = Resources.Load<GameObject>("Prefabs/Cars/Car" + carPrefabId);
-		return carGo;
+		return Resources.Load<GameObject>("Prefabs/Cars/Car" + carPrefabId);
 	}
 	
 	/// Instanzia un macchina con le caratteristiche di questo RacePlayer (= 1 vettura)

@@ -13,7 +13,7 @@ public class BotManager : SceneSingleton<BotManager>
 	        return 0;
 	    }
 
-        IRaceBlock currBlock = (IRaceBlock) player.currentRaceCar.currentBlock;
+        IRaceBlock currBlock = player.currentRaceCar.currentBlock;
         
         if (currBlock != null)
         {
@@ -21,7 +21,7 @@ public class BotManager : SceneSingleton<BotManager>
             int maxBlocks = TrackEditor.Instance.Track.Blocks.Count;
             int indexBlock = indexRefBlock;
 
-            int payAttention = 10 - player.botAggro;
+            int payAttention = RacePlayer.maxAggroParam - player.botAggro;
 
             int nonMaxSpeed = 0;
             bool possibleJump = false;
@@ -73,7 +73,7 @@ public class BotManager : SceneSingleton<BotManager>
     {
         Car car = player.currentRaceCar;
 
-        IRaceBlock currBlock = (IRaceBlock) car.currentBlock;
+        IRaceBlock currBlock = car.currentBlock;
         if (currBlock != null)
         {
             if (currBlock.GetBlockType() != IRaceBlock.blockType.straight)
@@ -123,7 +123,7 @@ public class BotManager : SceneSingleton<BotManager>
     {
         Car car = player.currentRaceCar;
 
-        IRaceBlock currBlock = (IRaceBlock) car.currentBlock;
+        IRaceBlock currBlock = car.currentBlock;
         if (currBlock != null)
         {
             int indexBlock;
@@ -163,11 +163,11 @@ public class BotManager : SceneSingleton<BotManager>
         {
             Car toCar = RaceManager.Instance.GetCarByPosition(car.Position - 1);
 
-            IRaceBlock currFromBlock = (IRaceBlock) car.currentBlock;
+            IRaceBlock currFromBlock = car.currentBlock;
 
             if (currFromBlock != null && toCar != null)
             {
-                IRaceBlock currToBlock   = (IRaceBlock) toCar.currentBlock;
+                IRaceBlock currToBlock   = toCar.currentBlock;
 
                 if (currToBlock == null)
                 {
@@ -222,7 +222,7 @@ public class BotManager : SceneSingleton<BotManager>
     {
         Car car = player.currentRaceCar;
 
-        IRaceBlock currBlock = (IRaceBlock) car.currentBlock;
+        IRaceBlock currBlock = car.currentBlock;
         if (currBlock != null)
         {
             if (currBlock.GetBlockType() != IRaceBlock.blockType.cross)
@@ -261,14 +261,14 @@ public class BotManager : SceneSingleton<BotManager>
 
     private int ReturnLuckyNum(int originalInput, int botLuck)
     {
-        if (botLuck == 8)
+        if (botLuck == RacePlayer.MaxLuck)
         {
             return originalInput;
         }
 
         int toss = Random.Range(botLuck, 12);
 
-        if (toss >= 8)
+        if (toss >= RacePlayer.MaxLuck)
         {
             return originalInput;
         }

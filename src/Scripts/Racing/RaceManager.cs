@@ -275,8 +275,7 @@ public class RaceManager : SceneSingleton<RaceManager>
 
     public virtual void BackToRace()
     {
-        RacePlayer p2 = User.GetRacePlayer(userPlayer.isMultiPlayer);
-        userPlayer.powerUps = p2.powerUps;
+        userPlayer.powerUps = User.GetRacePlayer(userPlayer.isMultiPlayer).powerUps;
 
         _ChangeStatus(gameStatus.started);
     }
@@ -863,8 +862,7 @@ public class RaceManager : SceneSingleton<RaceManager>
     }
     public void refreshUserPlayer()
     {
-        RacePlayer p2 = User.GetRacePlayer(userPlayer.isMultiPlayer);
-        userPlayer.powerUps = p2.powerUps;
+        userPlayer.powerUps = User.GetRacePlayer(userPlayer.isMultiPlayer).powerUps;
     }
     private List<RacePlayer> getBotPlayers()
     {

@@ -96,8 +96,7 @@ public class RaceManagerSplit : RaceManager
         for (int i = 0; i < racePlayers.Count; i++)
         {
             RacePlayer p = racePlayers[i];
-            int r = UnityEngine.Random.Range(300, 311);
-            p.carPrefabId = r;
+            p.carPrefabId = UnityEngine.Random.Range(300, 311);
 
             Car c = p.InstantiateCar();
 

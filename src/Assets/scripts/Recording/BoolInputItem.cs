@@ -34,11 +34,9 @@ public class BoolInputItem
 
     public static BoolInputItem FromDictionary(Dictionary<string, object> d)
     {
-        BoolInputItem bo = new BoolInputItem(
+        return new BoolInputItem(
                 Utils.GetFloat(d["s"]),
                 Utils.GetFloat(d["e"]));
-
-        return bo;
     }
 
     public string ToJson()

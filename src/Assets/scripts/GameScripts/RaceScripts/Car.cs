@@ -398,28 +398,28 @@ public class Car : MonoBehaviour
                
                 if(!isChangingLine && otherCar.isChangingLine)
                 {
-                    D.L((object)("Macchina " + this.playerId + " esce perchè l'altra sta cambiando e lei no"));
+                    D.L("Macchina " + this.playerId + " esce perchè l'altra sta cambiando e lei no");
                     ReleasePhysics(currentBlock, myTransform.position, (otherCar.transform.forward + myTransform.up) * otherCar.currentSpeed * 1.5f, Vector3.zero, 1.2f);
                 }else if(otherCar.currentSpeed > currentSpeed)
                 {
-                    D.L((object)("Macchina " + this.playerId + " esce perchè l'altra ha velocità maggiore"));
+                    D.L("Macchina " + this.playerId + " esce perchè l'altra ha velocità maggiore");
                     ReleasePhysics(currentBlock, myTransform.position, (otherCar.transform.forward + myTransform.up) * otherCar.currentSpeed * 1.5f, Vector3.zero, 1f);
                 }else if(otherCar.currentSpeed == currentSpeed)
                 {
                     if(otherCar.isChangingLine)
                     {
-                        D.L((object)("Macchina " + this.playerId + " esce perchè l'altra ha velocità uguale e sta cambiando"));
+                        D.L("Macchina " + this.playerId + " esce perchè l'altra ha velocità uguale e sta cambiando");
                         ReleasePhysics(currentBlock, myTransform.position, (otherCar.transform.forward + myTransform.up) * otherCar.currentSpeed * 1.5f, Vector3.zero, 1f);
                     }
                 }else if(curEOC.frontCollider)
                 {
-                    D.L((object)("Macchina " + this.playerId + " esce perchè il front collider ha sbattuto il front collide dell'altra"));
+                    D.L("Macchina " + this.playerId + " esce perchè il front collider ha sbattuto il front collide dell'altra");
                     ReleasePhysics(currentBlock, myTransform.position, (base.transform.right + myTransform.up) * 20, Vector3.zero, 1f);
                 }
 
                 if (curEOC.frontCollider && !IsExited())
                 {
-                    D.L((object)("Macchina " + this.playerId + " esce perchè il front collider ha sbattuto il front collide dell'altra"));
+                    D.L("Macchina " + this.playerId + " esce perchè il front collider ha sbattuto il front collide dell'altra");
                     //se collido con il front collide, esco 
                     ReleasePhysics(currentBlock, myTransform.position, (base.transform.right + myTransform.up) * 20, Vector3.zero, 1f);
                 }
@@ -445,7 +445,7 @@ public class Car : MonoBehaviour
 
                             if(otherCar != null && otherCar.currentSpeed*0.99f > currentSpeed)
                             {
-                                D.L((object)("Macchina " + this.playerId + " esce perchè è stata tamponata"));
+                                D.L("Macchina " + this.playerId + " esce perchè è stata tamponata");
                                 ReleasePhysics(currentBlock, myTransform.position, (otherCar.transform.forward + myTransform.up) * otherCar.currentSpeed * 1.5f, Vector3.zero, 1f);
                             }
                     }

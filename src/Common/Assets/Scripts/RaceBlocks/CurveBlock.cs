@@ -22,8 +22,7 @@ public class CurveBlock : IRaceBlock {
     public override Vector3 GetDirection (Car car) {
         Vector3 dirA = car.transform.position - transform.position;
 
-        Vector3 aa = Vector3.Cross ((center - dirA).normalized, tangent);
-        return aa;
+        return Vector3.Cross ((center - dirA).normalized, tangent);
     }
 
     float RoadHolding (int carId) {
@@ -50,8 +49,7 @@ public class CurveBlock : IRaceBlock {
         return to;
     }
     public float GetRealRadius(int lineNumber) {
-        int r = lineNumber + (dx ? 0 : 1);
-        return radius[r];
+        return radius[lineNumber + (dx ? 0 : 1)];
     }
 
     public override bool IsInMaxSpeed (Car car, bool futureCheck = true) {

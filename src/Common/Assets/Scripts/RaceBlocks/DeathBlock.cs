@@ -21,8 +21,7 @@ public class DeathBlock : IRaceBlock {
     public override Vector3 GetDirection (Car car) {
         Vector3 dirA = car.transform.position - transform.position;
 
-        Vector3 aa = Vector3.Cross ((center - dirA).normalized, tangent);
-        return aa;
+        return Vector3.Cross ((center - dirA).normalized, tangent);
     }
 
     public override Vector3 GetPosition (Car car) {
