@@ -442,7 +442,7 @@ public class User
 			}
 		} else {
 			// Passando o ultimo level do mundo
-			if(level == 10) {
+			if(level == TOTAL_LEVEL) {
 				// Desbloqueia Proximo Mundo
 				setCurrentLevel(world, currLevel + 1);
 				
@@ -866,48 +866,48 @@ public class User
 		
 		for (int i=0; i<ShopManager.Cars.Count; i++) {
 			d.Add(ppCarOwned(ShopManager.Cars[i].id),(isCarOwned(ShopManager.Cars[i].id)));
-			d.Add(ppCarOvervolt(ShopManager.Cars[i].id),(string)ShopManager.Cars[i].Overvolt.GetOvervoltStringFormat());
+			d.Add(ppCarOvervolt(ShopManager.Cars[i].id),ShopManager.Cars[i].Overvolt.GetOvervoltStringFormat());
 		}
 		
 		// Save Slots
 		for(int i=0; i<3; i++) {
-			d.Add(ppPowerUpCount(i),(int)getPowerUpCount(i));
+			d.Add(ppPowerUpCount(i),getPowerUpCount(i));
 			d.Add(ppPowerUpType(i),(int)getPowerUpType(i));
 		}
 		
 		// Save worlds and Levels Info
 		for(int w=1; w<=3; w++) {
-			d.Add(ppWorldUnlocked(w),(bool)isWorldUnlocked(w));
-			d.Add(ppCurrentLevel(w),(int)getCurrentLevel(w));
+			d.Add(ppWorldUnlocked(w),isWorldUnlocked(w));
+			d.Add(ppCurrentLevel(w),getCurrentLevel(w));
 			
-			for(int l=1; l<=10; l++) {
-				d.Add(ppLevelPoints(w, l),(int)getLevelPoints(w, l));
-				d.Add(ppLevelStars(w, l),(int)getLevelStars(w, l));
-				d.Add(ppLevelTime(w, l),(int)getLevelTime(w, l));
+			for(int l=1; l<=TOTAL_LEVEL; l++) {
+				d.Add(ppLevelPoints(w, l),getLevelPoints(w, l));
+				d.Add(ppLevelStars(w, l),getLevelStars(w, l));
+				d.Add(ppLevelTime(w, l),getLevelTime(w, l));
 			}
 		}
 		
 		// Cars Actions
-		d.Add(ppCurrentCar,(int)getCurrentCar());
+		d.Add(ppCurrentCar,getCurrentCar());
 		
 		// Audio / Camera
-		d.Add(ppRaceCamera,(int)getRaceCamera());
-		d.Add(ppSFXVolume,(float)GetSFXVolume());
-		d.Add(ppMusicVolume,(float)GetMusicVolume());
-		d.Add(ppAudio,(bool)isAudioEnabled());
+		d.Add(ppRaceCamera,getRaceCamera());
+		d.Add(ppSFXVolume,GetSFXVolume());
+		d.Add(ppMusicVolume,GetMusicVolume());
+		d.Add(ppAudio,isAudioEnabled());
 		
 		// UserData
-		d.Add(ppUserId,(int)getUserId());
+		d.Add(ppUserId,getUserId());
 		d.Add(ppUserHash,GetUserHash());
 		d.Add(ppUserMoney,Utils.hexEncrypt(getUserMoney(), moneySeed));
 		d.Add(ppUserName,getUserName());
-		d.Add(ppUserVersion,(int)GetUserVersion());
+		d.Add(ppUserVersion,GetUserVersion());
 		d.Add(ppLoginId,GetLoginId());
 		d.Add(ppUserEmail,getEmail());
 		d.Add(ppExtraMoney(WhichExtraMoney.facebookLogin),hasGotExtraMoney(WhichExtraMoney.facebookLogin));
 		d.Add(ppExtraMoney(WhichExtraMoney.platformLogin),hasGotExtraMoney(WhichExtraMoney.platformLogin));
 		
-		d.Add(ppSlotLevel,(int)getSlotLevel());
+		d.Add(ppSlotLevel,getSlotLevel());
 
 		
 		// Reset State Change
@@ -943,7 +943,7 @@ public class User
 			setWorldUnlocked(w, Convert.ToBoolean(d[ppWorldUnlocked(w)]));
 			setCurrentLevel(w, Convert.ToInt32(d[ppCurrentLevel(w)]));
 			
-			for(int l=1; l<=10; l++) {
+			for(int l=1; l<=TOTAL_LEVEL; l++) {
 				setLevelPoints(w, l, Convert.ToInt32(d[ppLevelPoints(w, l)]));
 				setLevelStars(w, l, Convert.ToInt32(d[ppLevelStars(w, l)]));
 				setLevelTime(w, l, Convert.ToInt32(d[ppLevelTime(w, l)]));
@@ -1186,8 +1186,7 @@ public class User
 	private static string ppLastLaunchDate;
 	
 	private static void UpdateLastLaunch() {
-		DateTime saveLNLaunch = DateTime.Parse(PPCache.GetString(ppLastLaunchDate, DateTime.Now.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
-		LastLaunchDate = saveLNLaunch;
+		LastLaunchDate = DateTime.Parse(PPCache.GetString(ppLastLaunchDate, DateTime.Now.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
 		PPCache.SetString(ppLastLaunchDate, DateTime.Now.ToString(CultureInfo.InvariantCulture));
 	}
 	
@@ -1195,8 +1194,7 @@ public class User
 	
 	public static TimeSpan TimeFromLastLaunch { 
 		get {
-			DateTime now = DateTime.Now;
-			return now - LastLaunchDate;
+			return DateTime.Now - LastLaunchDate;
 		}
 	}
 	

@@ -65,7 +65,7 @@ public static class NotificationsManager
 	{
 		IPAndroidGCM.init("YOUR_GCM_SENDER_ID", Client.debug);
 		IPAndroidGCM.onNotificationIntentEvent += onNotificationIntent;
-		IPAndroidUtility.onGetUriIntentEvent += new Action<Uri>(onGetUriIntent);
+		IPAndroidUtility.onGetUriIntentEvent += onGetUriIntent;
 		IPAndroidUtility.onApplicationPauseEvent += onApplicationPause;
 	}
 	

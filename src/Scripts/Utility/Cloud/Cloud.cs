@@ -471,12 +471,12 @@ public abstract class Cloud {
 				Texture2D.Destroy(thumb);
 				string url = car.getUrl();
 				IP.QRCodeWrapper.write((data) => {
-					Texture2D tex = new Texture2D(256, 256, TextureFormat.RGB24, false);
+					Texture2D tex = new Texture2D(QRCodeWidth, QRCodeHeight, TextureFormat.RGB24, false);
 					tex.LoadImage(data);
 					x = 723; 
 					y = 110;
-					for(int i=0; i<256; i++) {
-						for(int j=0; j<256; j++) {
+					for(int i=0; i<QRCodeWidth; i++) {
+						for(int j=0; j<QRCodeHeight; j++) {
 							final.SetPixel(x + i, y + j, tex.GetPixel(i, j));
 						}
 					}

@@ -74,8 +74,8 @@ public class AchievementManager
 						}
 
 						totalPoints += int.Parse (o ["points"].ToString ());
-						((PlayGamesPlatform)PlayGamesPlatform.Instance).AddIdMapping (o ["key"].ToString (), o ["gplay"].ToString ());
-						if (isAchievementUnlocked ((string)o ["key"].ToString ())) {
+						PlayGamesPlatform.Instance.AddIdMapping (o ["key"].ToString (), o ["gplay"].ToString ());
+						if (isAchievementUnlocked (o ["key"].ToString ())) {
 							points += int.Parse (o ["points"].ToString ());
 						}
 					}
