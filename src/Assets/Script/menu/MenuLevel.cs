@@ -81,7 +81,7 @@ public class MenuLevel : FinderBaseClass {
 		wasEnabled = isEnabled;
 
 		if (world > 0) {
-			image.mainTexture = (Texture)SceneSingleton<TransitionMenu>.Instance.levelImages [world - 1];
+			image.mainTexture = SceneSingleton<TransitionMenu>.Instance.levelImages [world - 1];
 		}
 
         if (this.level == 10) {

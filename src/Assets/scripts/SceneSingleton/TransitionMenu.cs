@@ -20,10 +20,10 @@ public class TransitionMenuPanel : MonoBehaviour
         if (disabledAnchors)
             return;
         disabledAnchors = true;
-        foreach (UIRect componentsInChild in gameObject.transform.GetComponentsInChildren<UIRect>())
+        foreach (UIRect rect in gameObject.transform.GetComponentsInChildren<UIRect>())
         {
-            if (componentsInChild.gameObject != gameObject && componentsInChild.isAnchored)
-                componentsInChild.SetAnchor(null, 0, 0, 0, 0);
+            if (rect.gameObject != gameObject && rect.isAnchored)
+                rect.SetAnchor(null, 0, 0, 0, 0);
         }
     }
 
@@ -387,27 +387,27 @@ public class TransitionMenu : SceneSingleton<TransitionMenu>
     {
         this.runBackgroundAnimation();
         SoundManager.playFX(soundFX.fx_woosh, 1f);
-        Vector3 viewSize1 = this.previousPanel.GetComponent<UIPanel>().GetViewSize();
-        Vector3 viewSize2 = this.currentPanel.GetComponent<UIPanel>().GetViewSize();
-        Vector3 localPosition1 = this.previousPanel.gameObject.transform.localPosition;
-        Vector3 localPosition2 = this.currentPanel.gameObject.transform.localPosition;
+        Vector3 previousViewSize = this.previousPanel.GetComponent<UIPanel>().GetViewSize();
+        Vector3 currentViewSize = this.currentPanel.GetComponent<UIPanel>().GetViewSize();
+        Vector3 previousPosition = this.previousPanel.gameObject.transform.localPosition;
+        Vector3 currentPosition = this.currentPanel.gameObject.transform.localPosition;
         switch (this.currentScroll)
         {
             case TransitionMenu.transition.scrollForward:
-                this.tweenPositionPreviousPanel(localPosition1.x - viewSize1.x, localPosition1.y, localPosition1.z);
-                this.tweenPositionCurrentPanel(localPosition2.x - viewSize2.x, localPosition2.y, localPosition2.z);
+                this.tweenPositionPreviousPanel(previousPosition.x - previousViewSize.x, previousPosition.y, previousPosition.z);
+                this.tweenPositionCurrentPanel(currentPosition.x - currentViewSize.x, currentPosition.y, currentPosition.z);
                 break;
             case TransitionMenu.transition.scrollBackward:
-                this.tweenPositionPreviousPanel(localPosition1.x + viewSize1.x, localPosition1.y, localPosition1.z);
-                this.tweenPositionCurrentPanel(localPosition2.x + viewSize2.x, localPosition2.y, localPosition2.z);
+                this.tweenPositionPreviousPanel(previousPosition.x + previousViewSize.x, previousPosition.y, previousPosition.z);
+                this.tweenPositionCurrentPanel(currentPosition.x + currentViewSize.x, currentPosition.y, currentPosition.z);
                 break;
             case TransitionMenu.transition.scrollUp:
-                this.tweenPositionPreviousPanel(localPosition1.x, localPosition1.y - viewSize1.y, localPosition1.z);
-                this.tweenPositionCurrentPanel(localPosition2.x, localPosition2.y - viewSize2.y, localPosition2.z);
+                this.tweenPositionPreviousPanel(previousPosition.x, previousPosition.y - previousViewSize.y, previousPosition.z);
+                this.tweenPositionCurrentPanel(currentPosition.x, currentPosition.y - currentViewSize.y, currentPosition.z);
                 break;
             case TransitionMenu.transition.scrollDown:
-                this.tweenPositionPreviousPanel(localPosition1.x, localPosition1.y + viewSize1.y, localPosition1.z);
-                this.tweenPositionCurrentPanel(localPosition2.x, localPosition2.y + viewSize2.y, localPosition2.z);
+                this.tweenPositionPreviousPanel(previousPosition.x, previousPosition.y + previousViewSize.y, previousPosition.z);
+                this.tweenPositionCurrentPanel(currentPosition.x, currentPosition.y + currentViewSize.y, currentPosition.z);
                 break;
         }
         if (TransitionMenu.onChangePanel == null)
