@@ -430,7 +430,8 @@ public class MultiplayerTests : GameTest, IDisposable
 		Assert.Equal(money + 500, User.getUserMoney());
 
 		Tap("Menu/Splash/MultiplayerButton");
-		// the won tournament viewed, then a new one left from its panel
+		// the won tournament viewed (once the list has come), then a new one left from its panel
+		RunUntil(() => Shown("Menu/MPMain/Tournaments/ScrollView/Grid/TournamentRow(Clone)"));
 		Tap("Menu/MPMain/Tournaments/ScrollView/Grid/TournamentRow(Clone)");
 		Input.Press(KeyCode.Escape);
 		Settle();
