@@ -58,7 +58,7 @@ public class CreditsPkg
 		set { _formattedPrice = value; }
 	}
 
-	public string NavMesh {
+	public string Name {
 		get { return _name; } 
 		set { _name = value; }
 	}

@@ -391,8 +391,8 @@ public class GiftBagPanel : FinderBaseClass {
 			giftG[0].transform.Find ("Car").gameObject.SetActive (true);
 			giftG[0].transform.Find ("Credits").gameObject.SetActive (false);
 		
-			GameObject obj = (GameObject) Resources.Load<GameObject> ("Prefabs/Cars/Car" + gifts[index].Car.id);
-			GameObject insCar = (GameObject) Instantiate (obj);
+			GameObject carPrefab = Resources.Load<GameObject> ("Prefabs/Cars/Car" + gifts[index].Car.id);
+			GameObject insCar = (GameObject) Instantiate (carPrefab);
 
 			renderManager.Init (insCar, Vector3.zero, Vector3.one, Vector3.up * -58f);
 			Utils.CallWaitFrameCoroutine(() => {

@@ -1040,7 +1040,7 @@ public class ShopManager : SceneSingleton<ShopManager> {
 			_timeAnimOvervolt += Time.deltaTime;
 			if(_timeAnimOvervolt <= _animOvervoltDuration) {
 				Vector3 euler = _origRot.eulerAngles;
-				float yy = 1440 * curveOvervoltAnim.Evaluate( _timeAnimOvervolt / 2.0f );
+				float yy = 1440 * curveOvervoltAnim.Evaluate( _timeAnimOvervolt / _animOvervoltDuration );
 				_carsG[_currentCarIndex].transform.localRotation = Quaternion.Euler(Vector3.up * yy) * _startPositionOvervoltAnim;
 			}
 			else {
@@ -1067,8 +1067,7 @@ public class ShopManager : SceneSingleton<ShopManager> {
 			if (t.world == world && t.typeBuy == CarShop.CarBuyType.VIRTUAL && !t.isPrize && !User.isCarOwned(t.id))
 				carOfWorld.Add (t);
 		if (carOfWorld.Count > 0) {
-			var toBuy = carOfWorld.Aggregate ((CarShop cmin, CarShop x) => cmin == null || x.price < cmin.price ? x : cmin);
-			return toBuy;
+			return carOfWorld.Aggregate ((CarShop cmin, CarShop x) => cmin == null || x.price < cmin.price ? x : cmin);
 		}
 		return GetCarById(User.getCurrentCar());
 	}
