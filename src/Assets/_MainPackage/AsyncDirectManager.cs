@@ -76,8 +76,7 @@ public class AsyncDirectMPRaceManager: AsyncMPRaceManager
 			RacePlayerPerUserId.Add(User.getUserId(),userPlayer);
 			
 			//add the last first opponent race player
-			string fstOpponentjson = OpponentJson;
-			RacePlayer opponentDirect = RacePlayer.GetAsyncGhostRacePlayer (fstOpponentjson);
+			RacePlayer opponentDirect = RacePlayer.GetAsyncGhostRacePlayer (OpponentJson);
 			races.Add(opponentDirect);
 				
 			//add the first opponent's id in the dictionary
@@ -91,8 +90,7 @@ public class AsyncDirectMPRaceManager: AsyncMPRaceManager
 			RacePlayerPerUserId.Add(User.getUserId(), races[0]);
 			
 			//add the last first opponent race player
-			string lastOpponentjson = OpponentJson;
-			RacePlayer opponentAsync = RacePlayer.GetAsyncGhostRacePlayer (lastOpponentjson);
+			RacePlayer opponentAsync = RacePlayer.GetAsyncGhostRacePlayer (OpponentJson);
 			races.Add(opponentAsync);
 			
 			//add the first opponent's id in the dictionary

@@ -249,7 +249,7 @@ public class PanelMPMainDirect : SceneSingleton<PanelMPMainDirect>
 		
 	}
 	
-	private void GetTournamentByID(long id) {
+	private void GetDirectGameByID(long id) {
 
 		ShowWaitModal();
 

@@ -36,12 +36,12 @@ public class AsyncPlayerGhost : MonoBehaviour
             if (!SceneSingleton<RaceManager>.Instance.IsRaceRunning()
                     && SceneSingleton<RaceManager>.Instance.Status != RaceManager.gameStatus.ended)
                 return;
-            bool either = false;
+            bool otherCarNear = false;
             foreach (Car c in SceneSingleton<RaceManager>.Instance.Cars)
                 if (c.playerId != car.playerId)
                 {
                     if ((c.transform.position - transform.position).sqrMagnitude < 5.0f*Mathf.Pow(10.0f, 2))
-                        either = true;
+                        otherCarNear = true;
                 }
 
             int i = 0;
@@ -50,7 +50,7 @@ public class AsyncPlayerGhost : MonoBehaviour
                 Material[] mats = new Material[item.materials.Length];
                 for (int j = 0; j < item.materials.Length; j++)
                 {
-                    mats[j] = either ? transpMaterial[i] : originalMaterial[i];
+                    mats[j] = otherCarNear ? transpMaterial[i] : originalMaterial[i];
                     i++;
                 }
                 item.materials = mats;
