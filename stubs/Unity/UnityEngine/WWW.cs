@@ -19,7 +19,7 @@ namespace UnityEngine
 		string m_Error;
 		byte[] m_Bytes = new byte[0];
 
-		public WWW(string url) : this(url, (byte[])null, null) { }
+		public WWW(string url) : this(url, null, null) { }
 		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
 
 		public WWW(string url, byte[] postData, Hashtable headers)
